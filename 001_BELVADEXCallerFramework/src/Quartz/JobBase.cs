@@ -1,0 +1,16 @@
+using Quartz;
+
+namespace BELVADEX.Caller.Framework.Quartz
+{
+    /// <summary>
+    /// 作业基类
+    /// </summary>
+    public abstract class JobBase : IJob
+    {
+        /// <summary>
+        /// 执行
+        /// </summary>
+        /// <param name="context"></param>
+        public abstract void Execute(IJobExecutionContext context);
+    }
+}

@@ -1,0 +1,66 @@
+using System;
+using DomainModel.Common;
+using Hangfire;
+using log4net;
+using Newtonsoft.Json.Linq;
+using System.Threading.Tasks;
+using System.Web.Http;
+using WebApiCommon;
+using BELVADEX.Caller.Framework.Token;
+using BELVADEX.Caller.WorkerApi.Identity.Attributes;
+using BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1.DTO;
+
+namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
+{
+    public partial class MerchantOrderController : ApiController
+    {        
+        public async Task<BaseResponse<object>> PostAssignOrderToMerchant(JObject obj)
+        {
+            try
+            {
+                long id = (long)obj["id"]; // 商户ID
+                int workerId = (int)obj["workerId"];
+                Guid orderId = (Guid)obj["orderId"];
+
+                var tokenResponse = await TokenFactory.Create().VerifyToken(Request, new string[] { "merchant" });
+                if (tokenResponse.Action != ActionResult.SUCCESS)
+                {
+                    return new BaseResponse<object>(new Meta()
+                    {
+                        Code = (int)tokenResponse.Action,
+                        Message = tokenResponse.Message
+                    }, null);
+                }
+                
+                var merchant = await _merchantQuery.GetMerchantByMasterIdAsync(id);
+                if (merchant == null || merchant.Id == Guid.Empty)
+                {
+                    return new BaseResponse<object>(new Meta()
+                    {
+                        Code = (int)ActionResult.ERROR,
+                        Message = "对不起没有找到有关商户。"
+                    }, null);                    
+                }
+
+                var assign = await _merchantAssignWorkerService.AssignWorkerToMerchant(merchant.Id, workerId, orderId);
+                
+                return new BaseResponse<object>(new Meta()
+                {
+                    Message = assign.Message,
+                    Code = (int)assign.Action
+                }, true);
+            }
+            catch (Exception exception)
+            {
+                _log.Error(exception);
+            }
+
+            return new BaseResponse<object>(new Meta()
+            {
+                Code = (int)ActionResult.ERROR,
+                Message = "系统忙请稍后再试！"
+            }, null);
+        }
+
+    }
+}
