@@ -1,0 +1,21 @@
+using System.ComponentModel;
+
+namespace BELVADEX.Caller.Framework.BasicEnum
+{
+    /// <summary>
+    /// 用户类型
+    /// </summary>
+    public enum UserTypeEnum
+    {
+        [Description("客户")]
+        Client = 1,
+        [Description("师傅")]
+        Worker = 2,
+        [Description("商户")]
+        Merchant = 3,
+        [Description("平台管理员")]
+        SiteAdministrator = 4,
+        [Description("商户")]
+        商户 = Merchant,
+    }
+}
