@@ -36,5 +36,8 @@ namespace BELVADEX.Caller.Framework.BasicModels
 
         /// <summary>运行环境（缓存键前缀）</summary>
         public static string Env => Get("Env", "dev");
+
+        /// <summary>Quartz 作业存储：RAM（内存）或 SqlServer（连接串 CallerEntities_QuartzSchedule）</summary>
+        public static string QuartzJobStore => Get("QuartzJobStore", "RAM");
     }
 }

@@ -1,5 +1,6 @@
 using Newtonsoft.Json;
-using RedLock;
+using RedLockNet.SERedis;
+using RedLockNet.SERedis.Configuration;
 using StackExchange.Redis;
 using System;
 using System.Collections.Generic;
@@ -166,7 +167,7 @@ namespace BELVADEX.Caller.Framework.Cache
                 // state, because DeleteKey then removes the whole hash.
                 await db.HashDeleteAsync(key, pi.Name, flags: CommandFlags.FireAndForget);
             }
-            await DeleteKey(key);
+            await DeleteKey(key, dbIndex);
         }
 
         #endregion 删除数据
@@ -234,7 +235,7 @@ namespace BELVADEX.Caller.Framework.Cache
             }
             if (!hasValue)
             {
-                await DeleteKey(key);
+                await DeleteKey(key, dbIndex);
                 return default(T);
             }
             return obj;
@@ -738,7 +739,7 @@ namespace BELVADEX.Caller.Framework.Cache
             {
                 db.HashDelete(key, pi.Name, flags: CommandFlags.FireAndForget);
             }
-            DeleteKeySync(key);
+            DeleteKeySync(key, dbIndex);
         }
 
         public static T GetSync<T>(string key, int? dbIndex = null) where T : class
@@ -758,7 +759,7 @@ namespace BELVADEX.Caller.Framework.Cache
             // also produces an empty array from the server and takes this path.
             if (!hashEntrys.Any())
             {
-                DeleteKeySync(key);
+                DeleteKeySync(key, dbIndex);
                 return null;
             }
             foreach (HashEntry he in hashEntrys)
@@ -1099,7 +1100,7 @@ namespace BELVADEX.Caller.Framework.Cache
             if (db == null)
                 return string.Empty;
 
-            return db.HashGet(key, hashField).ToString();
+            return db.HashGet(key, hashField);
         }
 
         public static Dictionary<string, string> GetHashDicSync(string key, string[] hashFields, int? dbIndex = null)
@@ -1450,12 +1451,12 @@ return table.getn(t1)"), new { pattern = key });
             // Lock keys are "LOCK_<resource>", for example "LOCK_order42", which keeps them apart
             // from data keys that use the same name.
             resource = CreateKey(resource);
-            using (var redisLockFactory = new RedisLockFactory(RedisLockEndPointManager))
+            using (var redisLockFactory = RedLockFactory.Create(new List<RedLockEndPoint> { RedisLockEndPointManager }))
             {
                 // Waits up to waitTime, retrying every second, for the lock. If it is never
                 // acquired, work is skipped and default(TResult) is returned, which is
                 // indistinguishable from work itself returning default.
-                using (var mylock = redisLockFactory.Create(resource, expiryTime, waitTime, TimeSpan.FromSeconds(1)))
+                using (var mylock = redisLockFactory.CreateLock(resource, expiryTime, waitTime, TimeSpan.FromSeconds(1)))
                 {
                     if (mylock.IsAcquired)
                     {
@@ -1482,12 +1483,12 @@ return table.getn(t1)"), new { pattern = key });
         public static TResult OverlappingWork<TInput, TResult>(string resource, TimeSpan expiryTime, Func<TInput, TResult> work, TInput args)
         {
             resource = CreateKey(resource);
-            using (var redisLockFactory = new RedisLockFactory(RedisLockEndPointManager))
+            using (var redisLockFactory = RedLockFactory.Create(new List<RedLockEndPoint> { RedisLockEndPointManager }))
             {
                 // This makes a single attempt with no waiting: callers that lose the race get
                 // default(TResult) straight away, so only one contender runs work for each lock
                 // period.
-                using (var mylock = redisLockFactory.Create(resource, expiryTime))
+                using (var mylock = redisLockFactory.CreateLock(resource, expiryTime))
                 {
                     if (mylock.IsAcquired)
                     {
@@ -1499,8 +1500,8 @@ return table.getn(t1)"), new { pattern = key });
         }
 
         static object _lockerRedisEndPoint = new object();
-        private static RedisLockEndPoint redisEndPoint = null;
-        private static RedisLockEndPoint RedisLockEndPointManager
+        private static RedLockEndPoint redisEndPoint = null;
+        private static RedLockEndPoint RedisLockEndPointManager
         {
             get
             {
@@ -1511,7 +1512,7 @@ return table.getn(t1)"), new { pattern = key });
                     return redisEndPoint;
                 lock (_lockerRedisEndPoint)
                 {
-                    redisEndPoint = new RedisLockEndPoint();
+                    redisEndPoint = new RedLockEndPoint();
                     // The RedisHost setting is split on ';' into hosts and each host on ':', with
                     // 6379 as the default port, for example "a:6380;b" yields a:6380 and b:6379.
                     // Any extra connection options in the string would be taken as hosts, and

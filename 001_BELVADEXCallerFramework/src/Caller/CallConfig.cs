@@ -41,7 +41,7 @@ namespace BELVADEX.Caller.Framework.Caller
             get
             {
                 // 固定不变
-                return "https://api.33e9cloud.com";
+                return ConfigurationManager.AppSettings["CallBaseUrl"] ?? "https://api.33e9cloud.com";
             }
         }
 

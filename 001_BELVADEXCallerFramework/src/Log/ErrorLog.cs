@@ -36,7 +36,10 @@ namespace BELVADEX.Caller.Framework.Log
         }
     }
 
-    internal static class LogFile
+    /// <summary>
+    /// 日志文件
+    /// </summary>
+    public static class LogFile
     {
         private static readonly object locker = new object();
 

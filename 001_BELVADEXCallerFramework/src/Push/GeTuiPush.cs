@@ -206,8 +206,8 @@ namespace BELVADEX.Caller.Framework.Push
             template.TransmissionType = "1";
             template.TransmissionContent = transmissionContent;
 
-            template.Text = title;
-            template.Title = text;
+            template.Text = text;
+            template.Title = title;
 
             // APN 高级推送
             APNPayload payload = new APNPayload();

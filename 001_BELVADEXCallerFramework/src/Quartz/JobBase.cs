@@ -1,3 +1,4 @@
+using System.Threading.Tasks;
 using Quartz;
 
 namespace BELVADEX.Caller.Framework.Quartz
@@ -11,6 +12,6 @@ namespace BELVADEX.Caller.Framework.Quartz
         /// 执行
         /// </summary>
         /// <param name="context"></param>
-        public abstract void Execute(IJobExecutionContext context);
+        public abstract Task Execute(IJobExecutionContext context);
     }
 }

@@ -5,6 +5,7 @@ using Quartz.Impl;
 using System.Collections.Specialized;
 
 using BELVADEX.Caller.Framework;
+using BELVADEX.Caller.Framework.BasicModels;
 
 
 namespace BELVADEX.Caller.Framework.Quartz
@@ -29,11 +30,17 @@ namespace BELVADEX.Caller.Framework.Quartz
         public QuartzScheduleJobManager()
         {
             // construct a scheduler factory
-            NameValueCollection props = new NameValueCollection
+            // 作业存储（appSettings QuartzJobStore）：RAM 为内存存储，SqlServer 为数据库存储
+            NameValueCollection props = ConfigService.QuartzJobStore == "RAM" ? new NameValueCollection
+            {
+                {"quartz.jobStore.type", "Quartz.Simpl.RAMJobStore, Quartz"},
+                {"quartz.threadPool.threadCount", "10" }
+            } : new NameValueCollection
             {
                 {"quartz.jobStore.driverDelegateType", "Quartz.Impl.AdoJobStore.SqlServerDelegate, Quartz"},        
                 {"quartz.jobStore.dataSource", "myDS"},
-                {"quartz.dataSource.myDS.provider", "SqlServer-20"},
+                {"quartz.dataSource.myDS.provider", "SqlServer"},
+                {"quartz.serializer.type", "binary"},
                 {"quartz.dataSource.myDS.connectionString", System.Configuration.ConfigurationManager.ConnectionStrings["CallerEntities_QuartzSchedule"].ConnectionString},
                 // 作业持久化配置
                 {"quartz.jobStore.type", "Quartz.Impl.AdoJobStore.JobStoreTX, Quartz"}, // 存储类型
@@ -47,7 +54,7 @@ namespace BELVADEX.Caller.Framework.Quartz
             // store, clustering and thread pool are all fixed here at construction time.
             ISchedulerFactory schedulerFactory = new StdSchedulerFactory(props);
             // get a scheduler
-            Scheduler = schedulerFactory.GetScheduler();
+            Scheduler = schedulerFactory.GetScheduler().Result;
         }
         /// <summary>
         /// 创建一个异步作业
@@ -71,7 +78,7 @@ namespace BELVADEX.Caller.Framework.Quartz
 
             // Scheduling runs synchronously against the database job store. The returned task is
             // already complete and carries no real asynchronous work.
-            Scheduler.ScheduleJob(jobDetail, trigger);
+            Scheduler.ScheduleJob(jobDetail, trigger).Wait();
             return Task.FromResult(0);
         }
 
@@ -86,10 +93,10 @@ namespace BELVADEX.Caller.Framework.Quartz
             // Clear runs after Start. It deletes every job, trigger and calendar in the shared
             // QRTZ_ tables, including those scheduled by other nodes in the cluster, so jobs have
             // to be scheduled again after this call.
-            Scheduler.Start();
+            Scheduler.Start().Wait();
 
             //相关调度作业清除
-            Scheduler.Clear();
+            Scheduler.Clear().Wait();
         }
         /// <summary>
         /// 停止
@@ -98,7 +105,7 @@ namespace BELVADEX.Caller.Framework.Quartz
         {
             base.Stop();
             // Shutdown with no arguments does not wait for running jobs to finish.
-            Scheduler.Shutdown();
+            Scheduler.Shutdown().Wait();
         }
     }
 }

@@ -32,7 +32,7 @@ namespace BELVADEX.Caller.Framework.ShanSong
         /// <summary>
         /// Base address of every call. The class summary lists the test and production hosts.
         /// </summary>
-        private static string HOST = "http://open.ishansong.com";
+        private static string HOST = System.Configuration.ConfigurationManager.AppSettings["ShanSongHost"] ?? "http://open.ishansong.com";
         /// <summary>
         /// Goes into each path, e.g. HOST + "/openapi/order/v3/calc".
         /// </summary>

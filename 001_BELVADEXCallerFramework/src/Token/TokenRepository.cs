@@ -47,8 +47,9 @@ namespace BELVADEX.Caller.Framework.Token
         {
             // Read the user id before deleting the key, because the delete removes the hash that
             // holds it.
-            var userId =Convert.ToInt32(RedisHelper.GetHashSync(key, _USERID));
-            RedisHelper.DeleteKeySync(key);
+            int? wapLoginDbNum = key.StartsWith("WAP_") || key.Length > 32 ? ConfigService.RedisWapLoginDbNum : (int?)null;
+            var userId =Convert.ToInt32(RedisHelper.GetHashSync(key, _USERID, wapLoginDbNum));
+            RedisHelper.DeleteKeySync(key, wapLoginDbNum);
             Dictionary<string, string> dic = new Dictionary<string, string>();
             // Clear the Token field on the per-user record, so a later Add finds no previous token
             // to delete.
@@ -56,8 +57,8 @@ namespace BELVADEX.Caller.Framework.Token
             // Written with the current culture's format. Readers parse it with Convert.ToDateTime,
             // which only round-trips under the same culture.
             dic.Add(_LOGOUTTIME, DateTime.UtcNow.ToString());
-            RedisHelper.SetHashDicSync(_USERID + userId, dic);
-            RedisHelper.HashIncrementSync(_USERID + userId, _LOGOUTCOUNT);
+            RedisHelper.SetHashDicSync(_USERID + userId, dic, wapLoginDbNum);
+            RedisHelper.HashIncrementSync(_USERID + userId, _LOGOUTCOUNT, wapLoginDbNum);
         }
         public BELVADEX.Caller.Framework.Token.IToken FirstAppToken(string key)
         {
@@ -71,7 +72,7 @@ namespace BELVADEX.Caller.Framework.Token
             Dictionary<string, string> result = RedisHelper.GetHashDicSync(key, APP_TOKEN_KEYS, wapLoginDbNum);
             var expireTime = new DateTime(Convert.ToInt64(RedisHelper.GetHashSync(key, _TIMEOUT, wapLoginDbNum)), DateTimeKind.Utc);
             // An empty or missing hash means the token is unknown or has expired.
-            if (result == null || result.Count == 0)
+            if (result == null || string.IsNullOrEmpty(result[_USERID]))
                 return null;
             //更改Token的查询记录
 
@@ -212,7 +213,7 @@ namespace BELVADEX.Caller.Framework.Token
             // The cache expiry is independent of endTime.
             RedisHelper.ExpireSync(newOpentoken, DateTime.UtcNow.AddSeconds(Interval), ConfigService.RedisWapLoginDbNum);
 
-            string oldOpenToken = RedisHelper.GetHashSync(_OPEN_USERID + token.UserId, _TOKEN, ConfigService.RedisWapLoginDbNum);
+            string oldOpenToken = RedisHelper.GetHashSync(_OPEN_USERID + token.UserId, _OPEN_TOKEN, ConfigService.RedisWapLoginDbNum);
             if (!string.IsNullOrEmpty(oldOpenToken) && !oldOpenToken.Equals(newOpentoken) && oldOpenToken.Length<64)//删除掉老的token
             {
                 RedisHelper.DeleteKeySync(oldOpenToken, ConfigService.RedisWapLoginDbNum);

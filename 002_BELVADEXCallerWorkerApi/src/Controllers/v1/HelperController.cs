@@ -1,18 +1,13 @@
 using System.Web.Http;
-using DomainModel;
-using DomainModel.Common;
-using DomainModel.Contract;
 using DomainModel.Repository;
 using Newtonsoft.Json.Linq;
 using Ninject;
-using Queries.Query;
 using WebApiCommon;
 using BELVADEX.Caller.DI;
 using BELVADEX.Caller.WorkerApi.Models.Common;
 using DomainModel.Enum;
 using BELVADEX.Caller.Framework.Utils;
 using BELVADEX.Caller.WorkerApi.Framework.Common;
-using BELVADEX.Caller.WorkerApi.Models;
 
 namespace BELVADEX.Caller.WorkerApi.Controllers.v1
 {
@@ -47,7 +42,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.v1
             var thisResponse = new BaseResponse<object>();
             var thisMeta = new Meta();
 
-            TokenHelper myTokenHelper = new TokenHelper();
+            Helper myTokenHelper = new Helper();
 
             // The Meta filled by the token check is discarded; on failure the reply always reports
             // Fial_Token, whatever reason the check gave.

@@ -1,23 +1,8 @@
-using DomainModel;
-using DomainModel.Aggregate;
-using DomainModel.Common;
-using DomainModel.Contract;
-using DomainModel.Enum;
-using DomainModel.Repository;
-using DomainModel.Service;
 using Newtonsoft.Json.Linq;
-using Queries.Query;
 using System.Web.Http;
 using WebApiCommon;
-using BELVADEX.Caller.DI;
-using BELVADEX.Caller.Framework.Common;
 using BELVADEX.Caller.WorkerApi.Controllers.v1;
-using BELVADEX.Caller.WorkerApi.Filter;
 using BELVADEX.Caller.WorkerApi.Framework.Common;
-using BELVADEX.Caller.WorkerApi.Models.Client;
-using BELVADEX.Caller.WorkerApi.Models.Merchant;
-using BELVADEX.Caller.WorkerApi.Models.Webservice;
-using BELVADEX.Caller.WorkerApi.Models.Worker;
 
 namespace BELVADEX.Caller.WorkerApi.Controllers.v2
 {

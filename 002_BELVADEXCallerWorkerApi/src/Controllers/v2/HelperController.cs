@@ -13,7 +13,6 @@ using Ninject;
 using WebApiCommon.ResponseBody;
 using DomainModel.Aggregate;
 using BELVADEX.Caller.Framework.Cache;
-using BELVADEX.Caller.Framework.WechatAuthentication;
 using BELVADEX.Caller.Framework.Token;
 using BELVADEX.Caller.Framework.Utils;
 using BELVADEX.Caller.WorkerApi.Models.Common;
@@ -105,7 +104,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.v2
         {
             BaseResponse<object> dic = new BaseResponse<object>();
             Meta _meta = new Meta();
-            IToken tokenInfo = new TokenHelper().VerifyToken(obj["Token"]?.ToString(), ref _meta);
+            IToken tokenInfo = new Helper().VerifyToken(obj["Token"]?.ToString(), ref _meta);
             if (tokenInfo == null)
             {
                 dic.Meta = new Meta

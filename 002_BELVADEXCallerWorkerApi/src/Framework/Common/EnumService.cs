@@ -1,9 +1,6 @@
-using DomainModel.Entity;
 using DomainModel.Enum;
 using System.Collections.Generic;
 using WebApiCommon;
-using WebApiCommon.Core;
-using WebApiCommon.Core.Logging;
 using BELVADEX.Caller.Framework.Utils;
 
 namespace BELVADEX.Caller.WorkerApi.Framework.Common {

@@ -1,5 +1,4 @@
 using DomainModel.Aggregate;
-using DomainModel.Contract;
 using DomainModel.Enum;
 using DomainModel.Repository;
 using Ninject;
@@ -12,7 +11,6 @@ using BELVADEX.Caller.Framework.BasicEnum;
 using BELVADEX.Caller.Framework.CAPTCHA;
 using BELVADEX.Caller.Framework.Utils;
 using BELVADEX.Caller.WorkerApi.Common.Enum;
-using BELVADEX.Caller.WorkerApi.Models.Param;
 
 namespace BELVADEX.Caller.WorkerApi.Framework.Common
 {

@@ -1,9 +1,7 @@
 using WebApiCommon;
 using DomainModel.Enum;
 using BELVADEX.Caller.WorkerApi.Models.Merchants;
-using BELVADEX.Caller.Framework.Logic;
 using BELVADEX.Caller.Framework.Utils;
-using BELVADEX.Caller.Data;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Net.Http;
@@ -11,9 +9,6 @@ using System.Web.Http;
 using System.Web.Http.Description;
 using System.Web.Http.Results;
 using EnumHelper = BELVADEX.Caller.Framework.Utils.EnumHelper;
-using DomainModel;
-using Queries.Bll;
-using DomainModel.Data;
 
 namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
 {

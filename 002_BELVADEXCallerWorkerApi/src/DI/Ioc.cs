@@ -1,0 +1,34 @@
+using System.Linq;
+using BELVADEX.Caller.Data;
+using BELVADEX.Caller.Framework.CAPTCHA;
+using BELVADEX.Caller.Framework.Token;
+using DomainModel.Repository;
+using Ninject;
+
+namespace BELVADEX.Caller.DI
+{
+    /// <summary>
+    /// 依赖注入容器
+    /// </summary>
+    public static class Ioc
+    {
+        public static IKernel Kernel { get; } = CreateKernel();
+
+        private static IKernel CreateKernel()
+        {
+            var kernel = new StandardKernel();
+            //仓储：BELVADEX.Caller.Data 中的每个仓储类绑定到它实现的仓储接口
+            foreach (var type in typeof(UnitOfWork).Assembly.GetTypes().Where(t => t.Namespace == typeof(UnitOfWork).Namespace && t.IsClass && !t.IsAbstract && !t.IsGenericTypeDefinition))
+            {
+                foreach (var contract in type.GetInterfaces().Where(i => i.Namespace == typeof(IUnitOfWork).Namespace && !i.IsGenericType))
+                {
+                    kernel.Bind(contract).To(type);
+                }
+            }
+            kernel.Bind<ITokenRepository>().To<TokenRepository>();
+            kernel.Bind<ICAPTCHARepository>().To<CAPTCHARepository>();
+            SeedData.Load();
+            return kernel;
+        }
+    }
+}

@@ -1,0 +1,16 @@
+namespace DomainModel.Aggregate
+{
+    /// <summary>
+    /// 商户
+    /// </summary>
+    public class Merchant
+    {
+        public int Id { get; set; }
+
+        public int UserId { get; set; }
+
+        public string PhoneNumber { get; set; }
+
+        public bool IsDelete { get; set; }
+    }
+}

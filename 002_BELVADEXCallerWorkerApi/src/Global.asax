@@ -1,0 +1,1 @@
+<%@ Application Codebehind="WebApiApplication.cs" Inherits="BELVADEX.Caller.WorkerApi.WebApiApplication" Language="C#" %>

@@ -1,0 +1,22 @@
+namespace WebApiCommon
+{
+    /// <summary>
+    /// 接口返回数据
+    /// </summary>
+    public class BaseResponse<T>
+    {
+        public Meta Meta { get; set; }
+
+        public T Body { get; set; }
+    }
+
+    /// <summary>
+    /// 返回状态
+    /// </summary>
+    public class Meta
+    {
+        public string ErrorCode { get; set; }
+
+        public string ErrorMsg { get; set; }
+    }
+}
