@@ -180,7 +180,7 @@ namespace SqlServerStandIn
             return copy;
         }
 
-        // ---- seed file: { "TypeName": [ {row}, ... ], ... } ----
+        // ---- seed file: { "TypeName": [ {row}, ... ], ... } (TypeName simple or full) ----
         public void LoadSeed(string jsonPath, Assembly entityAssembly)
         {
             Type[] types;
@@ -194,7 +194,7 @@ namespace SqlServerStandIn
             foreach (var table in JObject.Parse(File.ReadAllText(jsonPath)).Properties())
             {
                 if (table.Name.StartsWith("_") || table.Name.StartsWith("$")) continue; // comments
-                var type = types.Where(t => t.Name == table.Name && t.IsClass && !t.IsAbstract).ToList();
+                var type = types.Where(t => (t.Name == table.Name || t.FullName == table.Name) && t.IsClass && !t.IsAbstract).ToList();
                 if (type.Count != 1) throw new InvalidOperationException("Seed table " + table.Name + " matches " + type.Count + " classes in " + entityAssembly.GetName().Name);
                 rows.AddRange(((JArray)table.Value).Select(r => r.ToObject(type[0], serializer)));
             }

@@ -27,6 +27,7 @@ namespace BELVADEX.Caller.DI
             }
             kernel.Bind<ITokenRepository>().To<TokenRepository>();
             kernel.Bind<ICAPTCHARepository>().To<CAPTCHARepository>();
+            kernel.Bind<Queries.Query.IWorkerInfoQuery>().To<Queries.Query.WorkerInfoQuery>();
             SeedData.Load();
             return kernel;
         }

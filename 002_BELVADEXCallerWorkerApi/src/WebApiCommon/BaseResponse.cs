@@ -5,7 +5,7 @@ namespace WebApiCommon
     /// </summary>
     public class BaseResponse<T>
     {
-        public Meta Meta { get; set; }
+        public Meta Meta { get; set; } = new Meta();
 
         public T Body { get; set; }
     }

@@ -1,10 +1,8 @@
 using DomainModel.Aggregate.AuditAggregate;
 using DomainModel.Common;
-using DomainModel.Contract;
 using DomainModel.Enum;
 using DomainModel.Repository;
 using DomainModel.Service.Worker;
-using LitJson;
 using Newtonsoft.Json.Linq;
 using Ninject;
 using Ninject.Parameters;

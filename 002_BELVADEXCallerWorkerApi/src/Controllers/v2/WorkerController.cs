@@ -1,10 +1,8 @@
-using DomainModel;
 using DomainModel.Aggregate;
 using DomainModel.Aggregate.QRCodeAggregate;
 using DomainModel.Enum;
 using DomainModel.Repository;
 using DomainModel.Service;
-using log4net;
 using Newtonsoft.Json.Linq;
 using Ninject;
 using Queries.Query;
@@ -15,7 +13,6 @@ using System.Web.Http.Cors;
 using BELVADEX.Caller.Framework.Token;
 using BELVADEX.Caller.Framework.Utils;
 using BELVADEX.Caller.WorkerApi.Framework.Common;
-using BELVADEX.Caller.WorkerApi.Models;
 using BELVADEX.Caller.WorkerApi.Models.Worker;
 using BELVADEX.Caller.DI;
 using WebApiCommon;
@@ -254,7 +251,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.v2
             // owner type must match the user type. The enums are compared as integers.
             var tags = Ioc.Kernel.Get<ITagRepository>().Find(a => a.OwnerId == user.UserId &&
             (int)a.OwnerType == (int)user.UserType &&
-            (int)a.ApplicationFormsStatus == (int)ApplicationFormStatues.Success && a.IsDelete==false);
+            (int)a.ApplicationFormsStatus == (int)ApplicationFormsStatusEnum.Success && a.IsDelete==false);
             TagListResponse taglist = new TagListResponse(tags);
             response.Meta.ErrorCode = ErrorCode.Success.GetHashCode().ToString();
             response.Meta.ErrorMsg = EnumHelper.GetDescriptionFromEnumValue(ErrorCode.Success);

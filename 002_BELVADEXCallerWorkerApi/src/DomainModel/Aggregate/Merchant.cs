@@ -3,7 +3,7 @@ namespace DomainModel.Aggregate
     /// <summary>
     /// 商户
     /// </summary>
-    public class Merchant
+    public partial class Merchant
     {
         public int Id { get; set; }
 

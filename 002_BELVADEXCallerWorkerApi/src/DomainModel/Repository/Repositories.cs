@@ -1,10 +1,24 @@
 using DomainModel.Aggregate;
+using DomainModel.Aggregate.AuditAggregate;
+using DomainModel.Aggregate.QRCodeAggregate;
 
 namespace DomainModel.Repository
 {
+    public interface IUserRepository : IRepository<User> { }
+
+    public interface IClientRepository : IRepository<Client> { }
+
     public interface IWorkerRepository : IRepository<Worker> { }
 
     public interface IMerchantRepository : IRepository<Merchant> { }
+
+    public interface ITagRepository : IRepository<Tag> { }
+
+    public interface IAuditStepRepository : IRepository<AuditStep> { }
+
+    public interface IWorkerRegisterApplicationFormsRepository : IRepository<WorkerRegisterApplicationForms> { }
+
+    public interface ITempQRCodeSceneRepository : IRepository<TempQRCodeScene> { }
 
     public interface IServiceTypeRepository : IRepository<ServiceType> { }
 

@@ -1,0 +1,49 @@
+using System.ComponentModel;
+
+namespace DomainModel.Enum
+{
+    /// <summary>
+    /// 用户类型
+    /// </summary>
+    public enum UserType
+    {
+        [Description("客户")]
+        Client = 1,
+        [Description("师傅")]
+        Worker = 2,
+        [Description("商户")]
+        Merchant = 3,
+    }
+
+    /// <summary>
+    /// 申请单状态
+    /// </summary>
+    public enum ApplicationFormsStatusEnum
+    {
+        [Description("申请中")]
+        Applying = 0,
+        [Description("已通过")]
+        Success = 1,
+        [Description("已拒绝")]
+        Refused = 2,
+        [Description("审核中")]
+        Auditing = 3,
+        [Description("人事档案审核中")]
+        PersonnelFilesReview = 4,
+        [Description("审核未通过")]
+        AuditFailure = 5,
+    }
+
+    /// <summary>
+    /// 审核模版
+    /// </summary>
+    public enum AuditTemplateEnum
+    {
+        [Description("工人注册审核")]
+        WorkerRegisterAudit = 1,
+        [Description("工人作品标签审核")]
+        ManWorkerWorkTagAudit = 2,
+        [Description("提现审核")]
+        WithdrawAccount = 3,
+    }
+}
