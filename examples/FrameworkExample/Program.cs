@@ -121,7 +121,6 @@ namespace FrameworkExample
 
             Console.WriteLine("== Mail, IO, messages");
             MailHelper.Send("noreply@example.com", "secret", "127.0.0.1", new[] { "ops@example.com" }, "日报", "今日完成订单3单");
-            Thread.Sleep(200);
             Console.WriteLine("  outbox: " + File.ReadAllLines(Outbox.FilePath).Last());
             string xml = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Xml", "message.xml");
             Console.WriteLine($"  IOHelper: {IOHelper.File2ByteArray(xml).Length} bytes in {xml}");

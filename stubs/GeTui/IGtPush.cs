@@ -11,15 +11,11 @@ namespace com.igetui.api.openservice
 {
     public class IGtPush
     {
-        private readonly string host;
         private readonly string appKey;
-        private readonly string masterSecret;
 
         public IGtPush(string host, string appKey, string masterSecret)
         {
-            this.host = host;
             this.appKey = appKey;
-            this.masterSecret = masterSecret;
         }
 
         public string pushMessageToApp(AppMessage message)

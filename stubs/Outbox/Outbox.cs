@@ -2,7 +2,6 @@
 // each message is recorded as one line (time, channel, receiver, text) in the site's App_Data/outbox.log.
 using System;
 using System.IO;
-using System.Web.Hosting;
 
 namespace Stubs
 {
@@ -10,10 +9,11 @@ namespace Stubs
     {
         private static readonly object locker = new object();
 
-        /// <summary>App_Data/outbox.log of the site when hosted, else under the program's base directory.</summary>
-        public static string FilePath => Path.Combine(
-            HostingEnvironment.IsHosted ? HostingEnvironment.ApplicationPhysicalPath : AppDomain.CurrentDomain.BaseDirectory,
-            "App_Data", "outbox.log");
+        /// <summary>
+        /// App_Data/outbox.log under the application base: the site root when hosted, else the program's directory.
+        /// (System.Web's HostingEnvironment is not touched: on Mono its first use outside a host swaps the configuration system.)
+        /// </summary>
+        public static string FilePath => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "App_Data", "outbox.log");
 
         public static void Write(string channel, string receiver, string text)
         {

@@ -10,7 +10,7 @@ namespace BELVADEX.Caller.Framework.Utils
     {
         public static string GetDescrptionContent(string name, string property)
         {
-            string xmlFile = HostingEnvironment.MapPath("~/bin/Xml/message.xml") ?? System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, AppDomain.CurrentDomain.RelativeSearchPath ?? "", "Xml", "message.xml");
+            string xmlFile = HostingEnvironment.MapPath("~/bin/Xml/message.xml") ?? System.IO.Path.Combine(System.IO.Path.GetDirectoryName(new Uri(typeof(DescrptionHelper).Assembly.CodeBase).LocalPath), "Xml", "message.xml");
             XElement root = XElement.Load(xmlFile);
             XElement experience =
                 (from employee in root.Elements("descrption").Descendants("message")

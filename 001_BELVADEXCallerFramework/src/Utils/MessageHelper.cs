@@ -10,7 +10,7 @@ namespace BELVADEX.Caller.Framework.Utils
         public static string GetMessageContent(string name,string property)
         {
             // The file is read again on every call.
-            string filePath = HostingEnvironment.MapPath("~/bin/Xml/message.xml") ?? System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, AppDomain.CurrentDomain.RelativeSearchPath ?? "", "Xml", "message.xml");
+            string filePath = HostingEnvironment.MapPath("~/bin/Xml/message.xml") ?? System.IO.Path.Combine(System.IO.Path.GetDirectoryName(new Uri(typeof(MessageHelper).Assembly.CodeBase).LocalPath), "Xml", "message.xml");
             XElement root = XElement.Load(filePath);
 
             // Takes the first message with a matching name and returns the text of its property

@@ -21,6 +21,10 @@ namespace BELVADEX.Caller.Data
 
     public class TempQRCodeSceneRepository : Repository<TempQRCodeScene>, ITempQRCodeSceneRepository { }
 
+    public class DescriptionDictionariesItemRepository : Repository<DescriptionDictionariesItem>, IDescriptionDictionariesItemRepository { }
+
+    public class NewDescriptionDictionariesItemRepository : Repository<NewDescriptionDictionariesItem>, INewDescriptionDictionariesItemRepository { }
+
     public class ServiceTypeRepository : Repository<ServiceType>, IServiceTypeRepository { }
 
     public class ServiceConfigurationRepository : Repository<ServiceConfiguration>, IServiceConfigurationRepository { }

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using System.Web.Hosting;
 using DomainModel.Repository;
 using SqlServerStandIn;
@@ -6,16 +7,16 @@ using SqlServerStandIn;
 namespace BELVADEX.Caller.Data
 {
     /// <summary>
-    /// 启动时载入 App_Data/seed.json 中的基础数据
+    /// 启动时载入 App_Data 下 seed*.json 中的基础数据
     /// </summary>
     public static class SeedData
     {
         public static void Load()
         {
-            string path = HostingEnvironment.IsHosted
-                ? HostingEnvironment.MapPath("~/App_Data/seed.json")
-                : Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "App_Data", "seed.json");
-            if (File.Exists(path))
+            string folder = HostingEnvironment.IsHosted
+                ? HostingEnvironment.MapPath("~/App_Data")
+                : Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "App_Data");
+            foreach (string path in Directory.GetFiles(folder, "seed*.json").OrderBy(p => p))
             {
                 InMemoryDatabase.Instance.LoadSeed(path, typeof(IUnitOfWork).Assembly);
             }

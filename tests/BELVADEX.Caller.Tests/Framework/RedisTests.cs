@@ -8,7 +8,7 @@ using Xunit;
 
 namespace BELVADEX.Caller.Tests.Framework
 {
-    public class RedisTests
+    public class RedisTests : FrameworkTest
     {
         public class Sample
         {

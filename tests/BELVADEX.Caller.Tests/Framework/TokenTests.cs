@@ -6,7 +6,7 @@ using Xunit;
 
 namespace BELVADEX.Caller.Tests.Framework
 {
-    public class TokenTests
+    public class TokenTests : FrameworkTest
     {
         [Fact]
         public void AddFirstDeleteAndANewLoginReplacesTheOldToken()

@@ -20,6 +20,10 @@ namespace DomainModel.Repository
 
     public interface ITempQRCodeSceneRepository : IRepository<TempQRCodeScene> { }
 
+    public interface IDescriptionDictionariesItemRepository : IRepository<DescriptionDictionariesItem> { }
+
+    public interface INewDescriptionDictionariesItemRepository : IRepository<NewDescriptionDictionariesItem> { }
+
     public interface IServiceTypeRepository : IRepository<ServiceType> { }
 
     public interface IServiceConfigurationRepository : IRepository<ServiceConfiguration> { }
