@@ -38,6 +38,7 @@ http {
   client_max_body_size 20m;
   server {
     listen 127.0.0.1:$SITE_PORT;
+    underscores_in_headers on;
     root $SITE;
     location / {
       fastcgi_pass 127.0.0.1:$FCGI_PORT;

@@ -4,7 +4,6 @@ using System.Web.Http;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using WebApiCommon;
-using BELVADEX.Caller.WorkerApi.Filters;
 using BELVADEX.Caller.WorkerApi.Framework.Worker;
 using BELVADEX.Caller.WorkerApi.Models.Client;
 using BELVADEX.Caller.WorkerApi.Models.Worker;

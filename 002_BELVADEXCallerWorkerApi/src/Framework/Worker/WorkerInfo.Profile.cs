@@ -461,7 +461,7 @@ namespace BELVADEX.Caller.WorkerApi.Framework.Worker
             return worker != null && RemovePicture(worker, worker.WorkPictures, p => p.Name, (string)acceptform.ImageURL?.ToString(), ref meta);
         }
 
-        private bool RemovePicture<T>(DomainModel.Aggregate.Worker worker, List<T> pictures, Func<T, string> name, string url, ref Meta meta)
+        private bool RemovePicture<T>(DomainModel.Aggregate.Worker worker, List<T> pictures, Func<T, string> name, string url, ref Meta meta) where T : class
         {
             var picture = pictures.FirstOrDefault(p => !string.IsNullOrEmpty(url) && url.EndsWith(name(p)));
             if (picture == null)
@@ -470,6 +470,7 @@ namespace BELVADEX.Caller.WorkerApi.Framework.Worker
                 return false;
             }
             pictures.Remove(picture);
+            new BELVADEX.Caller.Data.Repository<T>().Delete(picture);
             Ioc.Kernel.Get<IWorkerRepository>().Save(worker);
             SetMeta(ref meta, ErrorCode.Success);
             return true;
