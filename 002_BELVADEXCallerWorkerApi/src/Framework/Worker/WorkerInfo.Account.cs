@@ -22,6 +22,7 @@ using BELVADEX.Caller.Framework.Utils;
 using BELVADEX.Caller.WorkerApi.Common.Enum;
 using BELVADEX.Caller.WorkerApi.Framework.Common;
 using BELVADEX.Caller.WorkerApi.Models.Client;
+using BELVADEX.Caller.WorkerApi.Models.LockedFunArgs;
 using BELVADEX.Caller.WorkerApi.Models.Worker;
 
 namespace BELVADEX.Caller.WorkerApi.Framework.Worker
@@ -516,11 +517,16 @@ namespace BELVADEX.Caller.WorkerApi.Framework.Worker
             }
             BELVADEX.Caller.Framework.CacheHelper.SetCache(key, amountText, WithdrawLockTime);
 
-            Meta result = RedisHelper.OverlappingWork<int, Meta>(
-                key,
-                WithdrawLockTime,
-                id => WithdrawApplyWithRedisLock(id, userAccountId, amount, byAlipay, aliPayAccount, aliPayRealname),
-                userId);
+            var lockFunArgs = new RedisLockArgsOfWithdrawApply
+            {
+                userId = userId,
+                userAccountId = userAccountId,
+                withdrawAmount = amount,
+                aliPayAccount = aliPayAccount,
+                aliPayRealname = aliPayRealname,
+                autoAlipay = byAlipay
+            };
+            Meta result = RedisHelper.OverlappingWork<RedisLockArgsOfWithdrawApply, Meta>(key, WithdrawLockTime, WithdrawApplyWithRedisLock, lockFunArgs);
             if (result == null)
             {
                 SetMeta(ref meta, ErrorCode.REFUSE_FOR_EXCEED_WITHDRAW);
@@ -603,8 +609,12 @@ namespace BELVADEX.Caller.WorkerApi.Framework.Worker
         /// <summary>
         /// 在 Redis 锁内：校验账号和余额，建提现申请（提现审核），冻结金额，记流水和结算记录
         /// </summary>
-        private Meta WithdrawApplyWithRedisLock(int userId, int userAccountId, decimal amount, bool byAlipay, string aliPayAccount, string aliPayRealname)
+        private Meta WithdrawApplyWithRedisLock(RedisLockArgsOfWithdrawApply args)
         {
+            int userId = args.userId, userAccountId = args.userAccountId;
+            decimal amount = args.withdrawAmount;
+            bool byAlipay = args.autoAlipay;
+            string aliPayAccount = args.aliPayAccount, aliPayRealname = args.aliPayRealname;
             var meta = new Meta();
             UserAccountInfo target = byAlipay
                 ? Ioc.Kernel.Get<IUserAccountInfoRepository>().First(a => a.UserId == userId && a.AccountType == UserGetMoneyTypeEnum.Alipay && !a.IsDelete)
