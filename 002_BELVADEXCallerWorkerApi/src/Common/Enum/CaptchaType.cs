@@ -1,7 +1,7 @@
 namespace BELVADEX.Caller.WorkerApi.Common.Enum
 {
     /// <summary>
-    /// 验证码类型：验证码的键为 类型名 + 手机号
+    /// 验证码类型：验证码的键为 类型名 + 手机号；同一用途的两个名字取同一个值，键就相同
     /// </summary>
     public enum CaptchaType
     {
@@ -15,13 +15,13 @@ namespace BELVADEX.Caller.WorkerApi.Common.Enum
         ChangePhone = 4,
         /// <summary>快捷登录</summary>
         QuickLogin = 5,
-        /// <summary>注册（师傅）</summary>
-        Register = 6,
+        /// <summary>注册（师傅、商户）</summary>
+        Register = Regist,
         /// <summary>登录（商户）</summary>
-        Login = 7,
-        /// <summary>重置密码（师傅）</summary>
-        ResetPwd = 8,
-        /// <summary>更换手机号（师傅）</summary>
-        UpdatePhone = 9,
+        Login = Factor,
+        /// <summary>重置密码</summary>
+        ResetPwd = ResetPassword,
+        /// <summary>更换手机号</summary>
+        UpdatePhone = ChangePhone,
     }
 }

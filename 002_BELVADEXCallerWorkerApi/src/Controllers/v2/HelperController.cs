@@ -74,7 +74,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.v2
             RedisHelper.InsertStringSync(ipKey, curTimes.ToString(), TimeSpan.FromDays(1), 7);
 
             //记录手机号次数
-            var phoneKey = string.Format(_sendCaptchaKeyPhone, phone?.ToString());
+            var phoneKey = string.Format(_sendCaptchaKeyPhone, phone.Phone?.ToString());
 
             string phoneCount = RedisHelper.GetStringSync(phoneKey, 7);
 
