@@ -17,5 +17,7 @@ namespace BELVADEX.Caller.Framework.BasicEnum
         SiteAdministrator = 4,
         [Description("商户")]
         商户 = Merchant,
+        [Description("客户")]
+        Consumer = Client,
     }
 }

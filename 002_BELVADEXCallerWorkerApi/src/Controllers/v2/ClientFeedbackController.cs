@@ -11,13 +11,10 @@ using System.Linq;
 using System.Web.Http;
 using WebApiCommon;
 using BELVADEX.Caller.DI;
-using BELVADEX.Caller.Framework.Common;
 using BELVADEX.Caller.WorkerApi.Controllers.v1;
-using BELVADEX.Caller.WorkerApi.Filter;
 using BELVADEX.Caller.WorkerApi.Framework.Client;
 using BELVADEX.Caller.WorkerApi.Framework.Common;
 using BELVADEX.Caller.WorkerApi.Models.Client;
-using BELVADEX.Caller.WorkerApi.Models.Webservice;
 
 namespace BELVADEX.Caller.WorkerApi.Controllers.v2
 {

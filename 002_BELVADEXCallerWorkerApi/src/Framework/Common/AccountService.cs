@@ -3,19 +3,14 @@ using System.Linq;
 using BELVADEX.Caller.Data;
 using BELVADEX.Caller.Framework.Log;
 using BELVADEX.Caller.Framework.Utils;
-using BELVADEX.Caller.Framework.Extensions;
 using Ninject;
 using DomainModel.Repository;
-using DomainModel.Session;
 using System.Web;
 using BELVADEX.Caller.WorkerApi.Models.Common;
 using DomainModel.Aggregate;
 using DomainModel.Enum;
 using BELVADEX.Caller.DI;
 using BELVADEX.Caller.Framework.Token;
-using VALVOVIK.Service;
-using WorkerApi.Frameworks.Filter;
-using VALVOVIK.Service.Common;
 
 
 namespace BELVADEX.Caller.WorkerApi.Framework.Common

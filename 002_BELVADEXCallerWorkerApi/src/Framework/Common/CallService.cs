@@ -32,7 +32,7 @@ namespace BELVADEX.Caller.WorkerApi.Framework.Common
                 return null;
             }
 
-            IToken token = acceptform.VerifyToken(new Helper(), tokenInfo, ref meta);
+            IToken token = new Helper().VerifyToken(tokenInfo, ref meta);
 
             if (token == null)
             {
@@ -81,7 +81,7 @@ namespace BELVADEX.Caller.WorkerApi.Framework.Common
             // instead of filling meta.
             var tokenInfo = acceptform.Token.ToString();
 
-            IToken token = acceptform.VerifyToken(new Helper(), tokenInfo, ref meta);
+            IToken token = new Helper().VerifyToken(tokenInfo, ref meta);
 
             // A failed check returns false with meta left as VerifyToken set it; no UTokenExpired
             // code is written here.

@@ -8,7 +8,6 @@ using DomainModel.Enum;
 using DomainModel.Aggregate;
 using DomainModel.Service;
 using Ninject;
-using BELVADEX.Caller.Data.Repository.Factory;
 using Newtonsoft.Json.Linq;
 using BELVADEX.Caller.Framework.Token;
 using BELVADEX.Caller.Framework.Utils;

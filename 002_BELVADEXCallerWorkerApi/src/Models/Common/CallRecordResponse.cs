@@ -2,7 +2,6 @@ using DomainModel.Contract;
 using System.Collections.Generic;
 using System.Linq;
 using System.Web;
-using BELVADEX.Caller.Framework.DataAccess;
 using BELVADEX.Caller.Framework.Log;
 using BELVADEX.Caller.Framework.Utils;
 using DomainModel.Aggregate;
