@@ -118,7 +118,7 @@ namespace BELVADEX.Caller.Tests.Site
             Assert.Equal("杭州", (string)index["Location"]);
             Assert.Equal((string)photo["Body"]["ImgPath"], (string)index["UserPhoto"]);
             string life = (string)index["LifePictures"].Last;
-            Assert.Equal(200, (int)site.Http.GetAsync(life).Result.StatusCode);
+            Assert.Equal(200, (int)site.Http.GetAsync(new System.Uri(life).PathAndQuery.TrimStart('/')).Result.StatusCode);
             Assert.Equal(Success, Code(Post("api/v2/WorkerInfo/DelLifePicture", new { Token = token, ImageURL = life })));
             Assert.NotEqual(Success, Code(Post("api/v2/WorkerInfo/DelLifePicture", new { Token = token, ImageURL = life })));
             Assert.Equal(Success, Code(Post("api/v1/WorkerInfo/DelWorkPicture", new { Token = token, ImageURL = (string)index["WorkPictures"].Last })));
