@@ -126,6 +126,7 @@ namespace FrameworkExample
             Console.WriteLine($"  IOHelper: {IOHelper.File2ByteArray(xml).Length} bytes in {xml}");
             Console.WriteLine("  captcha sms: " + string.Format(MessageHelper.GetMessageContent("captcha", "content"), Utility.GetRandNumber(4)));
             Console.WriteLine("  recharge: " + DescrptionHelper.GetDescrptionContent("RechargeDescrption", "content"));
+            Console.WriteLine("  recharge list: " + string.Join(", ", RechargeListHelper.GetRechargeListContent().Cast<System.Xml.XmlNode>().Select(n => n["NeedPay"].InnerText + "->" + n["TotalMoney"].InnerText)));
             SMS._.SendSMS("13800000001", "示例短信");
 
             Console.WriteLine("== Helpers");

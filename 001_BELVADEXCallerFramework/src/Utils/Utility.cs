@@ -22,7 +22,7 @@ namespace BELVADEX.Caller.Framework.Utils
         /// <summary>
         /// 时间格式化：yyyy-MM-dd HH:mm:ss
         /// </summary>
-        public static string ConvertDateTime(DateTime dateTime)
+        public static string ConvertDateTime(this DateTime dateTime)
         {
             return dateTime.ToString("yyyy-MM-dd HH:mm:ss");
         }

@@ -1,8 +1,5 @@
 using DomainModel.Enum;
 using DomainModel.Repository;
-using DomainModel.Request;
-using DomainModel.Web;
-using log4net;
 using Newtonsoft.Json.Linq;
 using Ninject;
 using System.Net.Http;
@@ -11,9 +8,7 @@ using BELVADEX.Caller.WorkerApi.Framework.Common;
 using BELVADEX.Caller.WorkerApi.Models.Common;
 using BELVADEX.Caller.Framework.Utils;
 using WebApiCommon;
-using WebApiCommon.Models;
 using BELVADEX.Caller.DI;
-using Swashbuckle.Swagger.Annotations;
 namespace BELVADEX.Caller.WorkerApi.Controllers.v1
 { 
     /// <summary>

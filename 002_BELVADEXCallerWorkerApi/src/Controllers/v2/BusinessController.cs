@@ -2,7 +2,6 @@ using System.Linq;
 using System.Net.Http;
 using System.Web.Http;
 using DomainModel.Enum;
-using DomainModel.Query.Tag;
 using DomainModel.Repository;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -64,7 +63,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.v2
             }
             // Only approved tags that are not deleted are returned; pending or rejected ones stay
             // hidden.
-            var tagList = Ioc.Kernel.Get<ITagRepository>().Find(a => a.OwnerId == user.UserId && a.OwnerType == user.UserType && a.ApplicationFormsStatus == ApplicationFormStatus.Approved && a.IsDelete == false); //查找商户已审核通过的标签
+            var tagList = Ioc.Kernel.Get<ITagRepository>().Find(a => a.OwnerId == user.UserId && a.OwnerType == user.UserType && a.ApplicationFormsStatus == ApplicationFormsStatusEnum.Success && a.IsDelete == false); //查找商户已审核通过的标签
             var tagListResponse = new TagListResponse(tagList);
             // Success is set only after the tag query, so an empty list still reports success.
             result.Meta.ErrorCode = ErrorCode.Success.GetHashCode().ToString();

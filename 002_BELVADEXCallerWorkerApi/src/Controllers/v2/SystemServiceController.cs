@@ -13,7 +13,6 @@ using BELVADEX.Caller.WorkerApi.Framework.Common;
 using BELVADEX.Caller.WorkerApi.Models.Common;
 using System.Web;
 using WebApiCommon.ResponseBody;
-using BELVADEX.Caller.WorkerApi.Factory;
 using BELVADEX.Caller.WorkerApi.Models;
 using BELVADEX.Caller.WorkerApi.Framework;
 

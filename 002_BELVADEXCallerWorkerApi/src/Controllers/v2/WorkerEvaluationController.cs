@@ -1,6 +1,4 @@
-using DomainModel.Aggregate.ProjectAggregate;
 using DomainModel.Enum;
-using DomainModel.Enum.User;
 using DomainModel.Repository;
 using Hangfire;
 using Newtonsoft.Json.Linq;
@@ -14,9 +12,7 @@ using WebApiCommon;
 using BELVADEX.Caller.DI;
 using BELVADEX.Caller.Framework.Token;
 using BELVADEX.Caller.Framework.Utils;
-using BELVADEX.Caller.WorkerApi.Filter;
 using BELVADEX.Caller.WorkerApi.Models.Evaluation;
-using BELVADEX.Caller.WorkerApi.Models.Project;
 
 namespace BELVADEX.Caller.WorkerApi.Controllers.v2
 {

@@ -23,7 +23,7 @@ namespace BELVADEX.Caller.WorkerApi.Framework.Common
             int FirstUserId = obj.FirstUserId != null ? Convert.ToInt32(obj.FirstUserId) : 0;
             if (FirstUserId == 0 || obj.Token == null)
             {
-                meta.ErrorCode = ((int)DomainModel.Enum.ErrorCode.Failed).ToString();
+                meta.ErrorCode = ((int)DomainModel.Enum.ErrorCode.FAILED).ToString();
                 meta.ErrorMsg = "用户信息错误";
             }
             else
@@ -37,8 +37,8 @@ namespace BELVADEX.Caller.WorkerApi.Framework.Common
                 IToken Token = tokenRepository.First(obj.Token.ToString());
                 if (Token == null)
                 {
-                    meta.ErrorCode = ((int)DomainModel.Enum.ErrorCode.InValidToken).ToString();
-                    meta.ErrorMsg = EnumHelper.GetDescriptionFromEnumValue(DomainModel.Enum.ErrorCode.InValidToken);
+                    meta.ErrorCode = ((int)DomainModel.Enum.ErrorCode.INVALID_TOKEN).ToString();
+                    meta.ErrorMsg = EnumHelper.GetDescriptionFromEnumValue(DomainModel.Enum.ErrorCode.INVALID_TOKEN);
                 }
                 else
                 {
@@ -49,12 +49,12 @@ namespace BELVADEX.Caller.WorkerApi.Framework.Common
                     // pass.
                     if (user.CreateTime > firstUser.CreateTime)
                     {
-                        meta.ErrorCode = ((int)DomainModel.Enum.ErrorCode.Failed).ToString();
+                        meta.ErrorCode = ((int)DomainModel.Enum.ErrorCode.FAILED).ToString();
                         meta.ErrorMsg = "推荐人注册时间不能晚于被推荐人";
                     }
                     else if (user.RecommendUserId != 0 && user.RecommendUserId != null)
                     {
-                        meta.ErrorCode = ((int)DomainModel.Enum.ErrorCode.Failed).ToString();
+                        meta.ErrorCode = ((int)DomainModel.Enum.ErrorCode.FAILED).ToString();
                         meta.ErrorMsg = user.Name + "已存在推荐人";
                     }
                     //设置推荐关系

@@ -1,5 +1,4 @@
 using DomainModel.Aggregate.EvaluationAggregate;
-using LitJson;
 using System;
 using System.Collections.Generic;
 using System.Web;
