@@ -783,5 +783,35 @@ namespace DomainModel.Enum
 
         [Description("验证码错误")]
         验证码错误 = 1238,
+
+        [Description("失败")]
+        Failed = 1239,
+
+        [Description("Token无效")]
+        InValidToken = 1240,
+
+        [Description("登录失败")]
+        LoginError = 1241,
+
+        [Description("不存在")]
+        NotExist = 1242,
+
+        [Description("订单不存在")]
+        ServiceOrderIsNoEist = 1243,
+
+        [Description("师傅不存在")]
+        WorkerIsNoExist = 1244,
+
+        [Description("无效并致订单")]
+        无效并致订单 = 1245,
+
+        [Description("无效的Token")]
+        无效的Token = 1246,
+
+        [Description("无效的订单或无操作订单权限")]
+        无效的订单或无操作订单权限 = 1247,
+
+        [Description("缺少必要参数")]
+        缺少必要参数 = 1248,
     }
 }
