@@ -28,6 +28,9 @@ namespace BELVADEX.Caller.DI
             kernel.Bind<ITokenRepository>().To<TokenRepository>();
             kernel.Bind<ICAPTCHARepository>().To<CAPTCHARepository>();
             kernel.Bind<Queries.Query.IWorkerInfoQuery>().To<Queries.Query.WorkerInfoQuery>();
+            //商户（Merchant）：服务属性仓储、提现申请处理
+            kernel.Bind<DomainModel.Repository.NewService.IServicePropertyRepository>().To<ServicePropertyRepository>();
+            kernel.Bind<DomainModel.Service.IAccountWithdrawalsProcessor>().To<DomainModel.Service.AccountWithdrawalsProcessor>();
             SeedData.Load();
             return kernel;
         }

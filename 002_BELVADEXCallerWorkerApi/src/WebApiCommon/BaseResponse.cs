@@ -3,7 +3,7 @@ namespace WebApiCommon
     /// <summary>
     /// 接口返回数据
     /// </summary>
-    public class BaseResponse<T>
+    public partial class BaseResponse<T>
     {
         public Meta Meta { get; set; } = new Meta();
 

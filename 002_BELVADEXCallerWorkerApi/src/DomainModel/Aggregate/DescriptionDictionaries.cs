@@ -20,7 +20,7 @@ namespace DomainModel.Aggregate
     /// <summary>
     /// 按服务分类的多文字描述
     /// </summary>
-    public class NewDescriptionDictionariesItem
+    public partial class NewDescriptionDictionariesItem
     {
         public int Id { get; set; }
 

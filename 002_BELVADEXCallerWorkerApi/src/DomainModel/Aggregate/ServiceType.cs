@@ -3,7 +3,7 @@ namespace DomainModel.Aggregate
     /// <summary>
     /// 服务类型
     /// </summary>
-    public class ServiceType
+    public partial class ServiceType
     {
         public int Id { get; set; }
 
@@ -17,7 +17,7 @@ namespace DomainModel.Aggregate
     /// <summary>
     /// 服务配置（计价方式、计价单位）
     /// </summary>
-    public class ServiceConfiguration
+    public partial class ServiceConfiguration
     {
         public int Id { get; set; }
 

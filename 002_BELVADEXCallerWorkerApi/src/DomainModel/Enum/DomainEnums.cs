@@ -32,6 +32,20 @@ namespace DomainModel.Enum
         PersonnelFilesReview = 4,
         [Description("审核未通过")]
         AuditFailure = 5,
+        [Description("已撤销")]
+        Revoke = 6,
+        [Description("审核中")]
+        审核中 = Auditing,
+        [Description("已通过")]
+        审核通过 = Success,
+        [Description("审核中")]
+        AwaitingAudit = Auditing,
+        [Description("人事档案审核中")]
+        AuditAchieve = PersonnelFilesReview,
+        [Description("审核未通过")]
+        AuditFail = AuditFailure,
+        [Description("已通过")]
+        Done = Success,
     }
 
     /// <summary>
@@ -45,5 +59,11 @@ namespace DomainModel.Enum
         ManWorkerWorkTagAudit = 2,
         [Description("提现审核")]
         WithdrawAccount = 3,
+        [Description("商户注册审核")]
+        MerchantRegisterAudit = 4,
+        [Description("商户标签审核")]
+        MerchantTagAudit = 21,
+        [Description("工人注册审核")]
+        WorkerRegistAudit = WorkerRegisterAudit,
     }
 }

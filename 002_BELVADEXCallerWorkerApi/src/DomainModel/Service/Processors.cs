@@ -8,7 +8,7 @@ namespace DomainModel.Service
     /// <summary>
     /// 师傅
     /// </summary>
-    public class WorkerProcessor
+    public partial class WorkerProcessor
     {
         private readonly IWorkerRepository workerRepository;
 

@@ -14,7 +14,7 @@ using BELVADEX.Caller.WorkerApi.Common.Enum;
 
 namespace BELVADEX.Caller.WorkerApi.Framework.Common
 {
-    public class Helper
+    public partial class Helper
     {
         private const int accept_register = 1;
         private const int accept_factor = 2;

@@ -2,8 +2,7 @@ using DomainModel.Aggregate;
 using DomainModel.Common;
 using DomainModel.Enum;
 using DomainModel.Repository;
-using DomainModel.Service.Merchant;
-using log4net;
+using DomainModel.Service.Worker;
 using Ninject;
 using System;
 using System.Linq;
@@ -22,7 +21,7 @@ namespace BELVADEX.Caller.WorkerApi.Framework.Merchant
     /// <summary>
     /// 商户
     /// </summary>
-    public class MerchantInfo
+    public partial class MerchantInfo
     {
         #region 登陆
 
@@ -61,7 +60,7 @@ namespace BELVADEX.Caller.WorkerApi.Framework.Merchant
                 }
                 else
                 {
-                    if (string.IsNullOrEmpty(result.ResultObject.MobileDevice.DeviceId))//首页免验证下要预防token遗失
+                    if (string.IsNullOrEmpty(result.ResultObject.MobileDevice?.DeviceId))//首页免验证下要预防token遗失
                     {
                         //update device id
                         Ioc.Kernel

@@ -19,7 +19,6 @@ using BELVADEX.Caller.DI;
 using BELVADEX.Caller.Framework.BasicEnum;
 using BELVADEX.Caller.Framework.BasicModels;
 using BELVADEX.Caller.Framework.Utils;
-using BELVADEX.Caller.Framework.Utils.SMS;
 using BELVADEX.Caller.WorkerApi.Framework.Common;
 using BELVADEX.Caller.WorkerApi.Models.Merchants;
 
@@ -66,7 +65,7 @@ namespace BELVADEX.Caller.WorkerApi.Framework.Merchant
             // Only a merchant-admin account with this login blocks registration. The same phone
             // under another user type is allowed.
             IUser loginUser = Ioc.Kernel.Get<IUserRepository>().First(
-                x => x.LoginName == phone && x.UserType == UserTypeEnum.MerchantAdmin
+                x => x.LoginName == phone && x.UserType == UserType.Merchant
                 );
             if (loginUser != null)
             {
@@ -176,7 +175,7 @@ namespace BELVADEX.Caller.WorkerApi.Framework.Merchant
                         MerchantRegisterApplicationFormsService myServiceApp = new MerchantRegisterApplicationFormsService()
                         {
                             ServiceTypeId = myService.Id,
-                            UserType = UserTypeEnum.MERCHANT_USER,
+                            UserType = UserType.Merchant,
                             Price = string.IsNullOrEmpty(item.Price) ? 0m : Convert.ToDecimal(item.Price),
                             PriceType = item.PriceType,
                             Unit = item.Unit
@@ -235,7 +234,7 @@ namespace BELVADEX.Caller.WorkerApi.Framework.Merchant
                         MerchantRegisterApplicationFormsService myServiceApp = new MerchantRegisterApplicationFormsService()
                         {
                             ServiceTypeId = myService.Id,
-                            UserType = UserTypeEnum.MERCHANT_USER,
+                            UserType = UserType.Merchant,
                             Price = string.IsNullOrEmpty(item.Price) ? 0m : Convert.ToDecimal(item.Price),
                             PriceType = item.PriceType,
                             Unit = item.Unit
@@ -303,7 +302,7 @@ namespace BELVADEX.Caller.WorkerApi.Framework.Merchant
                     #region 发短信
                     // The audit-day count comes from the MerchantRegisterAuditDays app setting. If
                     // that key is absent, the message is sent with that number left blank.
-                    BELVADEX.Caller.Framework.Utils.SMS.SMS.SendSMS(phone,
+                    BELVADEX.Caller.Framework.Utils.SMS.Instance.SendSMS(phone,
                         string.Format("您的注册资料已提交，感谢您的注册！商户账号需要{0}个工作日左右完成审核，我们将尽快已短信方式告知你审核结果",
                             System.Configuration.ConfigurationManager.AppSettings["MerchantRegisterAuditDays"]),
                         false);

@@ -15,16 +15,14 @@ using WebApiCommon;
 using BELVADEX.Caller.DI;
 using BELVADEX.Caller.Framework.BasicEnum;
 using BELVADEX.Caller.Framework.CAPTCHA;
-using BELVADEX.Caller.Framework.Query;
 using BELVADEX.Caller.Framework.Token;
 using BELVADEX.Caller.Framework.Utils;
 using BELVADEX.Caller.WorkerApi.Framework.Common;
 using BELVADEX.Caller.WorkerApi.Infrastructure;
-using BELVADEX.Caller.WorkerApi.Migrations;
 
 namespace BELVADEX.Caller.WorkerApi.Framework.Merchant
 {
-    public class MerchantInfo
+    public partial class MerchantInfo
     {
 
         public bool CheckCaptcha(string key, string randomstr, ref WebApiCommon.Meta meta)

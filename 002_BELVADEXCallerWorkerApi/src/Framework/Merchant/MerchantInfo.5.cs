@@ -103,7 +103,7 @@ namespace BELVADEX.Caller.WorkerApi.Framework.Merchant
                         var workerRegisterApplicationFormsRepository = Ioc.Kernel.Get<IWorkerRegisterApplicationFormsRepository>(arg);
                         try
                         {
-                            var user = userRepository.First(x => x.UserType == UserTypeEnum.worker && x.LoginName == phoneNumber);
+                            var user = userRepository.First(x => x.UserType == UserType.Worker && x.LoginName == phoneNumber);
                             if (user != null)
                             {
                                 scope.RollBack();
@@ -128,7 +128,7 @@ namespace BELVADEX.Caller.WorkerApi.Framework.Merchant
                                         meta.ErrorCode = ((int)ErrorCode.hadRecordAndRevoke).ToString();
                                         for (int i = 0; i < auditAggregate.AuditFlow.AuditLogs.Count; i++)
                                         {
-                                            if (!auditAggregate.AuditFlow.AuditLogs[i].IsPass)
+                                            if (auditAggregate.AuditFlow.AuditLogs[i].IsPass == false)
                                             {
                                                 meta.ErrorMsg = auditAggregate.AuditFlow.AuditLogs[i].AuditAdvice;
                                             }
@@ -172,7 +172,7 @@ namespace BELVADEX.Caller.WorkerApi.Framework.Merchant
                                         WorkerRegisterApplicationFormsService workerService = new WorkerRegisterApplicationFormsService
                                         {
                                             ServiceTypeId = service.ServiceTypeId,
-                                            UserType = UserTypeEnum.worker,
+                                            UserType = UserType.Worker,
                                             Price = service.Price,
                                             PriceType = service.PriceType,
                                             Unit = service.Unit

@@ -1,4 +1,3 @@
-using BELVADEX.Caller.Data.Entities;
 
 namespace BELVADEX.Caller.WorkerApi.Framework.Merchant
 {

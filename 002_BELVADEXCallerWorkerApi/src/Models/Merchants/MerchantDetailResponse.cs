@@ -41,7 +41,7 @@ namespace BELVADEX.Caller.WorkerApi.Models.Merchants
             OrderCount = merchantInfo.OrderCount.ToString();
             PhoneCount = merchantInfo.CallCount.ToString();
             // Only the User lookup is null-guarded, so with no user this stays null.
-            PhoneNumber = merchantInfo.User?.PhoneNumber.ToString();
+            PhoneNumber = merchantInfo.User?.LoginName.ToString();
             // Reviews are counted against the merchant's user id, not the merchant id, so a
             // merchant with no user shows "0" and the repository is not queried.
             EvaluationCount = merchantInfo.User == null ? "0" :
@@ -85,7 +85,7 @@ namespace BELVADEX.Caller.WorkerApi.Models.Merchants
             // Only tags that passed review and belong to this merchant's user are listed; with no
             // user the list stays empty.
             var tags = merchantInfo.User == null ? null :
-                Ioc.Kernel.Get<ITagRepository>().Find(x => !x.IsDelete && x.ApplicationFormsStatus == TagAuditStatusEnum.审核通过 && x.OwnerId == merchantInfo.User.UserId && x.OwnerType == TagOwnerTypeEnum.商户);
+                Ioc.Kernel.Get<ITagRepository>().Find(x => !x.IsDelete && x.ApplicationFormsStatus == ApplicationFormsStatusEnum.审核通过 && x.OwnerId == merchantInfo.User.UserId && x.OwnerType == UserType.Merchant);
             if (tags != null)
             {
                 foreach (var item in tags)

@@ -24,7 +24,7 @@ namespace BELVADEX.Caller.WorkerApi.Models.Merchants
                     AuditStatus = isPass ? "审核不通过" : (registerApplicationForm == null ? false : registerApplicationForm.ApplicationFormsStatus == ApplicationFormsStatusEnum.Done) ? "已通过" : "审核中";
                     // The remark is the advice of the latest audit log entry in that form's audit
                     // flow, or null when the flow has no entries.
-                    var auditLog = DI.Ioc.Kernel.Get<IAuditLogRepository>().Find(x => x.AuditFlow.Id == registerApplicationForm.AuditFlowId).OrderByDescending(x => x.AuditDate).FirstOrDefault();
+                    var auditLog = DI.Ioc.Kernel.Get<IAuditLogRepository>().Find(x => x.AuditFlowId == registerApplicationForm.AuditFlowId).OrderByDescending(x => x.CreateTime).FirstOrDefault();
                     AuditRemark = auditLog != null ? auditLog.AuditAdvice : null;
                 }
                 Name = workerInfo.Name;
@@ -34,15 +34,15 @@ namespace BELVADEX.Caller.WorkerApi.Models.Merchants
                 Status = workerInfo.Status.GetHashCode().ToString();
                 WorkerCode = workerInfo.WorkerCode;
                 WorkerId = workerInfo.Id.ToString();
-                YearOfWorker = workerInfo.YearsOfWorking.ToString();
+                YearOfWorker = workerInfo.WorkLife.ToString();
                 // With no head portrait the name is null and HeaderPic is just the base path, not
                 // null.
-                HeaderPic = WebApiCommon.PicturePath.HeadThumbnailPicturePath1x1 + workerInfo.HeadPortrait?.Name;
+                HeaderPic = WebApiCommon.PicturePath.HeadThumbnailPicturePath1x1 + workerInfo.HeadPortrait;
                 var pics = new List<WorkerPicture>();
                 // Life pictures come first, then work pictures, all in one photo list; a null
                 // collection here would throw.
-                pics.AddRange(workerInfo.LifePictures);
-                pics.AddRange(workerInfo.WorkPictures);
+                pics.AddRange(workerInfo.LifePictures.Select(p => new WorkerPicture { Name = p.Name }));
+                pics.AddRange(workerInfo.WorkPictures.Select(p => new WorkerPicture { Name = p.Name }));
                 LifePicture = new WorkerPhotoInfo(pics);
                 IdCardNumber = workerInfo.IdentityCard;
 

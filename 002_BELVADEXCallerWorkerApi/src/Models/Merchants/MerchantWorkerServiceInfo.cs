@@ -12,6 +12,17 @@ namespace BELVADEX.Caller.WorkerApi.Models.Merchants
 {
     public class NewServiceInfo
     {
+        public NewServiceInfo()
+        {
+        }
+
+        /// <summary>
+        /// 工人开通的服务（未删除的）
+        /// </summary>
+        public NewServiceInfo(DomainModel.Aggregate.Worker worker) : this(worker.Services.Where(x => !x.IsDelete).Select(x => x.ServiceTypeId).ToList())
+        {
+        }
+
         public NewServiceInfo(List<int> serviceTypeIds)
         {
             if (serviceTypeIds != null)

@@ -10,7 +10,6 @@ using System.Web.Http.Description;
 using DomainModel.Aggregate;
 using DomainModel.Enum;
 using DomainModel.Repository;
-using log4net;
 using Ninject;
 using BELVADEX.Caller.DI;
 using BELVADEX.Caller.Framework.Token;

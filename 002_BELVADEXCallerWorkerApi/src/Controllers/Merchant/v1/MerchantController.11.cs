@@ -1,9 +1,6 @@
-using AopSdk;
 using DomainModel.Aggregate;
 using DomainModel.Enum;
-using DomainModel.Queries;
 using DomainModel.Repository;
-using log4net.Util;
 using Newtonsoft.Json.Linq;
 using Ninject;
 using Swashbuckle.Swagger.Annotations;
@@ -102,7 +99,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
                 var tag = new Tag()
                 {
                     TagName = tagName,
-                    OwnerId = merchant.UserId.Value,
+                    OwnerId = merchant.UserId,
                     OwnerType = merchant.UserType,
                     ApplicationFormsCreateDate = DateTime.Now,
                     ApplicationFormsStatus = ApplicationFormsStatusEnum.审核中,
@@ -121,7 +118,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
                 }
                 // The new tag starts at the first audit step with status under review, matching
                 // the states the cap counts.
-                tag.AuditFlow = new DomainModel.Aggregate.AuditFlow()
+                tag.AuditFlow = new DomainModel.Aggregate.AuditAggregate.AuditFlow()
                 {
                     AuditStepNow = auditStep,
                     AuditTemplate = auditStep.AuditTemplateId

@@ -1,30 +1,17 @@
 using DomainModel.Aggregate;
-using DomainModel.Aggregate.ElemeOrderAggregate;
-using DomainModel.Aggregate.PaymentsAggregate;
-using DomainModel.Aggregate.RiderAggregate;
 using Newtonsoft.Json.Linq;
-using Queries.Aggregate.AccountWithdrawalsAggregate;
-using Queries.Aggregate.OrderAggregate;
-using Queries.Aggregate.RewardAndPunishMoneyAggregate;
 using System;
 using System.Data.Entity;
 using System.Threading.Tasks;
 using System.Web.Http;
 using System.Web.Http.Cors;
 using WebApiCommon;
-using BELVADEX.Caller.Framework.Date;
 using BELVADEX.Caller.Framework.Log;
 using BELVADEX.Caller.Framework.Token;
 using BELVADEX.Caller.WorkerApi.Framework.Common;
 using BELVADEX.Caller.WorkerApi.Framework.Merchant;
-using BELVADEX.Caller.WorkerApi.Models.Compaint;
 using BELVADEX.Caller.WorkerApi.Models.Merchants;
-using BELVADEX.Caller.WorkerApi.Models.Order.Common;
-using BELVADEX.Caller.WorkerApi.Models.Order.OrderCenter;
-using BELVADEX.Caller.WorkerApi.Models.Rider;
 using BELVADEX.Caller.WorkerApi.Models.Tag;
-using BELVADEX.Caller.WorkerApi.Models.Version;
-using BELVADEX.Caller.WorkerApi.Models.Worker.v1;
 using static BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1.MerchantFactory;
 
 namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1

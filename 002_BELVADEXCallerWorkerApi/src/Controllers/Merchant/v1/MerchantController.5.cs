@@ -25,7 +25,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
     /// <summary>
     /// 商户端控制器
     /// </summary>
-    public class MerchantController : ApiController
+    public partial class MerchantController : ApiController
     {
         #region 服务于商户的技师相关
 

@@ -5,37 +5,30 @@ using System.Web;
 using System.Data.Entity;
 using System.Net.Http;
 using System.Web.Http;
-using Models = BELVADEX.Caller.WorkerApi.Models.Merchants;
 using System.ComponentModel.DataAnnotations;
 using WebApiCommon;
 using Dul;
-using WebCommon.Cache;
 using BELVADEX.Caller.Framework.Utils;
 using BELVADEX.Caller.Framework.Token;
 using BELVADEX.Caller.WorkerApi.Framework.Common;
 using BELVADEX.Caller.DI;
 using Ninject;
-using WebApiCommon.Filters;
-using BELVADEX.Caller.Repository.Repository;
 using Newtonsoft.Json;
 using DomainModel.Enum;
 using DomainModel.Aggregate;
-using Framework.Aliyun;
-using Framework.Tencent;
 using DomainModel.Repository;
 using Newtonsoft.Json.Linq;
-using BELVADEX.Caller.Exceptions;
 using System.Drawing.Imaging;
 using BELVADEX.Caller.Data;
-using DomainModel.HttpModel.Response;
-using LitJson;
 
 namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
 {
+    using Models = BELVADEX.Caller.WorkerApi.Models.Merchants;
+
     /// <summary>
     /// 商户接口
     /// </summary>
-    public class MerchantController : ApiController
+    public partial class MerchantController : ApiController
     {
         #region 获取商户师傅信息
         /// <summary>

@@ -10,21 +10,16 @@ using Ninject;
 using BELVADEX.Caller.WorkerApi.Models;
 using BELVADEX.Caller.DI;
 using BELVADEX.Caller.Framework.Utils;
-using BELVADEX.Caller.WorkerApi.Models.Merchant;
 using BELVADEX.Caller.Framework.Token;
 using DomainModel.Enum;
 using DomainModel.Aggregate;
 using DomainModel.Service;
-using DomainModel.ProcessorQuery;
 using DomainModel.Repository;
 using WebApiCommon;
 using Newtonsoft.Json.Linq;
-using BELVADEX.Caller.WorkerApi.Models.Public;
 using BELVADEX.Caller.WorkerApi.Framework.Common;
 using Swashbuckle.Swagger.Annotations;
-using DomainModel.ProcessorQuery.Params;
 using Hangfire;
-using DomainModel.Hangfire.Tasks;
 using BELVADEX.Caller.WorkerApi.Models.Tag;
 
 namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
@@ -33,7 +28,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
     /// 商家服务
     /// </summary>
     [BaseAuthenticationFilter]
-    public class MerchantController : ApiController
+    public partial class MerchantController : ApiController
     {
         /// <summary>
         /// 删除工人
@@ -254,7 +249,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
 
                 // Only live tags of the signed-in merchant are listed; an empty result still
                 // returns an empty Tags list, never null.
-                tags = Ioc.Kernel.Get<ITagRepository>().All.Where(x => !x.IsDelete && x.MerchantId == merchant.Id).ToList();
+                tags = Ioc.Kernel.Get<ITagRepository>().All.Where(x => !x.IsDelete && x.OwnerId == merchant.UserId).ToList();
 
                 TagListResponse tagListResponse = new TagListResponse()
                 {
@@ -267,13 +262,13 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
                     {
                         tagListResponse.Tags.Add(new TagResponse() {
                           Id=tag.Id,
-                          Name=tag.Name
+                          TagName=tag.TagName
                         });
                     });
                 }
 
                 // Data is set only on success; every failure reply leaves it unset.
-                result.Data = tagListResponse;
+                result.Body = tagListResponse;
             }
             catch (Exception exp)
             {

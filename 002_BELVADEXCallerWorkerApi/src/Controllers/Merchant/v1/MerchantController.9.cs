@@ -24,7 +24,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
         /// </summary>
         /// <param name="obj"></param>
         /// <returns></returns>
-        public async Task<BaseResponse<TagListResponse>> Post([FromBody]JObject obj)
+        public async Task<BaseResponse<TagListResponse>> PostRefusedTags([FromBody]JObject obj)
         {
             // Action: list the merchant's work orders whose ApplicationFormsStatus is 2; Get below
             // differs only in matching status 1. Every exit returns a response whose Meta carries
@@ -51,7 +51,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
                 if (merchant == null) { meta.ErrorCode = ErrorCode.ERROR_MERCHANT_USER.GetHashCode().ToString(); meta.ErrorMsg = ErrorCode.ERROR_MERCHANT_USER.GetDescriptionFromEnumValue(); res.Meta = meta; return res; }
                 // Owner is matched on both id and type, so orders of another owner type sharing
                 // the same id are excluded. An empty match still succeeds with an empty list.
-                IList<Tag> Tags = Ioc.Kernel.Get<ITagRepository>().Find(a => a.OwnerId == merchant.UserId && a.OwnerType == (int)merchant.UserType && a.ApplicationFormsStatus == 2 && !a.IsDelete);
+                IList<Tag> Tags = Ioc.Kernel.Get<ITagRepository>().Find(a => a.OwnerId == merchant.UserId && (int)a.OwnerType == (int)merchant.UserType && (int)a.ApplicationFormsStatus == 2 && !a.IsDelete);
                 var data = new TagListResponse(Tags);
                 res.Body = data;
             }
@@ -74,7 +74,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
         /// </summary>
         /// <param name="obj"></param>
         /// <returns></returns>
-        public async Task<BaseResponse<TagListResponse>> Get([FromBody]JObject obj)
+        public async Task<BaseResponse<TagListResponse>> GetPassedTags([FromBody]JObject obj)
         {
             // Action: list the merchant's work orders whose ApplicationFormsStatus is 1; apart
             // from that value it follows the same checks and codes as Post.
@@ -90,7 +90,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
                 if (token == null) { res.Meta = meta; return res; }
                 DomainModel.Aggregate.Merchant merchant = await Ioc.Kernel.Get<IMerchantRepository>().All.Where(x => !x.IsDelete && x.UserId == token.UserId).FirstOrDefaultAsync();
                 if (merchant == null) { meta.ErrorCode = ErrorCode.ERROR_MERCHANT_USER.GetHashCode().ToString(); meta.ErrorMsg = ErrorCode.ERROR_MERCHANT_USER.GetDescriptionFromEnumValue(); res.Meta = meta; return res; }
-                IList<Tag> Tags = Ioc.Kernel.Get<ITagRepository>().Find(a => a.OwnerId == merchant.UserId && a.OwnerType == (int)merchant.UserType && a.ApplicationFormsStatus == 1 && !a.IsDelete);
+                IList<Tag> Tags = Ioc.Kernel.Get<ITagRepository>().Find(a => a.OwnerId == merchant.UserId && (int)a.OwnerType == (int)merchant.UserType && (int)a.ApplicationFormsStatus == 1 && !a.IsDelete);
                 var data = new TagListResponse(Tags);
                 res.Body = data;
             }

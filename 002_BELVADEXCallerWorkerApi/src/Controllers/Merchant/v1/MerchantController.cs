@@ -20,7 +20,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
     /// <summary>
     ///      <para>商家管理控制器</para>
     /// </summary>
-    public class MerchantController : ApiController
+    public partial class MerchantController : ApiController
     {
         /// <summary>
         ///     <para>获取商户详情</para>

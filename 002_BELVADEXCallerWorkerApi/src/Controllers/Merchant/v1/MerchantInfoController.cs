@@ -1,13 +1,11 @@
 using DomainModel.Repository;
 using DomainModel.Service;
-using AopSdk;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using DomainModel.Common;
 using DomainModel.Enum;
 using Ninject;
 using Ninject.Parameters;
-using BELVADEX.Caller.Common.Constant;
 using BELVADEX.Caller.WorkerApi.Models.Client;
 using System;
 using System.Collections.Generic;
@@ -21,24 +19,19 @@ using BELVADEX.Caller.WorkerApi.Common;
 using BELVADEX.Caller.WorkerApi.Common.Enum;
 using BELVADEX.Caller.WorkerApi.Framework.Common;
 using BELVADEX.Caller.WorkerApi.Framework.Merchant;
-using BELVADEX.Caller.WorkerApi.Models.Dictionary;
 using BELVADEX.Caller.WorkerApi.Models.Merchants.Recharges;
 using System.Data.Entity;
 using System.Threading.Tasks;
 using System.Web.Http;
 using WebApiCommon;
-using BELVADEX.Caller.Common.Util;
-using BELVADEX.Caller.Framework.Utils.Extensions;
 using BELVADEX.Caller.WorkerApi.Models;
 using BELVADEX.Caller.WorkerApi.Models.UploadImg;
 using DomainModel.Aggregate;
+using DomainModel.Aggregate.AuditAggregate;
 using DomainModel.Contract;
-using DomainModel.Queries.Dto;
 using BELVADEX.Caller.Framework.BasicEnum;
 using BELVADEX.Caller.Framework.Cache;
-using BELVADEX.Caller.WorkerApi.Framework.Common.Web;
 using BELVADEX.Caller.WorkerApi.Models.LockedFunArgs;
-using DomainModel.Aggregate.Specification;
 
 namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
 {
@@ -731,7 +724,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
 
         private Meta WithdrawApplyWithRedisLock(RedisLockArgsOfWithdrawApply args)
         {
-            var meta = new Meta();
+            var meta = new Meta { ErrorCode = ErrorCode.SUCCESS.GetHashCode().ToString(), ErrorMsg = EnumHelper.GetDescriptionFromEnumValue(ErrorCode.SUCCESS) };
             if (args.withdrawAmount <= 0)
             {
                 meta.ErrorCode = ErrorCode.NOT_EMPTY_REQUEST.GetHashCode().ToString();
@@ -817,7 +810,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
                     entityWithDrawals.IsDelete = false;
                     entityWithDrawals.UserId = args.userId;
                     entityWithDrawals.WithdrawalCode = service.CreateBillNumber(args.userId);
-                    entityWithDrawals.UserType = UserTypeEnum.Merchant;
+                    entityWithDrawals.UserType = UserType.Merchant;
                     entityWithDrawals.WithdrawalsType = UserAccountTypeEnum.Cash;
                     rep.Add(entityWithDrawals);
                     var result = service.SettleWithdrawalsRecord(entityWithDrawals);//申请进行
@@ -884,7 +877,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
                     return res;
                 }
                 var dic = new MerchantRechargeListResponse();
-                dic.PhoneNumber = user.PhoneNumber;
+                dic.PhoneNumber = user.LoginName;
                 res.Body = dic;
             }
             catch (Exception ex)

@@ -12,7 +12,7 @@ namespace BELVADEX.Caller.WorkerApi.Models.Merchants.Recharges
 
             // Each configured node becomes one item in order; a null node list leaves RechargeList
             // empty.
-            XmlNodeList rechargeNodeList = Framework.Utils.RechargeListHelper.GetRechargeListContent();
+            XmlNodeList rechargeNodeList = BELVADEX.Caller.Framework.Utils.RechargeListHelper.GetRechargeListContent();
             if (rechargeNodeList != null)
             {
                 foreach (XmlNode xn in rechargeNodeList)
@@ -30,7 +30,7 @@ namespace BELVADEX.Caller.WorkerApi.Models.Merchants.Recharges
             }
             // The description text is read independently of the package list, so it is set even
             // when no packages are configured.
-            RechargeDescription = Framework.Utils.DescrptionHelper.GetDescrptionContent("RechargeDescrption", "content");
+            RechargeDescription = BELVADEX.Caller.Framework.Utils.DescrptionHelper.GetDescrptionContent("RechargeDescrption", "content");
         }
         public string RechargeDescription { get; set; }
 

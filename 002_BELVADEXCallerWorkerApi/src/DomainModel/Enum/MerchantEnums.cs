@@ -1,0 +1,49 @@
+using System.ComponentModel;
+
+namespace DomainModel.Enum
+{
+    /// <summary>
+    /// 服务定价类型
+    /// </summary>
+    public enum ServicePriceTypeEnum
+    {
+        [Description("固定价格")]
+        固定价格 = 1,
+    }
+
+    /// <summary>
+    /// 评价对象类型
+    /// </summary>
+    public enum EvaluationOwnerTypeEnum
+    {
+        [Description("商户")]
+        商户 = 3,
+    }
+
+    /// <summary>
+    /// 提现账户类型
+    /// </summary>
+    public enum UserAccountTypeEnum
+    {
+        [Description("现金账户")]
+        Cash = 1,
+    }
+
+    /// <summary>
+    /// 工人类型
+    /// </summary>
+    public enum WorkerTypeEnum
+    {
+        [Description("商户招募")]
+        zhaoSheng = 3,
+    }
+
+    /// <summary>
+    /// 通话记录归属类型
+    /// </summary>
+    public enum SmallType
+    {
+        [Description("售后品牌（商户）")]
+        AfterSalesOwn = 3,
+    }
+}
