@@ -152,9 +152,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
                 if (string.IsNullOrEmpty(IsCanBeCall))
                 {
                     meta.ErrorCode = ((int)ErrorCode.InvalidParameter).ToString();
-                    // The message is built from the supplied value itself, which is null or empty
-                    // here.
-                    meta.ErrorMsg = string.Format("{0}不能为空。", json.IsCanBeCall);
+                    meta.ErrorMsg = string.Format("{0}不能为空。", "IsCanBeCall");
                     br.Meta = meta;
                     return br;
                 }

@@ -29,7 +29,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
         /// <param name="obj">请求对象</param>
         /// <remarks>通过传入用户唯一身份标识和要删除分组的ID数组来删除分组。请注意JSON字段名的大小写</remarks>
         [Route("tag"), AcceptVerbs("DELETE"), SwaggerResponse(HttpStatusCode.OK, Description = "请求对象示例:{ \"Token\": \"******\", \"IDs\": [\"1\",\"2\"] }"), SwaggerResponseRemoveDefaults]
-        public async Task<BaseResponse<object>> RemoveTagIdentityAsync([FromBody]JObject obj = null)
+        public async Task<BaseResponse<object>> RemoveTagIdentityAsync([FromBody]JObject obj)
         {
             BaseResponse<object> response = new BaseResponse<object>();
             if (obj == null)
