@@ -312,7 +312,7 @@ namespace BELVADEX.Caller.WorkerApi.Framework.Merchant
                 }
                 else
                 {
-                    meta.ErrorCode = result.ErrorCode.ToString();
+                    meta.ErrorCode = result.ErrorCode.GetHashCode().ToString();
                     meta.ErrorMsg = result.Message;
                     // Rollback covers the custom service types and description rows saved earlier
                     // through the same unit of work.

@@ -272,7 +272,7 @@ namespace BELVADEX.Caller.WorkerApi.Framework.Merchant
                             }
                             else
                             {
-                                meta.ErrorCode = result.ErrorCode.ToString();
+                                meta.ErrorCode = result.ErrorCode.GetHashCode().ToString();
                                 meta.ErrorMsg = result.Message;
                                 scope.RollBack();
                             }

@@ -20,7 +20,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
     public partial class MerchantController : ApiController
     {
         /// <summary>
-        /// 获取工单列表
+        /// 获取审核被拒绝的标签
         /// </summary>
         /// <param name="obj"></param>
         /// <returns></returns>
@@ -70,7 +70,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
 
 
         /// <summary>
-        /// 可以抢办的工单
+        /// 获取已通过审核的标签
         /// </summary>
         /// <param name="obj"></param>
         /// <returns></returns>
