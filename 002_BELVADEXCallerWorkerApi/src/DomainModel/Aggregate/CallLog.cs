@@ -10,6 +10,9 @@ namespace DomainModel.Aggregate
     {
         public int Id { get; set; }
 
+        /// <summary>被叫方类型</summary>
+        public int OwnerType { get; set; }
+
         /// <summary>被叫方（Worker.Id）</summary>
         public int OwnerId { get; set; }
 

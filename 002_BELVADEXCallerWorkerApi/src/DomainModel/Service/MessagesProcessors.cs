@@ -11,10 +11,20 @@ namespace DomainModel.Service
     public partial class BeCallProcessor
     {
         private readonly WorkerProcessor workerProcessor;
+        private readonly IMerchantRepository merchantRepository;
 
-        public BeCallProcessor(WorkerProcessor workerProcessor)
+        public BeCallProcessor(WorkerProcessor workerProcessor, IMerchantRepository merchantRepository)
         {
             this.workerProcessor = workerProcessor;
+            this.merchantRepository = merchantRepository;
+        }
+
+        /// <summary>设置商户是否可以被回访</summary>
+        public ActionResult CanBeCall(Aggregate.Merchant merchant, bool isCanBeCall)
+        {
+            merchant.IsCanBeCall = isCanBeCall;
+            merchantRepository.Save(merchant);
+            return ActionResult.Succeed(new ActionResult());
         }
 
         /// <summary>

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using DomainModel.Enum;
 
 namespace DomainModel.Aggregate.EvaluationAggregate
 {
@@ -12,6 +13,10 @@ namespace DomainModel.Aggregate.EvaluationAggregate
 
         /// <summary>被评价人（用户Id）</summary>
         public int OwnerId { get; set; }
+
+        public EvaluationOwnerTypeEnum OwnerType { get; set; }
+
+        public bool IsDelete { get; set; }
 
         public string ClientName { get; set; }
 
