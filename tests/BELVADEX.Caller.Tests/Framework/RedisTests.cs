@@ -37,12 +37,12 @@ namespace BELVADEX.Caller.Tests.Framework
         public void CacheReturnsTheJsonUntilItExpires()
         {
             string key = "test:cache:" + Id;
-            CacheHelper.SetCache(key, new { Name = "订单", Count = 2 }, TimeSpan.FromSeconds(1));
+            CacheHelper.SetCache(key, new { Name = "订单", Count = 2 }, TimeSpan.FromSeconds(3));
             dynamic value = CacheHelper.GetCache(key);
             Assert.Equal("订单", (string)value.Name);
             CacheHelper.SetCache(key, null, TimeSpan.FromMinutes(1));
             Assert.NotNull(CacheHelper.GetCache(key));
-            Thread.Sleep(1300);
+            Thread.Sleep(3300);
             Assert.Null(CacheHelper.GetCache(key));
         }
 

@@ -32,15 +32,15 @@ namespace BELVADEX.Caller.Tests.Framework
         [Fact]
         public void TokenExpiresAfterItsIntervalUnlessRenewed()
         {
-            var tokens = new TokenRepository { Interval = 2 };
+            var tokens = new TokenRepository { Interval = 4 };
             string key = Guid.NewGuid().ToString("N");
             tokens.Add(new Token { Key = key, UserId = 7 });
-            Thread.Sleep(1200);
+            Thread.Sleep(2300);
             // Less than half the lifetime left: First slides the expiry forward.
             Assert.NotNull(tokens.First(key));
-            Thread.Sleep(1200);
-            Assert.NotNull(tokens.First(key));
             Thread.Sleep(2300);
+            Assert.NotNull(tokens.First(key));
+            Thread.Sleep(4500);
             Assert.Null(tokens.First(key));
         }
     }
