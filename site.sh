@@ -14,6 +14,7 @@ stop() {
   [ -f "$RUN/nginx.pid" ] && nginx -c "$RUN/nginx.conf" -p "$RUN" -s stop 2>/dev/null || true
   if [ -f "$RUN/fastcgi.pid" ]; then kill "$(cat "$RUN/fastcgi.pid")" 2>/dev/null || true; rm -f "$RUN/fastcgi.pid"; fi
   pkill -f "fastcgi-mono-server4.exe.*tcp:127.0.0.1:$FCGI_PORT" 2>/dev/null || true
+  if [ -f "$RUN/standin.pid" ]; then kill "$(cat "$RUN/standin.pid")" 2>/dev/null || true; rm -f "$RUN/standin.pid"; fi
 }
 
 start() {
@@ -21,6 +22,9 @@ start() {
   mkdir -p "$RUN/logs" "$RUN/tmp"
   if [ "${NO_BUILD:-0}" != 1 ]; then dotnet build "$SITE/BELVADEX.Caller.WorkerApi.csproj" -nologo -v q >"$RUN/logs/build.log" 2>&1 || { tail -30 "$RUN/logs/build.log"; exit 1; }; fi
   redis-cli -h 127.0.0.1 ping >/dev/null 2>&1 || redis-server --bind 127.0.0.1 --port 6379 --daemonize yes --save "" --appendonly no --dir "$RUN"
+  # stand-ins of remote HTTP servers (stubs StandInServer) at the Web.config setting StandInPrefix
+  nohup csharp -r:"$SITE/bin/Stubs.dll" -e "new Stubs.StandInServer().Start(\"$(sed -n 's/.*key="StandInPrefix" value="\([^"]*\)".*/\1/p' "$SITE/Web.config")\"); System.Threading.Thread.Sleep(-1);" >"$RUN/logs/standin.log" 2>&1 &
+  echo $! >"$RUN/standin.pid"
   nohup fastcgi-mono-server4 /applications=/:"$SITE" /socket=tcp:127.0.0.1:"$FCGI_PORT" >"$RUN/logs/fastcgi.log" 2>&1 &
   echo $! >"$RUN/fastcgi.pid"
   cat >"$RUN/nginx.conf" <<CONF

@@ -119,6 +119,10 @@ namespace FrameworkExample
             var resp = JsonConvert.DeserializeObject<MaskNumberApplyResponse>(RequestHelper.GetResponse(CallConfig.BaseUrl + "/maskNumber/apply", JsonConvert.SerializeObject(apply))).resp;
             Console.WriteLine($"  {resp.statusCode}: {resp.realNumA} <-> {resp.realNumB} via {resp.maskNumber}, {resp.validTime} s");
 
+            Console.WriteLine("== Baidu Map reverse geocoding");
+            var address = BELVADEX.Caller.Framework.BD_API.GeocodingAPI.ReGeocoding("120.1551", "30.2741");
+            Console.WriteLine($"  {address.status}: adcode {address.result.addressComponent.adcode}");
+
             Console.WriteLine("== Mail, IO, messages");
             MailHelper.Send("noreply@example.com", "secret", "127.0.0.1", new[] { "ops@example.com" }, "日报", "今日完成订单3单");
             Console.WriteLine("  outbox: " + File.ReadAllLines(Outbox.FilePath).Last());

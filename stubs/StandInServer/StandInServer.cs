@@ -1,6 +1,7 @@
 // Stand-in host for the remote HTTP servers the library talks to (UU errand API, ShanSong delivery API,
-// privacy-number "Caller" service): one HttpListener on this machine. Paths under /uu/, /shansong/ and
-// /caller/ go to the stand-in of that server; the settings UUApiUrl, ShanSongHost and CallBaseUrl point here.
+// privacy-number "Caller" service, Baidu Map): one HttpListener on this machine. Paths under /uu/, /shansong/,
+// /caller/ and /baidu/ go to the stand-in of that server; the settings UUApiUrl, ShanSongHost, CallBaseUrl and
+// BaiduMapUrl point here.
 using System;
 using System.IO;
 using System.Net;
@@ -15,6 +16,7 @@ namespace Stubs
         private readonly UUStandIn uu = new UUStandIn();
         private readonly ShanSongStandIn shanSong = new ShanSongStandIn();
         private readonly MaskNumberStandIn maskNumber = new MaskNumberStandIn();
+        private readonly BaiduMapStandIn baiduMap = new BaiduMapStandIn();
 
         /// <summary>Starts listening on a prefix such as "http://127.0.0.1:18080/".</summary>
         public void Start(string prefix)
@@ -64,6 +66,8 @@ namespace Stubs
                     json = shanSong.Handle(path.Substring(9), request.QueryString, body);
                 else if (path.StartsWith("/caller/"))
                     json = maskNumber.Handle(request.QueryString["sig"], request.Headers["Authorization"], body);
+                else if (path.StartsWith("/baidu/"))
+                    json = baiduMap.Handle(request.QueryString);
             }
             catch (Exception ex)
             {

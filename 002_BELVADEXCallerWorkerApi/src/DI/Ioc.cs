@@ -28,6 +28,9 @@ namespace BELVADEX.Caller.DI
             kernel.Bind<ITokenRepository>().To<TokenRepository>();
             kernel.Bind<ICAPTCHARepository>().To<CAPTCHARepository>();
             kernel.Bind<Queries.Query.IWorkerInfoQuery>().To<Queries.Query.WorkerInfoQuery>();
+            //服务商（Provider）：附近/搜索、收藏
+            kernel.Bind<Queries.Query.IMerchantInfoQuery>().To<Queries.Query.MerchantInfoQuery>();
+            kernel.Bind<DomainModel.Contract.ISearchTextParserProcessor>().To<DomainModel.Service.SearchTextParserProcessor>();
             SeedData.Load();
             return kernel;
         }

@@ -1,5 +1,4 @@
 using System;
-using log4net;
 using Newtonsoft.Json.Linq;
 using Ninject;
 using Queries;
@@ -21,7 +20,6 @@ using BELVADEX.Caller.WorkerApi.Models.Business;
 using BELVADEX.Caller.WorkerApi.Framework.Common;
 using BELVADEX.Caller.WorkerApi.Models.Client;
 using BELVADEX.Caller.WorkerApi.Models.Common;
-using BELVADEX.Caller.WorkerApi.Models.Merchant;
 using BELVADEX.Caller.WorkerApi.Models.Worker;
 
 namespace BELVADEX.Caller.WorkerApi.Controllers.v1

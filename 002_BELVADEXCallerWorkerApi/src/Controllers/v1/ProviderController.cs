@@ -1,7 +1,4 @@
 using DomainModel.Repository;
-using DomainModel.Request;
-using DomainModel.Web;
-using log4net;
 using Newtonsoft.Json.Linq;
 using Ninject;
 using Queries;
@@ -10,23 +7,18 @@ using System.Linq;
 using System.Net.Http;
 using System.Web.Http;
 using BELVADEX.Caller.WorkerApi.Models.Common;
-using DomainModel.Conditions;
 using BELVADEX.Caller.WorkerApi.Models.Worker;
-using BELVADEX.Caller.WorkerApi.Queries.Entities.Worker;
 using BELVADEX.Caller.Framework.BasicModels;
 using Queries.Query;
 using BELVADEX.Caller.WorkerApi.Models.Business;
 using DomainModel.Contract;
-using BELVADEX.Caller.WorkerApi.Queries.Entities.Business;
 using DomainModel.Enum;
 using BELVADEX.Caller.Framework.BD_API;
 using BELVADEX.Caller.WorkerApi.Framework.Common;
 using BELVADEX.Caller.Framework.Utils;
 using BELVADEX.Caller.Framework.Token;
 using WebApiCommon;
-using WebApiCommon.Models;
 using BELVADEX.Caller.DI;
-using Swashbuckle.Swagger.Annotations;
 namespace BELVADEX.Caller.WorkerApi.Controllers.v1
 { 
     /// <summary>

@@ -15,14 +15,10 @@ using System.Linq;
 using System.Web.Http;
 using WebApiCommon;
 using BELVADEX.Caller.DI;
-using BELVADEX.Caller.Framework.Common;
 using BELVADEX.Caller.WorkerApi.Controllers.v1;
-using BELVADEX.Caller.WorkerApi.Filter;
 using BELVADEX.Caller.WorkerApi.Framework.Common;
 using BELVADEX.Caller.WorkerApi.Models.Business;
 using BELVADEX.Caller.WorkerApi.Models.Client;
-using BELVADEX.Caller.WorkerApi.Models.Merchant;
-using BELVADEX.Caller.WorkerApi.Models.Webservice;
 using BELVADEX.Caller.WorkerApi.Models.Worker;
 using Meta = WebApiCommon.Meta;
 

@@ -13,13 +13,9 @@ using WebApiCommon;
 using BELVADEX.Caller.DI;
 using BELVADEX.Caller.Framework.BasicModels;
 using BELVADEX.Caller.Framework.BD_API;
-using BELVADEX.Caller.Framework.Permissions.AttributeFilters;
-using BELVADEX.Caller.Framework.ServiceLocator;
 using BELVADEX.Caller.Framework.Token;
 using BELVADEX.Caller.Framework.Utils;
 using BELVADEX.Caller.WorkerApi.Common;
-using BELVADEX.Caller.WorkerApi.Converter;
-using BELVADEX.Caller.WorkerApi.Filter;
 using BELVADEX.Caller.WorkerApi.Framework.Common;
 using BELVADEX.Caller.WorkerApi.Models;
 using BELVADEX.Caller.WorkerApi.Models.Business;
@@ -140,7 +136,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.v2
                     var serviceIds = parser.Parse(query);
 
                     // intTotal is filled by reference but not read afterwards.
-                    var resultList = queryUserInfo.Find( serviceIds, coordinates, distance, code, ref intTotal, intClientId, false);
+                    var resultList = queryUserInfo.Find( serviceIds.serviceTypeIds, coordinates, distance, code, ref intTotal, intClientId, false);
 
 
                     foreach (var cInfo in resultList)
@@ -189,7 +185,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.v2
                     var parser = Ioc.Kernel.Get<DomainModel.Contract.ISearchTextParserProcessor>();
                     var serviceIds = parser.Parse(query);
 
-                    var resultList = query2.Find(serviceIds, coordinates, distance, code, ref intTotal, intClientId, false);
+                    var resultList = query2.Find(serviceIds.serviceTypeIds, coordinates, distance, code, ref intTotal, intClientId, false);
 
                     foreach (var cInfo in resultList)
                     {

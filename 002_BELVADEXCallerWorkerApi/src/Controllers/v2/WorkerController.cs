@@ -117,9 +117,9 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.v2
             WorkerInfoResponse Result = new WorkerInfoResponse();
             // This is the profile being viewed. A missing WorkerId converts to 0.
             int id = Convert.ToInt32(obj["WorkerId"]);
-            // This is the viewer's own worker id. It stays 0 when no token is sent or the token
-            // fails verification, and the query then runs for an anonymous viewer.
-            int workerId = 0;
+            // This is the viewer's client id. It stays 0 when no token is sent, the token
+            // fails verification or the viewer is no client, and the query then runs for an anonymous viewer.
+            int clientId = 0;
             dynamic dynamicObj = obj;
             Meta meta = new Meta();
 
@@ -131,13 +131,13 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.v2
 
                 if (myToken != null)
                 {
-                    workerId = Ioc.Kernel.Get<IWorkerRepository>().First(a => a.UserId == myToken.UserId).Id;
+                    clientId = Ioc.Kernel.Get<IClientRepository>().First(a => a.UserId == myToken.UserId)?.Id ?? 0;
                 }
             }
 
             IWorkerInfoQuery workerQuery = Ioc.Kernel.Get<IWorkerInfoQuery>();
-            // Find takes the viewed worker id first and the viewer's worker id second.
-            Result.Worker = new mWorker(workerQuery.Find(id, workerId));
+            // Find takes the viewed worker id first and the viewer's client id second.
+            Result.Worker = new mWorker(workerQuery.Find(id, clientId));
 
             var response = new BaseResponse<WorkerInfoResponse>
             {

@@ -66,6 +66,10 @@ namespace BELVADEX.Caller.WorkerApi.Models.Worker
             IsAccept = workerInfo.AllowAcceptOrder ? "1" : "0";
             LifePictures = workerInfo.LifePictures.Select(p => PicturePath.OtherPicturePath + p).ToList();
             WorkPictures = workerInfo.WorkPictures.Select(p => PicturePath.OtherPicturePath + p).ToList();
+            FavoriteCount = workerInfo.FavoriteCount.ToString();
+            IsFavorite = workerInfo.IsFavorite ? "1" : "0";
+            PraiseCount = workerInfo.PraiseCount.ToString();
+            IsPraise = workerInfo.IsPraise ? "1" : "0";
         }
 
         public string Id { get; set; }
@@ -92,6 +96,16 @@ namespace BELVADEX.Caller.WorkerApi.Models.Worker
         public List<string> LifePictures { get; set; }
 
         public List<string> WorkPictures { get; set; }
+
+        public string FavoriteCount { get; set; }
+
+        /// <summary>是否已收藏</summary>
+        public string IsFavorite { get; set; }
+
+        public string PraiseCount { get; set; }
+
+        /// <summary>是否已点赞</summary>
+        public string IsPraise { get; set; }
     }
 
     /// <summary>

@@ -1,0 +1,14 @@
+using System.Collections.Generic;
+using DomainModel.Contract;
+
+namespace DomainModel.Aggregate
+{
+    public partial class Worker : IWorker
+    {
+        /// <summary>所在区域码（行政区划代码，0 为未知）</summary>
+        public int AreaCode { get; set; }
+
+        /// <summary>提供的服务</summary>
+        public List<WorkerService> Services { get; set; } = new List<WorkerService>();
+    }
+}
