@@ -31,6 +31,9 @@ namespace BELVADEX.Caller.DI
             //商户（Merchant）：服务属性仓储、提现申请处理
             kernel.Bind<DomainModel.Repository.NewService.IServicePropertyRepository>().To<ServicePropertyRepository>();
             kernel.Bind<DomainModel.Service.IAccountWithdrawalsProcessor>().To<DomainModel.Service.AccountWithdrawalsProcessor>();
+            //服务商（Provider）：附近/搜索、收藏
+            kernel.Bind<Queries.Query.IMerchantInfoQuery>().To<Queries.Query.MerchantInfoQuery>();
+            kernel.Bind<DomainModel.Contract.ISearchTextParserProcessor>().To<DomainModel.Service.SearchTextParserProcessor>();
             SeedData.Load();
             return kernel;
         }

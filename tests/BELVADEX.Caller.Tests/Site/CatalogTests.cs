@@ -35,9 +35,9 @@ namespace BELVADEX.Caller.Tests.Site
         [Fact]
         public void ServiceTypeListsFollowTheParentAndTheHotTable()
         {
-            Assert.Equal(new[] { "家政保洁", "日常保洁", "家电维修" }, Names(Post("api/v1/SystemService/InfoList", new { })["Body"]["Services"], "TypeName"));
+            Assert.Equal(new[] { "家政保洁", "日常保洁", "家电维修", "小时工" }, Names(Post("api/v1/SystemService/InfoList", new { })["Body"]["Services"], "TypeName"));
             Assert.Equal(new[] { "家政保洁", "家电维修" }, Names(Post("api/v2/SystemService/InfoList", new { })["Body"]["Services"], "TypeName"));
-            Assert.Equal(new[] { "日常保洁" }, Names(Post("api/v2/SystemService/InfoList", new { ParentId = 1 })["Body"]["Services"], "TypeName"));
+            Assert.Equal(new[] { "日常保洁", "小时工" }, Names(Post("api/v2/SystemService/InfoList", new { ParentId = 1 })["Body"]["Services"], "TypeName"));
             foreach (string url in new[] { "api/v1/SystemService/HotList", "api/v2/SystemService/HotList" })
                 Assert.Equal(new[] { "2", "3" }, Names(Post(url, new { })["Body"]["Services"], "ServiceId"));
             var ex = Post("api/v2/SystemService/InfoListEx", new { });
