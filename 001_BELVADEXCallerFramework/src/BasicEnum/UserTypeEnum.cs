@@ -17,5 +17,16 @@ namespace BELVADEX.Caller.Framework.BasicEnum
         SiteAdministrator = 4,
         [Description("商户")]
         商户 = Merchant,
+        // 订单的服务者类型（Order 部分）：个人师傅为 Worker，商户（服务商）的订单为 Merchant
+        [Description("师傅")]
+        员工 = Worker,
+        [Description("商户")]
+        ServiceProvider = Merchant,
+        [Description("商户")]
+        WorkerGroup = Merchant,
+        [Description("商户")]
+        服务商 = Merchant,
+        [Description("商户")]
+        MERCHANT = Merchant,
     }
 }

@@ -14,6 +14,9 @@ namespace BELVADEX.Caller.DI
     {
         public static IKernel Kernel { get; } = CreateKernel();
 
+        // 订单部分（Order）：Ioc.Get<T>() 即 Kernel.Get<T>()
+        public static T Get<T>(params Ninject.Parameters.IParameter[] parameters) => Kernel.Get<T>(parameters);
+
         private static IKernel CreateKernel()
         {
             var kernel = new StandardKernel();
@@ -28,6 +31,10 @@ namespace BELVADEX.Caller.DI
             kernel.Bind<ITokenRepository>().To<TokenRepository>();
             kernel.Bind<ICAPTCHARepository>().To<CAPTCHARepository>();
             kernel.Bind<Queries.Query.IWorkerInfoQuery>().To<Queries.Query.WorkerInfoQuery>();
+            // 订单部分（Order）
+            kernel.Bind<DomainModel.Repository.NewService.IServicePropertyRepository>().To<ServicePropertyRepository>();
+            kernel.Bind<DomainModel.Contract.IOrderSettlementProcessor>().To<DomainModel.Service.OrderSettlementProcessor>();
+            kernel.Bind<DomainModel.Contract.IActivityNgProcessor>().To<DomainModel.Service.ActivityNgProcessor>();
             SeedData.Load();
             return kernel;
         }

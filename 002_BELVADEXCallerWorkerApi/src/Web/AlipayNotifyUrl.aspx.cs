@@ -27,7 +27,7 @@ namespace BELVADEX.Caller.WorkerApi.Web
             {
                 // An empty form gets a plain-text reply and no verification.
                 SortedDictionary<string, string> sArray = GetRequestPost();
-                LoggerHelper.Info(sArray.ToString());
+                LoggerHelper.Info(string.Join("&", sArray.Select(x => x.Key + "=" + x.Value)));
                 if (sArray.Count > 0)
                 {
                     var notify = new Notify();
@@ -54,7 +54,7 @@ namespace BELVADEX.Caller.WorkerApi.Web
                                 {
                                     LoggerHelper.Info(" trade_no:" + trade_no + " Recharge充值 支付宝重复回调");
                                     Response.Write("success");
-                                    Response.End();
+                                    Context.ApplicationInstance.CompleteRequest();
                                     return;
                                 }
 
@@ -85,7 +85,7 @@ namespace BELVADEX.Caller.WorkerApi.Web
                                     {
                                         LoggerHelper.Info(" trade_no:" + trade_no + " Recharge充值失败");
                                         Response.Write("fail");
-                                        Response.End();
+                                        Context.ApplicationInstance.CompleteRequest();
                                         return;
                                     }
                                 }

@@ -518,7 +518,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.v2
                     case ResultEnum.FAILED:
                     case ResultEnum.UNKNOWN:
                         order.ResetPaymentRecord();
-                        Ioc.Kernel.Get<IServiceOrderRepository>().Save(order);
+                        Ioc.Kernel.Get<IServiceOrderRepository>(argument).Save(order);
                         ts.Commit();
                         break;
                 }
@@ -626,7 +626,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.v2
                 switch (result.Status)
                 {
                     case ResultEnum.SUCCESS:
-                        var trade_no = result.response.GetValue("out_trade_no").ToString();
+                        var trade_no = result.response.GetValue("transaction_id").ToString();
                         var realTotal = Convert.ToDecimal(result.response.GetValue("total_fee")) / 100;
                         foreach (Payment item in paymentRecord.Payments)
                         {
@@ -658,7 +658,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.v2
                     case ResultEnum.FAILED:
                     case ResultEnum.UNKNOWN:
                         order.ResetPaymentRecord();
-                        Ioc.Kernel.Get<IServiceOrderRepository>().Save(order);
+                        Ioc.Kernel.Get<IServiceOrderRepository>(argument).Save(order);
                         ts.Commit();
                         break;
                 }

@@ -59,7 +59,6 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.v2
         public BaseResponse<Object> CreateOrderRefund(JObject obj)
         {
             //auth
-            var user = UserService.CurrentUser;//获取用户信息
             var token = obj.GetValue("Token").ToString();//获取用户token
             var orderID = obj.GetValue("OrderId").ToString();
             var reason = obj.GetValue("Reason").ToString();
@@ -221,7 +220,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.v2
                 response.Meta.ErrorMsg = ErrorCode.NotLoggedIn.GetDescriptionFromEnumValue();
                 return response;
             }
-            var applyforms = Ioc.Kernel.Get<IOrderRefundApplilcationFormsRepository>().All.Where(a => a.Order.ServiceProviderType == (int)UserTypeEnum.Worker && a.Order.ServiceProviderId == t.UserId && (a.ApplicationFormsStatus == ApplicationFormsStatusEnum.UnderReview || (int)a.ApplicationFormsStatus == 4) && a.ServiceProviderConfirm == false).ToList();
+            var applyforms = Ioc.Kernel.Get<IOrderRefundApplilcationFormsRepository>().All.Where(a => a.Order.ServiceProviderType == UserTypeEnum.Worker && a.Order.ServiceProviderId == t.UserId && (a.ApplicationFormsStatus == ApplicationFormsStatusEnum.UnderReview || (int)a.ApplicationFormsStatus == 4) && a.ServiceProviderConfirm == false).ToList();
             var directpays= Ioc.Kernel.Get<IDirectPayRefoundsRepository>().All.Where(a => a.DirectPay.Receiver.UserId == t.UserId && ((int)a.Status == 0 || (int)a.Status == 2) && a.IsWorkerCheck == false);
             var list= new List<RefundAduitItem>();
             response.Body = new List<RefundAduitItem>();
@@ -348,7 +347,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.v2
                 .Get<IOrderRefundApplilcationFormsRepository>().All;
             var directPayRefounds = Ioc.Kernel.Get<IDirectPayRefoundsRepository>().All;
 
-            var __directRefundAuditRecord = orderRefunds.Where(or => or.ServiceProviderConfirm == true && or.Order.ServiceProviderId == t.UserId && or.Order.ServiceProviderType == (int)UserTypeEnum.Worker && (or.ApplicationFormsStatus == ApplicationFormsStatusEnum.Review || or.ApplicationFormsStatus == ApplicationFormsStatusEnum.Refund) && or.RefundedTime != null)
+            var __directRefundAuditRecord = orderRefunds.Where(or => or.ServiceProviderConfirm == true && or.Order.ServiceProviderId == t.UserId && or.Order.ServiceProviderType == UserTypeEnum.Worker && (or.ApplicationFormsStatus == ApplicationFormsStatusEnum.Review || or.ApplicationFormsStatus == ApplicationFormsStatusEnum.Refund) && or.RefundedTime != null)
                 .Select(or => new _refundHistoryItem()
                 {
                     Id = or.ApplicationFormsId,

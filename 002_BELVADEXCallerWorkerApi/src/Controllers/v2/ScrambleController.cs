@@ -61,8 +61,6 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.v2
             if (input.Property("OrderBy")?.Value != null && !string.IsNullOrEmpty(input.Property("OrderBy")?.Value.ToString()))
                 orderBy = Convert.ToInt32(input.Property("OrderBy")?.Value.ToString());
 
-            // VerifyToken may write to meta; on success that same meta is returned with a cached
-            // result.
             IToken token = new Helper().VerifyToken(input.Property("Token")?.Value.ToString(), ref meta);
             if (token == null)
             {
@@ -112,6 +110,8 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.v2
             // or changed within the ten seconds can still be listed.
             if (!string.IsNullOrEmpty(stringResult))
             {
+                meta.ErrorCode = ErrorCode.NONE.GetHashCode().ToString();
+                meta.ErrorMsg = ErrorCode.NONE.GetDescriptionFromEnumValue();
                 return new BaseResponse<ScrambleOrderListResponse>()
                 {
                     Body = JsonUtility.Instance.ToObject<ScrambleOrderListResponse>(stringResult),

@@ -3,7 +3,7 @@ namespace DomainModel.Aggregate
     /// <summary>
     /// 服务类型
     /// </summary>
-    public class ServiceType
+    public partial class ServiceType
     {
         public int Id { get; set; }
 

@@ -35,7 +35,7 @@ namespace DomainModel.Aggregate
     /// <summary>
     /// 登录设备
     /// </summary>
-    public class MobileDevice
+    public partial class MobileDevice
     {
         public int Id { get; set; }
 

@@ -32,6 +32,25 @@ namespace DomainModel.Enum
         PersonnelFilesReview = 4,
         [Description("审核未通过")]
         AuditFailure = 5,
+        // 订单退款单的状态（Order 部分）：退款历史按数值 2 认作“通过”
+        [Description("申请中")]
+        UnderReview = Applying,
+        [Description("申请中")]
+        Wait = Applying,
+        [Description("已通过")]
+        Agree = Success,
+        [Description("已通过")]
+        Passed = Success,
+        [Description("已通过")]
+        ApplySuccess = Success,
+        [Description("已拒绝")]
+        Refund = Refused,
+        [Description("审核中")]
+        BeingProcessed = Auditing,
+        [Description("审核未通过")]
+        Review = AuditFailure,
+        [Description("退款涉及异常")]
+        退款涉及异常 = 6,
     }
 
     /// <summary>

@@ -783,5 +783,24 @@ namespace DomainModel.Enum
 
         [Description("验证码错误")]
         验证码错误 = 1238,
+        // 订单部分（Order）用到的：新编号从 1500 起
+        [Description("失败")]
+        Failed = FAILED,
+        [Description("Token无效")]
+        无效的Token = TokenInvalid,
+        [Description("参数为空")]
+        缺少必要参数 = MISS_PARAMETER,
+        [Description("师傅不存在")]
+        WorkerIsNoExist = WORKER_NO_EXIST,
+        [Description("订单不存在")]
+        ServiceOrderIsNoEist = OrderNotExist,
+        [Description("数据不存在")]
+        NotExist = EntityNotFound,
+        [Description("登录信息错误")]
+        LoginError = 1500,
+        [Description("无效的订单")]
+        无效并致订单 = 1501,
+        [Description("无效的订单或无操作订单权限")]
+        无效的订单或无操作订单权限 = 1502,
     }
 }

@@ -9,25 +9,13 @@ using DomainModel.Aggregate;
 using DomainModel.Repository;
 using System.Data.OleDb;
 using BELVADEX.Caller.Framework.Log;
-using WebApiCommon.RequestForm;
-using WebApiCommon.ApiContract;
 using System.Net.Http;
 using DomainModel.Enum;
 using DomainModel.Service;
-using BELVADEX.Caller.Framework.Token.Recharge;
 using BELVADEX.Caller.Framework.Token;
-using BELVADEX.Caller.Framework.Type;
 using DomainModel.Contract;
 using BELVADEX.Caller.Framework.Utils;
-using BELVADEX.Caller.Framework.String.AES;
-using BELVADEX.Caller.Framework.Serialization;
-using WebApiCommon.User;
-using WebApiCommon.WebApiView;
 using WebApiCommon;
-using WebApiCommon.WorkerApi.ViewModel.Worker;
-using WebApiCommon.WorkerApi.Form;
-using WebApiCommon.Api;
-using DomainModel.HttpApi.Wtsf.Worker;
 using Ninject;
 
 namespace BELVADEX.Caller.WorkerApi.Framework.Common

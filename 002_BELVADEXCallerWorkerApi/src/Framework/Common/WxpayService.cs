@@ -1,12 +1,9 @@
 using DomainModel.Contract;
-using DomainModel.DataRepository;
 using DomainModel.Enum;
-using Domains.Queries.Client;
 using System;
 using System.Linq;
 using BELVADEX.Caller.WorkerApi.Common.Wxpay.lib;
 using BELVADEX.Caller.WorkerApi.Models.Common;
-using BELVADEX.Caller.Framework.Extensions;
 using DomainModel.Service;
 using DomainModel.Aggregate;
 using BELVADEX.Caller.Framework.Random;
@@ -15,7 +12,6 @@ using BELVADEX.Caller.Framework.Token;
 using DomainModel.Repository;
 using BELVADEX.Caller.DI;
 using Ninject;
-using Domains.Queries.Worker;
 
 namespace BELVADEX.Caller.WorkerApi.Framework.Common
 {

@@ -7,16 +7,14 @@ using BELVADEX.Caller.DI;
 using System.Transactions;
 using DomainModel.Enum;
 using DomainModel.Repository;
-using Queries.Queries.Base;
 using DomainModel.Aggregate.OrderAggregate;
-using BELVADEX.Caller.Framework.Attribute;
 using DomainModel.Aggregate;
 using BELVADEX.Caller.Framework.Utils;
 using BELVADEX.Caller.Framework.Token;
 using BELVADEX.Caller.Framework.Push;
 namespace BELVADEX.Caller.WorkerApi.Framework.Order
 {
-    public class Info
+    public partial class Info
     {
         public void NotifyClientPay(dynamic obj, ref WebApiCommon.Meta meta)
         {
@@ -39,8 +37,8 @@ namespace BELVADEX.Caller.WorkerApi.Framework.Order
             List<PushDevice> deviceIds = new List<PushDevice>();
             deviceIds.Add(new PushDevice { PushDeviceId = client.MobileDevice.PushDeviceId, PushType = client.MobileDevice.DeviceType });
             push.PushSingle(deviceIds, "支付通知", string.Format("您预约{0}的“{1}”服务费用为{2}元，请及时支付哦", workerDate, serviceName, worKerMoney), dic);
-            meta.ErrorCode = ErrorCode.FormalError.GetHashCode().ToString();
-            meta.ErrorMsg = ErrorCode.FormalError.GetDescriptionFromEnumValue();
+            meta.ErrorCode = ErrorCode.Success.GetHashCode().ToString();
+            meta.ErrorMsg = ErrorCode.Success.GetDescriptionFromEnumValue();
         }
 
         public void NotifyClientGoneOut(dynamic obj, ref WebApiCommon.Meta meta)
@@ -106,8 +104,8 @@ namespace BELVADEX.Caller.WorkerApi.Framework.Order
                         deviceIds.Add(new PushDevice { PushDeviceId = clientModel.MobileDevice.PushDeviceId, PushType = clientModel.MobileDevice.DeviceType });
                         push.PushSingle(deviceIds, "工人出门通知", string.Format("您的{0}订单，工人已经出门，准备前往约定地点为您服务。",
                             serviceName), dic);
-                        meta.ErrorCode = ErrorCode.FormalError.GetHashCode().ToString();
-                        meta.ErrorMsg = ErrorCode.FormalError.GetDescriptionFromEnumValue();
+                        meta.ErrorCode = ErrorCode.Success.GetHashCode().ToString();
+                        meta.ErrorMsg = ErrorCode.Success.GetDescriptionFromEnumValue();
                     }
                 }
             }

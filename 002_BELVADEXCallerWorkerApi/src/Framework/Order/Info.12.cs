@@ -5,7 +5,6 @@ using System.Linq;
 using System.Net.Http;
 using BELVADEX.Caller.Data;
 using DomainModel.Aggregate.OrderAggregate;
-using Swashbuckle.Swagger.Annotations;
 using System.Web.Http;
 using BELVADEX.Caller.WorkerApi.Framework.Common;
 using WebApiCommon;
@@ -25,7 +24,7 @@ using BELVADEX.Caller.Framework.BasicEnum;
 
 namespace BELVADEX.Caller.WorkerApi.Framework.Order
 {
-    public class Info
+    public partial class Info
     {
 
         public  void StartTheDoor(dynamic model, ref Meta meta)
@@ -63,7 +62,7 @@ namespace BELVADEX.Caller.WorkerApi.Framework.Order
             Guid id = new Guid(OrderId);
 
             //数据正确性验证
-            var order = Ioc.Kernel.Get<IServiceOrderRepository>().All.Include(a => a.Client).Include(a => a.ServiceType).FirstOrDefault(a => a.Id == id && (a.ServiceProviderType == (int)UserTypeEnum.员工 && a.ServiceProviderId == token.UserId || a.ServiceProviderType == (int)UserTypeEnum.服务商  && a.AssignedToWorker==token.UserId));
+            var order = Ioc.Kernel.Get<IServiceOrderRepository>().All.Include(a => a.Client).Include(a => a.ServiceType).FirstOrDefault(a => a.Id == id && (a.ServiceProviderType == UserTypeEnum.员工 && a.ServiceProviderId == token.UserId || a.ServiceProviderType == UserTypeEnum.服务商  && a.AssignedToWorker==token.UserId));
             if (order == null)
             {
                 meta.ErrorCode = ((int)ErrorCode.无此订单).ToString();
@@ -93,7 +92,7 @@ namespace BELVADEX.Caller.WorkerApi.Framework.Order
 
             //工人验证
 
-            Worker worker = Ioc.Kernel.Get<IWorkerRepository>().All.Include(x => x.User)
+            DomainModel.Aggregate.Worker worker = Ioc.Kernel.Get<IWorkerRepository>().All.Include(x => x.User)
                                         .FirstOrDefault(x => x.IsDelete == false && x.UserId == token.UserId);
             // Only a non-deleted worker record with a loaded user passes.
             if (worker == null || worker.User == null)

@@ -69,9 +69,9 @@ namespace BELVADEX.Caller.WorkerApi.Framework.Order
                 .Include(a => a.Client)
                 .Include(a => a.ServiceType)
                 .FirstOrDefault(a => a.Id == id
-                    && ((a.ServiceProviderType == (int)BasicEnum.UserTypeEnum.SiteAdministrator
+                    && ((a.ServiceProviderType == BELVADEX.Caller.Framework.BasicEnum.UserTypeEnum.SiteAdministrator
                         && a.ServiceProviderId == validToken.UserId)
-                    || (a.ServiceProviderType == (int)BasicEnum.UserTypeEnum.Worker
+                    || (a.ServiceProviderType == BELVADEX.Caller.Framework.BasicEnum.UserTypeEnum.Worker
                         && a.AssignedToWorker == validToken.UserId)));
 
             if (order == null)

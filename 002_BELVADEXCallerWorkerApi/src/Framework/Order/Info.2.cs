@@ -16,9 +16,8 @@ using Ninject;
 using BELVADEX.Caller.WorkerApi.Common.Wxpay.lib;
 namespace BELVADEX.Caller.WorkerApi.Framework.Order
 {
-    public class Info
+    public partial class Info
     {
-        private const string CACHE_KEY_FINISHUSER = "CACHE_KEY_FINISHUSER.{0}";
         public void CompleteOrder(dynamic obj, ref Meta meta)
         {
             IToken token = new Helper().VerifyToken(obj.Token?.ToString(), ref meta);

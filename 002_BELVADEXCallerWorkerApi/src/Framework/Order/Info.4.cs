@@ -18,7 +18,7 @@ namespace BELVADEX.Caller.WorkerApi.Framework.Order
     /// <summary>
     /// 获取订单
     /// </summary>
-    public class Info
+    public partial class Info
     {
         /// 获取订单
         public OrderListResponse GetOrderList(dynamic obj, int version, ref WebApiCommon.Meta meta)

@@ -25,7 +25,7 @@ using DomainModel.Repository.NewService;
 
 namespace BELVADEX.Caller.WorkerApi.Framework.Order
 {
-    public class Info
+    public partial class Info
     {
         /// <summary>
         /// 新的订单列表
@@ -67,7 +67,7 @@ namespace BELVADEX.Caller.WorkerApi.Framework.Order
             bool isPaging = strIsPageFlag == "1";
 
             //服务商信息
-            Worker worker = WorkerService.First(t => t.UserId == token.UserId);
+            DomainModel.Aggregate.Worker worker = WorkerService.First(t => t.UserId == token.UserId);
             // A login with no worker record returns a not-found error instead of an empty list.
             if (worker == null)
             {

@@ -1,5 +1,4 @@
 using Ninject;
-using Swashbuckle.Swagger;
 using System;
 using System.Data.Entity;
 using System.Linq;
@@ -11,7 +10,7 @@ using BELVADEX.Caller.WorkerApi.Framework.Common;
 
 namespace BELVADEX.Caller.WorkerApi.Framework.Order
 {
-	public class Info
+	public partial class Info
 	{
 		public Models.Order.OrderDetailResponse GetOrderDetails(dynamic obj, int version, ref Meta meta)
 		{
@@ -75,7 +74,7 @@ namespace BELVADEX.Caller.WorkerApi.Framework.Order
 					return null;
 				}
 				//返回服务订单详情
-				var orderDetailResponse = new Models.Order.OrderDetailResponse(order, worker.UserType, version, worker.MerchantId);
+				var orderDetailResponse = new Models.Order.OrderDetailResponse(order, (BELVADEX.Caller.Framework.BasicEnum.UserTypeEnum)worker.UserType, version, worker.MerchantId);
 				meta.ErrorCode = Convert.ToString((int)DomainModel.Enum.ErrorCode.Success);
 				meta.ErrorMsg = DomainModel.Enum.ErrorCode.Success.GetDescriptionFromEnumValue();
 

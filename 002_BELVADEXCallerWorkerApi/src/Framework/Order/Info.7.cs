@@ -1,57 +1,35 @@
 using DomainModel.Aggregate;
 using DomainModel.Aggregate.ActivityAggregate;
-using DomainModel.Aggregate.ActivityAggregate.Quotes;
-using DomainModel.Aggregate.Insurace;
 using DomainModel.Aggregate.OrderAggregate;
-using DomainModel.Aggregate.ServiceProject;
-using DomainModel.Aggregate.ServiceSubsidy;
 using DomainModel.Common;
-using DomainModel.Common.Utils;
-using DomainModel.Common.ViewModel;
 using DomainModel.Contract;
 using DomainModel.Enum;
 using DomainModel.Repository;
 using DomainModel.Service;
-using DomainModel.Status;
-using DomainModel.Strategies;
-using DomainModel.Strategies.Fee;
-using DomainModel.Strategies.ServiceOrder;
-using DomainModel.Tao;
-using DomainModel.ViewModels;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Ninject;
 using Queries;
-using Queries.Queries;
-using Queries.Queries.OrderAggregate;
-using Queries.Result;
 using System;
 using System.Collections.Concurrent;
 using System.Data.Entity;
 using System.Linq;
 using System.Web.Http;
-using Taolifesync;
 using WebApiCommon;
 using WebApiCommon.Jobs;
 using WebApiCommon.MethodExtension;
-using WebApiCommon.ViewModel;
 using BELVADEX.Caller.Data;
-using BELVADEX.Caller.Data.TaobaoApi;
 using BELVADEX.Caller.DI;
 using BELVADEX.Caller.Framework;
-using BELVADEX.Caller.Framework.Common;
 using BELVADEX.Caller.Framework.Jobs;
 using BELVADEX.Caller.Framework.Token;
 using BELVADEX.Caller.Framework.Utils;
-using BELVADEX.Caller.Framework.Web;
 using BELVADEX.Caller.WorkerApi;
 using BELVADEX.Caller.WorkerApi.Framework.Common;
-using BELVADEX.Caller.WorkerApi.ViewModels.Request;
-using BELVADEX.Caller.WorkerApi.ViewModels.Response;
 
 namespace BELVADEX.Caller.WorkerApi.Framework.Order
 {
-    public class Info
+    public partial class Info
     {
         /// <summary>
         /// 修改价格

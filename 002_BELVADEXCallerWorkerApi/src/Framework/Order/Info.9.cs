@@ -17,17 +17,13 @@ using BELVADEX.Caller.DI;
 using BELVADEX.Caller.Framework.Jobs;
 using BELVADEX.Caller.Framework.Token;
 using BELVADEX.Caller.Framework.Utils;
-using BELVADEX.Caller.WorkerApi.Common.HttpRequester;
 using BELVADEX.Caller.WorkerApi.Common.Wxpay.lib;
 using WebApiCommon.Jobs;
-using BELVADEX.Caller.WorkerApi.Common.AliPay;
-using BELVADEX.Caller.WorkerApi.Common.BaiDuIM;
-using BELVADEX.Caller.WorkerApi.Common.BaiDuPush;
 using BELVADEX.Caller.WorkerApi.Framework.Common;
 
 namespace BELVADEX.Caller.WorkerApi.Framework.Order
 {
-    public class Info
+    public partial class Info
     {
         /// <summary>
         /// 取消订单
@@ -79,7 +75,7 @@ namespace BELVADEX.Caller.WorkerApi.Framework.Order
                                     result = Ioc.Kernel.Get<IScrambleOrderRepository>().AddOrder(order);
                                     if (result.IsSuccess)
                                     {
-                                        Worker worker =
+                                        DomainModel.Aggregate.Worker worker =
                                             Ioc.Kernel.Get<IWorkerRepository>().First(r => r.UserId == token.UserId);
                                         if (worker != null)
                                         {
@@ -91,7 +87,7 @@ namespace BELVADEX.Caller.WorkerApi.Framework.Order
                                                                         order.CreateTime,
                                                                         order.OrderCode
                                                                         );
-                                            order.OperatingRecords.Add(new OperatingRecordAggregate.OperatingRecord(worker.User, worker.Name, record, OrderOperatingEnum.InitiateTurnIntoScrambleOrder));
+                                            order.OperatingRecords.Add(new DomainModel.Aggregate.OperatingRecordAggregate.OperatingRecord(worker.User, worker.Name, record, OrderOperatingEnum.InitiateTurnIntoScrambleOrder));
 
                                             PushToWorkersJobArgs pushToWorkersJobArgs = new PushToWorkersJobArgs()
                                             {

@@ -12,46 +12,28 @@ using System.Web;
 using DomainModel.Enum;
 using BELVADEX.Caller.WorkerApi.Framework.Common;
 using BELVADEX.Caller.Framework.Utils;
-using DomainModel.Aggregate.VisitAggregate;
 using DomainModel.Aggregate.AuditAggregate;
 using DomainModel.Aggregate.OperatingRecordAggregate;
-using DomainModel.Aggregate.PlatformOrderAggregate;
 using DomainModel.Aggregate.CouponAggregate;
 using DomainModel.Aggregate.EvaluationAggregate;
 using DomainModel.Aggregate.PaymentsAggregate;
-using DomainModel.Aggregate.FirstOrderAwardAggregate;
 using System.Data.Entity;
-using DomainModel.Excetion;
 using BELVADEX.Caller.Framework.BasicEnum;
 using ProcessorTaolifeSync;
-using ProcessorTaolifeSync.Rule;
-using DomainModel.Aggregate.PriceSettingAggregate;
-using DomainModel.Aggregate.Taolife;
-using DomainModel.Dto;
-using WebApiCommon.Filters;
-using WebApiCommon.Exceptions;
-using LitJson;
-using log4net;
 using Hangfire.Server;
-using BELVADEX.Caller.Data.EntityFramework;
-using BELVADEX.Caller.Data.EntityFramework.Sql;
 using WebApiCommon.Jobs;
-using DomainModel.Messages;
 using BELVADEX.Caller.Framework.Jobs;
 using BELVADEX.Caller.Framework.Log;
-using DomainModel.Extensions;
 using static WebApiCommon.Jobs.ThirdPaWorkerReceiptOrderJob;
 using BELVADEX.Caller.Framework;
 using BELVADEX.Caller.Framework.Token;
 using BELVADEX.Caller.DI;
 using Ninject;
-using DomainModel.Common.Enums;
 namespace BELVADEX.Caller.WorkerApi.Framework.Order {
-public class Info
+public partial class Info
     {
         const string CACHE_KEY_ORDER_FINISH = "CACHE_KEY_ORDER_FINISH.{0}.{1}";
         const string CACHE_KEY_FINISHUSER = "CACHE_KEY_FINISHUSER.{0}";
-        static Timer timer;
         /// <summary>
         /// This accepts an order for the token's user with no worker eligibility check. The result
         /// is reported only through meta, and no job is queued.
@@ -232,6 +214,8 @@ public class Info
                 }
 
                 #endregion
+                meta.ErrorCode = ErrorCode.操作成功.GetHashCode().ToString();
+                meta.ErrorMsg = ErrorCode.操作成功.GetDescriptionFromEnumValue();
             }
             else
             {

@@ -1,4 +1,3 @@
-using BELVADEX.Caller.Framework.DataAccess;
 
 namespace BELVADEX.Caller.WorkerApi.Models.Common
 {

@@ -56,7 +56,7 @@ namespace BELVADEX.Caller.WorkerApi.Models.Order
 
             var price = OrderHelper.GetOrderServicePropertyPrice(order,ref meta);
 
-            Worker worker = null;
+            DomainModel.Aggregate.Worker worker = null;
             // For a worker provider the worker is the provider itself; otherwise it is the worker
             // the order is assigned to.
             if (order.ServiceProviderType == UserTypeEnum.Worker)

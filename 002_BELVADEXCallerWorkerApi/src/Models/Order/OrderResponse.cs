@@ -16,7 +16,6 @@ using BELVADEX.Caller.Framework.Utils;
 using BELVADEX.Caller.Framework;
 using BELVADEX.Caller.Framework.BasicEnum;
 using BELVADEX.Caller.DI;
-using WebApiCommon.Meta;
 using System.Data.Entity;
 using WebApiCommon.ResponseBody.Order;
 
@@ -57,7 +56,7 @@ namespace BELVADEX.Caller.WorkerApi.Models.Order
             var serviceLng = "";
             CustomOrderAddress orderAddress = null;
             var servicePropertyPrice = OrderHelper.GetOrderServicePropertyPrice(serviceOrder, out orderAddress);
-            Worker worker = null;
+            DomainModel.Aggregate.Worker worker = null;
             if (serviceOrder.ServiceProviderType == UserTypeEnum.Worker)
             {
                 // The lookup uses ServiceProviderId for a worker-provided order and
@@ -106,10 +105,8 @@ namespace BELVADEX.Caller.WorkerApi.Models.Order
             this.ClientId = serviceOrder.Client.UserId.ToString();
             this.ClientName = serviceOrder.Client.NickName;
             
-            // The check is on ClientPicturePath, but the path is built from
-            // ThumbnailOtherPicturePath.
-            if (!string.IsNullOrEmpty(PicturePath.ClientPicturePath) && !string.IsNullOrEmpty(serviceOrder.Client.HeadPortrait?.Name))
-                this.ClientPic = Path.Combine(PicturePath.ThumbnailOtherPicturePath, serviceOrder.Client.HeadPortrait?.Name);
+            if (!string.IsNullOrEmpty(PicturePath.HeadPicturePathFor1x1) && !string.IsNullOrEmpty(serviceOrder.Client.HeadPortrait?.Name))
+                this.ClientPic = Path.Combine(PicturePath.HeadPicturePathFor1x1, serviceOrder.Client.HeadPortrait?.Name);
             this.Contact = serviceOrder.Contact;
             this.Gender = serviceOrder.Gender.GetHashCode().ToString();
             this.PhoneNumber = serviceOrder.PhoneNumber;

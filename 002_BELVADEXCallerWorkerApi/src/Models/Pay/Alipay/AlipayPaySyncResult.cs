@@ -14,11 +14,13 @@ namespace BELVADEX.Caller.WorkerApi.Models.Pay.Alipay
             {
                 if (response!=null)
                 {
-                    // Only "10000" counts as paid; every other code, including "20000", maps to
-                    // FAILED here, unlike the other result types in this file.
                     if (response.Code == "10000")
                     {
                         return ResultEnum.SUCCESS;
+                    }
+                    else if (response.Code == "20000")
+                    {
+                        return ResultEnum.UNKNOWN;
                     }
                     else
                         return ResultEnum.FAILED;
