@@ -1,6 +1,7 @@
 // Stand-in for the buyer's side of Alipay and WeChat Pay: a payment code (付款码) counts as paid only after a
 // test confirmed it here; the gateway stand-ins (Aop.Api, Common.Alipay, Common.Wxpay.lib) read it. Confirmations
-// are lines in App_Data/paycodes.log of the site. Also builds the signed payment notices a test posts to the site.
+// are lines in App_Data/paycodes.log of the site. Also builds the signed payment notices a test posts to the site
+// (a WeChat notice for a prepay id recorded by the unifiedorder stand-in in App_Data/wxprepay.log).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -50,14 +51,28 @@ namespace Stubs
             return signed;
         }
 
-        /// <summary>A WeChat Pay payment notice (XML), signed with the merchant key.</summary>
-        public static string WxpayNotifyXml(string outTradeNo, int totalFee, string appId, string mchId, string key)
+        /// <summary>WeChat remembers which trade a prepay id (统一下单) belongs to: lines "prepay_id out_trade_no total_fee" in App_Data/wxprepay.log.</summary>
+        public static void RecordPrepay(string prepayId, string outTradeNo, string totalFee)
         {
+            lock (locker)
+            {
+                string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "App_Data", "wxprepay.log");
+                Directory.CreateDirectory(Path.GetDirectoryName(path));
+                File.AppendAllText(path, string.Join("\t", prepayId, outTradeNo, totalFee) + Environment.NewLine);
+            }
+        }
+
+        /// <summary>The buyer pays a prepay id in WeChat: the payment notice (XML) WeChat then sends, signed with the merchant key.</summary>
+        public static string WxpayNotifyXml(string prepayId, string appDataFolder, string appId, string mchId, string key)
+        {
+            string[] trade;
+            lock (locker)
+                trade = File.ReadAllLines(Path.Combine(appDataFolder, "wxprepay.log")).Select(x => x.Split('\t')).Last(x => x[0] == prepayId);
             var data = new SortedDictionary<string, string>(StringComparer.Ordinal)
             {
-                { "appid", appId }, { "mch_id", mchId }, { "nonce_str", Md5(outTradeNo + "nonce").Substring(0, 16) }, { "result_code", "SUCCESS" },
-                { "return_code", "SUCCESS" }, { "out_trade_no", outTradeNo }, { "total_fee", totalFee.ToString() }, { "trade_type", "APP" },
-                { "transaction_id", TradeNo("4200", outTradeNo) }, { "time_end", DateTime.Now.ToString("yyyyMMddHHmmss") },
+                { "appid", appId }, { "mch_id", mchId }, { "nonce_str", Md5(prepayId).Substring(0, 16) }, { "result_code", "SUCCESS" },
+                { "return_code", "SUCCESS" }, { "out_trade_no", trade[1] }, { "total_fee", trade[2] }, { "trade_type", "APP" },
+                { "transaction_id", TradeNo("4200", trade[1]) }, { "time_end", DateTime.Now.ToString("yyyyMMddHHmmss") },
             };
             data["sign"] = WxpaySign(data, key);
             return "<xml>" + string.Concat(data.Select(x => $"<{x.Key}><![CDATA[{x.Value}]]></{x.Key}>")) + "</xml>";

@@ -86,7 +86,9 @@ namespace BELVADEX.Caller.WorkerApi.Common.Wxpay.lib
             var reply = Reply();
             reply.SetValue("result_code", "SUCCESS");
             reply.SetValue("trade_type", inputObj.GetValue("trade_type"));
-            reply.SetValue("prepay_id", "wx" + PayStandIn.TradeNo("", inputObj.GetValue("out_trade_no").ToString()));
+            string prepayId = "wx" + PayStandIn.TradeNo("", inputObj.GetValue("out_trade_no").ToString());
+            PayStandIn.RecordPrepay(prepayId, inputObj.GetValue("out_trade_no").ToString(), inputObj.GetValue("total_fee").ToString());
+            reply.SetValue("prepay_id", prepayId);
             return Signed(reply);
         }
 
