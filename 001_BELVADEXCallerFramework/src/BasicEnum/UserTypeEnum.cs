@@ -19,5 +19,16 @@ namespace BELVADEX.Caller.Framework.BasicEnum
         商户 = Merchant,
         [Description("客户")]
         Consumer = Client,
+        // 订单的服务者类型（Order 部分）：个人师傅为 Worker，商户（服务商）的订单为 Merchant
+        [Description("师傅")]
+        员工 = Worker,
+        [Description("商户")]
+        ServiceProvider = Merchant,
+        [Description("商户")]
+        WorkerGroup = Merchant,
+        [Description("商户")]
+        服务商 = Merchant,
+        [Description("商户")]
+        MERCHANT = Merchant,
     }
 }

@@ -14,6 +14,9 @@ namespace BELVADEX.Caller.DI
     {
         public static IKernel Kernel { get; } = CreateKernel();
 
+        // 订单部分（Order）：Ioc.Get<T>() 即 Kernel.Get<T>()
+        public static T Get<T>(params Ninject.Parameters.IParameter[] parameters) => Kernel.Get<T>(parameters);
+
         private static IKernel CreateKernel()
         {
             var kernel = new StandardKernel();
@@ -34,6 +37,9 @@ namespace BELVADEX.Caller.DI
             //服务商（Provider）：附近/搜索、收藏
             kernel.Bind<Queries.Query.IMerchantInfoQuery>().To<Queries.Query.MerchantInfoQuery>();
             kernel.Bind<DomainModel.Contract.ISearchTextParserProcessor>().To<DomainModel.Service.SearchTextParserProcessor>();
+            // 订单部分（Order）
+            kernel.Bind<DomainModel.Contract.IOrderSettlementProcessor>().To<DomainModel.Service.OrderSettlementProcessor>();
+            kernel.Bind<DomainModel.Contract.IActivityNgProcessor>().To<DomainModel.Service.ActivityNgProcessor>();
             SeedData.Load();
             return kernel;
         }

@@ -92,7 +92,11 @@ namespace DomainModel.Aggregate
 
         public decimal Price { get; set; }
 
-        public ServicePriceTypeEnum PriceType { get; set; }
+        public ServicePriceTypeEnum? PriceType { get; set; }
+
+        public PriceCalcuTypeEnum PriceCalcuType { get; set; }
+
+        public decimal? ServiceTypeSettleRatio { get; set; }
 
         public int Unit { get; set; }
 

@@ -41,7 +41,7 @@ namespace DomainModel.Aggregate
 
         public decimal Price { get; set; }
 
-        public ServicePriceTypeEnum PriceType { get; set; }
+        public ServicePriceTypeEnum? PriceType { get; set; }
 
         public int Unit { get; set; }
     }
@@ -128,7 +128,7 @@ namespace DomainModel.Aggregate
 
         public decimal Price { get; set; }
 
-        public ServicePriceTypeEnum PriceType { get; set; }
+        public ServicePriceTypeEnum? PriceType { get; set; }
 
         public int Unit { get; set; }
     }

@@ -1,13 +1,14 @@
 using System;
 using System.Collections.Generic;
 using DomainModel.Contract;
+using DomainModel.Enum;
 
 namespace DomainModel.Aggregate
 {
     public partial class Worker
     {
-        /// <summary>状态</summary>
-        public int Status { get; set; }
+        /// <summary>审核状态（WorkerStatus：1 已审核）</summary>
+        public int Status { get; set; } = WorkerStatus.Verified;
 
         /// <summary>工人编码</summary>
         public string WorkerCode { get; set; }
@@ -63,6 +64,16 @@ namespace DomainModel.Aggregate
         public int CategoryId { get; set; }
 
         public int ServiceTypeId { get; set; }
+
+        /// <summary>师傅的服务单价</summary>
+        public decimal Price { get; set; }
+
+        public ServicePriceTypeEnum? PriceType { get; set; }
+
+        public PriceCalcuTypeEnum PriceCalcuType { get; set; }
+
+        /// <summary>该服务的分成比例</summary>
+        public decimal? ServiceTypeSettleRatio { get; set; }
 
         public bool IsDelete { get; set; }
     }

@@ -1,14 +1,6 @@
 namespace DomainModel.Contract
 {
     /// <summary>
-    /// 师傅
-    /// </summary>
-    public interface IWorker
-    {
-        int Id { get; }
-    }
-
-    /// <summary>
     /// 商户
     /// </summary>
     public interface IMerchant

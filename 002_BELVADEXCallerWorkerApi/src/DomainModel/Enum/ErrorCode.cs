@@ -783,35 +783,27 @@ namespace DomainModel.Enum
 
         [Description("验证码错误")]
         验证码错误 = 1238,
-
+        // 订单部分（Order）用到的：新编号从 1500 起
         [Description("失败")]
-        Failed = 1239,
+        Failed = FAILED,
+        [Description("Token无效")]
+        无效的Token = TokenInvalid,
+        [Description("参数为空")]
+        缺少必要参数 = MISS_PARAMETER,
+        [Description("师傅不存在")]
+        WorkerIsNoExist = WORKER_NO_EXIST,
+        [Description("订单不存在")]
+        ServiceOrderIsNoEist = OrderNotExist,
+        [Description("数据不存在")]
+        NotExist = EntityNotFound,
+        [Description("登录信息错误")]
+        LoginError = 1500,
+        [Description("无效的订单")]
+        无效并致订单 = 1501,
+        [Description("无效的订单或无操作订单权限")]
+        无效的订单或无操作订单权限 = 1502,
 
         [Description("Token无效")]
         InValidToken = 1240,
-
-        [Description("登录失败")]
-        LoginError = 1241,
-
-        [Description("不存在")]
-        NotExist = 1242,
-
-        [Description("订单不存在")]
-        ServiceOrderIsNoEist = 1243,
-
-        [Description("师傅不存在")]
-        WorkerIsNoExist = 1244,
-
-        [Description("无效并致订单")]
-        无效并致订单 = 1245,
-
-        [Description("无效的Token")]
-        无效的Token = 1246,
-
-        [Description("无效的订单或无操作订单权限")]
-        无效的订单或无操作订单权限 = 1247,
-
-        [Description("缺少必要参数")]
-        缺少必要参数 = 1248,
     }
 }

@@ -3,15 +3,6 @@ using System.ComponentModel;
 namespace DomainModel.Enum
 {
     /// <summary>
-    /// 服务定价类型
-    /// </summary>
-    public enum ServicePriceTypeEnum
-    {
-        [Description("固定价格")]
-        固定价格 = 1,
-    }
-
-    /// <summary>
     /// 评价对象类型
     /// </summary>
     public enum EvaluationOwnerTypeEnum

@@ -22,6 +22,8 @@ namespace DomainModel.Enum
         None = 0,
         [Description("网页")]
         Url = 1,
+        [Description("京东支付短链接")]
+        JDShortUrl = 2,
     }
 
     /// <summary>
