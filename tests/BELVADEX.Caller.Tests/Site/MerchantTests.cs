@@ -115,7 +115,7 @@ namespace BELVADEX.Caller.Tests.Site
             Assert.Equal("安心维修", (string)info["Name"]);
             Assert.Equal("1", (string)info["EvaluationCount"]);
             Assert.Equal("服务周到", (string)info["Tags"][0]["Name"]);
-            Assert.Equal("家庭保洁（日常保洁，深度保洁）；家电维修（空调维修）；", (string)info["ServiceInfo"]["ServiceStr"]);
+            Assert.Equal("家政保洁（日常保洁）；家电维修（空调热水器维修）；", (string)info["ServiceInfo"]["ServiceStr"]);
             Assert.EndsWith("seed-facade-401.jpg", (string)info["HeaderPhoto"]);
             Assert.Equal(Success, Code(Post(Info + "UpdatePushDeviceID", new { Token = token, PushDeviceId = "push-401", DeviceType = "3" })));
             Assert.NotEqual(Success, Code(Post(Info + "UpdatePushDeviceID", new { Token = token, PushDeviceId = "push-401", DeviceType = "ios" })));
@@ -170,8 +170,8 @@ namespace BELVADEX.Caller.Tests.Site
             // services: the merchant's own, then a new one for worker 402
             Assert.Equal(2, Post(Merchant + "Post", new { Token = token })["Body"]["Services"].Count());
             var added = Post(Merchant + "PostNewService", new { Token = token, WorkerId = 402, ServiceCategoryIds = new[] { 3, 3 } });
-            Assert.Equal("家电维修（空调维修）；", (string)added["Body"]["ServiceStr"]);
-            Assert.Equal("家电维修（空调维修）；", (string)Post(Merchant + "Post", new { Token = token, WorkerId = "402" })["Body"]["ServiceStr"]);
+            Assert.Equal("家电维修（空调热水器维修）；", (string)added["Body"]["ServiceStr"]);
+            Assert.Equal("家电维修（空调热水器维修）；", (string)Post(Merchant + "Post", new { Token = token, WorkerId = "402" })["Body"]["ServiceStr"]);
             Assert.NotEqual(Success, Code(Post(Merchant + "PostNewService", new { Token = token, WorkerId = 402, ServiceCategoryIds = "3" })));
             // removal: a soft delete that frees the worker's login name
             Assert.Equal("1229", Code(Post("v1/merchant/worker-remove", new { WorkerId = 403 })));

@@ -17,7 +17,7 @@ namespace DomainModel.Aggregate.NewServiceAggregate
     }
 
     /// <summary>
-    /// 服务属性（一个服务类型一条）
+    /// 服务属性（服务产品下的服务项目）
     /// </summary>
     public partial class ServiceProperty
     {
