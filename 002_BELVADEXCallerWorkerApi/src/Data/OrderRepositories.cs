@@ -68,7 +68,7 @@ namespace BELVADEX.Caller.Data
             var serviceTypeIds = merchant.Services.Select(x => x.ServiceTypeId).ToList();
             var pool = orders.All.Where(x => x.Status == OrderStatusEnum.ClosePayment
                 && (serviceTypeIds.Count == 0 || serviceTypeIds.Contains(x.ServiceTypeId ?? 0))).ToList();
-            return Nearest(pool, null, null, max);
+            return Nearest(pool, merchant.Address?.Coordinates?.Latitude, merchant.Address?.Coordinates?.Longitude, max);
         }
 
         public ActionResult AddOrder(ServiceOrder order)

@@ -27,6 +27,29 @@ namespace DomainModel.Enum
         RecommendFirstOrderReward = 62,
         [Description("提现")]
         Withdraw = 70,
+        // 商户结算记录（MerchantPay 部分）
+        [Description("订单结算")]
+        NORMAL = 100,
+        [Description("商户扣款")]
+        Merchant_Deduct = 101,
+        [Description("商户奖励")]
+        Merchant_Reward = 102,
+        [Description("余额提现")]
+        Merchant_Balance = 103,
+        [Description("手动扣款")]
+        ManualDecrease = 104,
+        [Description("手动入账")]
+        ManualIncome = 105,
+        [Description("商户充值")]
+        MerchantRecharge = 106,
+        [Description("线上订单保证金")]
+        OnLineOrderBond = 107,
+        [Description("保证金充值")]
+        DepositRecharge = 108,
+        [Description("补缴保证金")]
+        ReplenishmentDeposit = 109,
+        [Description("补缴保证金（金牌）")]
+        ReplenishmentDepositGold = 110,
     }
 
     /// <summary>

@@ -65,6 +65,9 @@ namespace DomainModel.Enum
         Review = AuditFailure,
         [Description("退款涉及异常")]
         退款涉及异常 = 7,
+        // 商户抢单（MerchantPay 部分）：退款已通过的订单不再可抢
+        [Description("已通过")]
+        Audit_Pass = Success,
     }
 
     /// <summary>

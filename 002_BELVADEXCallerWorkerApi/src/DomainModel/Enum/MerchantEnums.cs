@@ -25,6 +25,10 @@ namespace DomainModel.Enum
     /// </summary>
     public enum WorkerTypeEnum
     {
+        [Description("个人")]
+        PERSON = 1,
+        [Description("企业")]
+        COMPANY = 2,
         [Description("商户招募")]
         zhaoSheng = 3,
     }

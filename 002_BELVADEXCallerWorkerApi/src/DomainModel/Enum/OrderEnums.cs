@@ -11,6 +11,8 @@ namespace DomainModel.Enum
         WaitForMerchantAccept = 1,
         [Description("抢单中")]
         ClosePayment = 2,
+        [Description("抢单中")]
+        Stay_Accept = ClosePayment,
         [Description("服务商已接单")]
         Server = 3,
         [Description("待派单")]

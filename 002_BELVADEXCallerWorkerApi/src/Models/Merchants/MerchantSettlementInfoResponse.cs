@@ -59,7 +59,7 @@ namespace BELVADEX.Caller.WorkerApi.Models.Merchants
     /// <summary>
     /// Detail view adds bill, payment and reward or penalty fields to the list-row fields.
     /// </summary>
-    public class MerchantSettlementDetailResponse : MerchantSettlementInfoResponse
+    public partial class MerchantSettlementDetailResponse : MerchantSettlementInfoResponse
     {
         /// <summary>
         /// 票据编号

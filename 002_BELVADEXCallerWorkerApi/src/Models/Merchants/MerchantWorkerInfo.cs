@@ -7,7 +7,7 @@ using System.Linq;
 
 namespace BELVADEX.Caller.WorkerApi.Models.Merchants
 {
-    public class MerchantWorkerInfo
+    public partial class MerchantWorkerInfo
     {
         public MerchantWorkerInfo(DomainModel.Aggregate.Worker workerInfo)
         {

@@ -10,7 +10,7 @@ using DomainModel.Repository.NewService;
 
 namespace BELVADEX.Caller.WorkerApi.Models.Merchants
 {
-    public class NewServiceInfo
+    public partial class NewServiceInfo
     {
         public NewServiceInfo()
         {

@@ -3,14 +3,15 @@ using System.Linq;
 using System.Web.Http;
 using WebApiCommon;
 using DomainModel.Repository;
-using BELVADEX.Caller.WorkerApi.Framework.Token;
 using BELVADEX.Caller.WorkerApi.Framework.Merchant;
 using BELVADEX.Caller.WorkerApi.Models.Merchants;
+using BELVADEX.Caller.WorkerApi.Models.Client;
 using System.Threading.Tasks;
 using DomainModel.Aggregate;
 using BELVADEX.Caller.Framework.Utils;
 using DomainModel.Enum;
 using BELVADEX.Caller.WorkerApi.Framework.QueryModel.Merchants;
+using WorkerService = BELVADEX.Caller.WorkerApi.Framework.QueryModel.Merchants.WorkerServiceInfo;
 using BELVADEX.Caller.Framework;
 using BELVADEX.Caller.Framework.Token;
 using BELVADEX.Caller.DI;
@@ -20,15 +21,11 @@ using System.Web;
 using WebApiCommon.MethodExtension;
 using DomainModel;
 using System.Collections.Generic;
-using WebApiCommon.Filters;
 using BELVADEX.Caller.Data;
 using System.Web.Http.Cors;
 using BELVADEX.Caller.WorkerApi.Models.UploadImg;
 using System.Web.Http.ModelBinding;
 using System.IO;
-using ImageHelpTool;
-using BELVADEX.Caller.Framework.AppVersion;
-using BELVADEX.Caller.Framework.Attribute;
 using System.Net.Http;
 using System.Data.Entity;
 using Ninject;
@@ -195,7 +192,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
                     {
                         var records = Ioc.Kernel.Get<IPaymentRecordRepository>().First(x => x.OrderCode == merchantSettlement.Order.OrderCode);
 
-                        bool IsPayOffline = records?.Payments?.Find(r => r.PaymentMode == PaymentModeEnum.OFFLINEPAY) != null;
+                        bool IsPayOffline = records?.Payments?.Find(r => r.PaymentMode == PaymentModeEnum.Offline) != null;
                         if (IsPayOffline)
                         {
                             settlementInfoResponse.StatusNote = "线下交易";
@@ -271,9 +268,9 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
 
                 MerchantSettlementDetailResponse detailResponse = new MerchantSettlementDetailResponse();
 
-                // A malformed id makes the Guid constructor throw FormatException, which surfaces
+                // A malformed id makes Convert.ToInt32 throw FormatException, which surfaces
                 // as Unknown.
-                Guid settlementId = new Guid(_settlementId);
+                int settlementId = Convert.ToInt32(_settlementId);
                 // Filtering on UserId limits a merchant to its own records. FirstAsync throws when
                 // nothing matches, so an unknown or foreign id is reported as Unknown.
                 MerchantSettlement merchantSettlement = await this._merchantSettlementListQuery.FirstAsync(wr => wr.Id == settlementId && wr.UserId == token.UserId);
@@ -509,7 +506,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
                             var records = this._paymentRecordQuery.First(x => x.OrderId == merchantSettlement.Order.Id);
 
                             var aliWechatPayment = records?.Payments?.Find(r => r.ChannelType != ChannelTypeEnum.UNIONPAY);
-                            bool IsPayOffline = records?.Payments?.Find(r => r.PaymentMode == PaymentModeEnum.OFFLINEPAY) != null;
+                            bool IsPayOffline = records?.Payments?.Find(r => r.PaymentMode == PaymentModeEnum.Offline) != null;
                             var unionPayPayment = records?.Payments?.Find(r => r.ChannelType == ChannelTypeEnum.UNIONPAY);
                             var quickpayment = records?.Payments?.Find(r => r.ChannelType == ChannelTypeEnum.QUICKPAY);
 
@@ -526,7 +523,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
                                 detailResponse.SettlementDetail.Add(new SettlementDetailResponse
                                 {
                                     Title = "工人ID",
-                                    Content = merchantSettlement.Worker != null && merchantSettlement.Worker.CtmCode != null ? merchantSettlement.Worker.CtmCode : ""
+                                    Content = merchantSettlement.Worker != null && merchantSettlement.Worker.WorkerCode != null ? merchantSettlement.Worker.WorkerCode : ""
                                 });
                             }
                             else if (aliWechatPayment != null && aliWechatPayment.Fee != null)
@@ -534,7 +531,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
                                 detailResponse.SettlementDetail.Add(new SettlementDetailResponse
                                 {
                                     Title = "交易金额",
-                                    Content = aliWechatPayment.Price.ToAppDisplay()
+                                    Content = aliWechatPayment.AmountPaid.ToAppDisplay()
                                 });
                                 detailResponse.SettlementDetail.Add(new SettlementDetailResponse
                                 {
@@ -552,7 +549,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
                                 detailResponse.SettlementDetail.Add(new SettlementDetailResponse
                                 {
                                     Title = "交易金额",
-                                    Content = unionPayPayment.Price.ToAppDisplay()
+                                    Content = unionPayPayment.AmountPaid.ToAppDisplay()
                                 });
                                 detailResponse.SettlementDetail.Add(new SettlementDetailResponse
                                 {
@@ -570,7 +567,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
                                 detailResponse.SettlementDetail.Add(new SettlementDetailResponse
                                 {
                                     Title = "交易金额",
-                                    Content = quickpayment.Price.ToAppDisplay()
+                                    Content = quickpayment.AmountPaid.ToAppDisplay()
                                 });
                                 detailResponse.SettlementDetail.Add(new SettlementDetailResponse
                                 {
@@ -600,14 +597,14 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
                                 detailResponse.SettlementDetail.Add(new SettlementDetailResponse
                                 {
                                     Title = "服务时间",
-                                    Content = Utility.ConvertDateTime(merchantSettlement.Order.CreateDateTime)
+                                    Content = Utility.ConvertDateTime(merchantSettlement.Order.CreateTime)
                                 });
                                 //服务地址
                                 string address = "";
                                 AddressInfo addressInfo = AddressInfo.Parse(merchantSettlement.Order.AddressInfo);
                                 if (addressInfo != null && addressInfo.Detail != null)
                                 {
-                                    address = addressInfo.Detail + addressInfo.Detail;
+                                    address = addressInfo.Address + addressInfo.Detail;
                                 }
                                 detailResponse.SettlementDetail.Add(new SettlementDetailResponse
                                 {
@@ -785,7 +782,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
                     // A worker with no non-deleted service is reported as closed (1).
                     merchantWorkerInfo.IsClosed = workerService != null ? (workerService.IsClosed == false ? 0 : 1) : 1;
                     //is_work (是否接单 1接单 0未接单)
-                    if (merchantWorkerInfo.IsClosed == 1)
+                    if (merchantWorkerInfo.IsClosed == 0)
                     {
                         merchantWorkerInfo.AcceptOrder = "1";
                     }
@@ -864,6 +861,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
                 if (worker == null)
                 {
                     res.Body = merchantWorkerInfo;
+                    res.Meta = meta;
                     return res;
                 }
 
@@ -920,7 +918,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
                 WorkerService workerService = worker.Services.FirstOrDefault(r => r.IsDeleted == false);
                 merchantWorkerInfo.IsClosed = workerService != null ? (workerService.IsClosed == false ? 0 : 1) : 1;
                 //is_work (是否接单 1接单 0未接单)
-                if (merchantWorkerInfo.IsClosed == 1)
+                if (merchantWorkerInfo.IsClosed == 0)
                 {
                     merchantWorkerInfo.AcceptOrder = "1";
                 }
@@ -992,7 +990,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
                 && r.IsClosed == false
                 && r.ParentId == 0
                 && r.Level.Contains(workerlevell))
-                .OrderByDescending(u => new { u.Priority }).ToListAsync();
+                .OrderByDescending(u => u.Priority).ToListAsync();
 
                 // Children are kept only when they match the same level and have a price other
                 // than empty or "0.00". Parents left with no children are dropped. PriceType is 0
@@ -1008,7 +1006,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
                     Remark = row.Remark,
                     Price = row.ShowPrice?.ToAppDisplay(),
                     ParentId = row.ParentId,
-                    ChildServiceList = row.ChildServices != null ? row.ChildServices.Where(p => p.ParentId == row.Id && p.Level.Contains(workerlevell)).OrderByDescending(u => new { u.Priority }).Select(col => new MerchantWorkerService()
+                    ChildServiceList = row.ChildServices != null ? row.ChildServices.Where(p => p.ParentId == row.Id && p.Level.Contains(workerlevell)).OrderByDescending(u => u.Priority).Select(col => new MerchantWorkerService()
                     {
                         Name = col.Name,
                         Context = col.Context,

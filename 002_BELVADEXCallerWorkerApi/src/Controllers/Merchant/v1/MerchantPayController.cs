@@ -1,4 +1,3 @@
-using DomainModel.Entity;
 using DomainModel.Repository;
 using Newtonsoft.Json.Linq;
 using System;
@@ -15,11 +14,9 @@ using Ninject;
 using Ninject.Parameters;
 using DomainModel.Repository;
 using BELVADEX.Caller.WorkerApi.Framework.Common;
-using BELVADEX.Caller.WorkerApi.Mapper;
 using WebApiCommon;
 using DomainModel.Enum;
 using BELVADEX.Caller.Framework.Utils;
-using DomainModel.Entity.ViewModel;
 using DomainModel.Aggregate;
 using BELVADEX.Caller.WorkerApi.Framework.Common;
 using DomainModel.Service;
@@ -29,7 +26,6 @@ using BELVADEX.Caller.WorkerApi.Common.Alipay;
 using System.Text;
 using BELVADEX.Caller.WorkerApi.Common.Wxpay.lib;
 using BELVADEX.Caller.WorkerApi.Common.Wxpay;
-using BELVADEX.Caller.Framework.Logger;
 
 namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
 {
@@ -140,8 +136,6 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
 
                     try
                     {
-                        // Operator uses merchant.UserId.Value. A merchant row with a null UserId
-                        // throws here, and the caller gets the generic error code.
                         Recharge recharge = new Recharge()
                         {
                             UserId = token.UserId,
@@ -149,7 +143,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
                             Money = totalMoney,//充值金额
                             Status = RechargeStatusEnum.未支付,//充值状态(已支付/未支付)
                             ApplicationTime = DateTime.Now,//申请时间
-                            Operator = merchant.UserId.Value,//操作者id（为null表示是用户自己充值）
+                            Operator = merchant.UserId,//操作者id（为null表示是用户自己充值）
                             UserType = merchant.UserType,//充值用户类型（用户/司机/商户)
                             UserName = merchant.Name,//充值用户名
                         };
@@ -162,7 +156,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
 
                         // The payment mode marks which provider this order is meant to be paid
                         // through.
-                        recharge.PaymentMode = PaymentModeEnum.app支付宝;//充值方式
+                        recharge.PaymentMode = PaymentModeEnum.AliPay;//充值方式
                         // This number becomes out_trade_no for the payment provider and identifies
                         // the order when payment is reported back.
                         recharge.RechargeCode = MyRandom.GetRandomRechargeOrderNumber();//充值单号
@@ -346,8 +340,6 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
 
                     try
                     {
-                        // The Operator .Value read throws for a null UserId, which reaches the
-                        // generic error as above.
                         Recharge recharge = new Recharge()
                         {
                             UserId = token.UserId,
@@ -355,7 +347,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
                             Money = totalMoney,//充值金额
                             Status = RechargeStatusEnum.未支付,//充值状态(已支付/未支付)
                             ApplicationTime = DateTime.Now,//申请时间
-                            Operator = merchant.UserId.Value,//操作者id（为null表示是用户自己充值）
+                            Operator = merchant.UserId,//操作者id（为null表示是用户自己充值）
                             UserType = merchant.UserType,//充值用户类型（用户/司机/商户)
                             UserName = merchant.Name,//充值用户名
                         };
@@ -367,7 +359,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
 
                         // The payment mode marks which provider this order is meant to be paid
                         // through.
-                        recharge.PaymentMode = PaymentModeEnum.微信支付;//充值方式
+                        recharge.PaymentMode = PaymentModeEnum.Wechart;//充值方式
                         // This number is sent to WeChat as out_trade_no.
                         recharge.RechargeCode = MyRandom.GetRandomRechargeOrderNumber();//充值单号
                         recharge.TransactionNo = "";//交易单号

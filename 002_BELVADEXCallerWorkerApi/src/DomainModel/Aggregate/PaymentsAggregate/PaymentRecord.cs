@@ -9,7 +9,7 @@ namespace DomainModel.Aggregate.PaymentsAggregate
     /// <summary>
     /// 订单支付记录（一单一条，含多笔支付）
     /// </summary>
-    public class PaymentRecord
+    public partial class PaymentRecord
     {
         public int Id { get; set; }
 
@@ -36,7 +36,7 @@ namespace DomainModel.Aggregate.PaymentsAggregate
     /// <summary>
     /// 一笔支付
     /// </summary>
-    public class Payment
+    public partial class Payment
     {
         protected Payment()
         {
