@@ -10,6 +10,19 @@ namespace ProcessorTaolifeSync
             Stubs.Outbox.Write("Taolife", taobaoOrderId.ToString(), $"status={status} server={serverInfo?.serverName} {serverInfo?.serverPhone}");
             return false;
         }
+
+        /// <summary>Writes a line to the component's log (here: the trace output), tagged with the log switch it belongs to.</summary>
+        public void LogInfo(string message, string source = null, ConfigKeyItems item = ConfigKeyItems.Default)
+        {
+            System.Diagnostics.Trace.WriteLine($"[{item}] {source} {message}");
+        }
+    }
+
+    /// <summary>The component's log switches.</summary>
+    public enum ConfigKeyItems
+    {
+        Default = 0,
+        OrderOpen = 1,
     }
 
     public class ServerInfo

@@ -65,6 +65,15 @@ namespace DomainModel.Enum
         Review = AuditFailure,
         [Description("退款涉及异常")]
         退款涉及异常 = 7,
+        // 订单退款单（MerchantOrder 部分）的叫法
+        [Description("申请中")]
+        WaitingForAudit = Applying,
+        [Description("申请中")]
+        Untreated = Applying,
+        [Description("已通过")]
+        Ratification = Success,
+        [Description("审核中")]
+        ToBeConfined = Auditing,
     }
 
     /// <summary>

@@ -24,6 +24,8 @@ namespace DomainModel.Enum
         Url = 1,
         [Description("京东支付短链接")]
         JDShortUrl = 2,
+        [Description("订单结算支付链接")]
+        Hbb_Settle = 3,
     }
 
     /// <summary>

@@ -71,6 +71,41 @@ namespace DomainModel.Enum
         OrderStatus50 = Canceled,
         [Description("已超时")]
         TimeOut = 60,
+        // 商户订单（MerchantOrder 部分）的叫法
+        [Description("待服务商接单")]
+        MerchantSendOrder = WaitForMerchantAccept,
+        [Description("抢单中")]
+        WaitForAccept = ClosePayment,
+        [Description("服务商已接单")]
+        ServicePersonnelHaveVisitedTheDoor = Server,
+        [Description("服务商已接单")]
+        PendingAssign = Server,
+        [Description("服务商已接单")]
+        WaitForConfirm = Server,
+        [Description("待派单")]
+        WaitForConnection = Confirmed,
+        [Description("已接单")]
+        Assigned = ServicerAccepted,
+        [Description("已上门")]
+        Worker = Arrived,
+        [Description("已上门")]
+        WorkerFinished = Arrived,
+        [Description("线下支付中")]
+        PayingOffline = 31,
+        [Description("待支付")]
+        WaitingPayOff = 32,
+        [Description("已确认")]
+        OrderOver = Comfirmed,
+        [Description("已取消")]
+        UserHasCancelledTheOrder = Canceled,
+        [Description("已超时")]
+        PlatformHasClosedTheOrder = TimeOut,
+        [Description("已超时")]
+        DealWith = TimeOut,
+        [Description("已超时")]
+        NoDealWith = TimeOut,
+        [Description("已退款")]
+        Refunded = 70,
     }
 
     /// <summary>
@@ -146,6 +181,19 @@ namespace DomainModel.Enum
         MeiTuanV2 = 25,
         [Description("美团维修")]
         MeiTuanMaintenance = 26,
+        // 商户订单（MerchantOrder 部分）的叫法
+        [Description("京东支付")]
+        JD = JingDongZhiFu,
+        [Description("京东2")]
+        JD2 = 27,
+        [Description("京东到家")]
+        JDHK = 28,
+        [Description("TSB")]
+        TSB = 29,
+        [Description("饿了么")]
+        OutSideEbuy = 30,
+        [Description("美团")]
+        OutSideMeiTuan = MeiTuan,
     }
 
     /// <summary>订单来源（UC、天猫精灵等渠道的叫法）</summary>
@@ -324,6 +372,8 @@ namespace DomainModel.Enum
         统一比例 = Rake,
         [Description("按服务单价")]
         UnitPrice = 2,
+        [Description("统一比例")]
+        NotCompleteStageCalcu = Rake,
     }
 
     /// <summary>
@@ -339,6 +389,10 @@ namespace DomainModel.Enum
         SetStartDoorEvent = StartDoor,
         [Description("抢单奖励")]
         抢单 = 3,
+        [Description("抢单奖励")]
+        AcceptOrder = 抢单,
+        [Description("开门奖励")]
+        StartDoorReward = StartDoor,
     }
 
     /// <summary>

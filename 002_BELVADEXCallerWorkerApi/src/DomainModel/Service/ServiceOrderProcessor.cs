@@ -12,7 +12,7 @@ namespace DomainModel.Service
     /// <summary>
     /// 服务订单的状态流转：接单、改价、上门、开始服务、完工、取消、转抢单、删除、商户派单
     /// </summary>
-    public class ServiceOrderProcessor
+    public partial class ServiceOrderProcessor
     {
         private readonly IServiceOrderRepository orderRepository;
         private readonly IWorkerRepository workerRepository;
@@ -106,7 +106,7 @@ namespace DomainModel.Service
             {
                 return Fail(ErrorCode.InvalidPram, "价格必须大于0");
             }
-            var can = order.CanWorkerChangePrice();
+            var can = order.ServiceProviderType == UserTypeEnum.Merchant && order.ServiceProviderId == user.UserId ? order.CanMerchantChangePrice(null) : order.CanWorkerChangePrice();
             if (!can.IsSuccess)
             {
                 return can;
@@ -298,7 +298,7 @@ namespace DomainModel.Service
 
         private static bool IsProvider(ServiceOrder order, int userId)
         {
-            return order.ServiceProviderType == UserTypeEnum.Worker && order.ServiceProviderId == userId || order.AssignedToWorker == userId;
+            return (order.ServiceProviderType == UserTypeEnum.Worker || order.ServiceProviderType == UserTypeEnum.Merchant) && order.ServiceProviderId == userId || order.AssignedToWorker == userId;
         }
 
         private ActionResult Done(ServiceOrder order, User user, string name, string content, OrderOperatingEnum type)

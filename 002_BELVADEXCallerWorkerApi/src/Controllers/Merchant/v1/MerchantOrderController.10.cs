@@ -1,4 +1,3 @@
-using DomainModel.Const;
 using DomainModel.Enum;
 using DomainModel.Repository;
 using DomainModel.Service;
@@ -57,9 +56,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
                     response.Meta = meta;
                     return response;
                 }
-                // VerifyToken replaces meta through the out parameter, so every later error path
-                // writes into the meta it returns, and the success reply also uses that instance.
-                var token = new Helper().VerifyToken(tokenString, out meta);
+                var token = new Helper().VerifyToken(tokenString, ref meta);
                 if (token == null)
                 {
                     response.Meta = meta;

@@ -108,7 +108,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
                 // The order must belong to this merchant and already have an assigned worker,
                 // because that worker is excluded from the list below through
                 // AssignedToWorker.Value.
-                var order = (await Ioc.Kernel.Get<IServiceOrderRepository>().All.FirstOrDefaultAsync(x => x.Id == orderId && x.ServiceProviderId == validToken.UserId && x.ServiceProviderType == (int)UserTypeEnum.MERCHANT && x.AssignedToWorker.HasValue));
+                var order = (await Ioc.Kernel.Get<IServiceOrderRepository>().All.FirstOrDefaultAsync(x => x.Id == orderId && x.ServiceProviderId == validToken.UserId && x.ServiceProviderType == UserTypeEnum.MERCHANT && x.AssignedToWorker.HasValue));
                 if (order == null)
                 {
                     meta.ErrorCode = ErrorCode.订单信息不存在.GetHashCode().ToString();

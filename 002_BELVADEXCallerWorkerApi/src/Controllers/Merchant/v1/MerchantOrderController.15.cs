@@ -1,16 +1,8 @@
 using DomainModel.Aggregate;
-using DomainModel.Aggregate.ActivityAggregate.v3;
 using DomainModel.Aggregate.OrderAggregate;
-using DomainModel.Aggregate.QuerySet;
-using DomainModel.Aggregate.ServiceAggregate;
-using DomainModel.Aggregate.ServiceAggregate.v3;
 using DomainModel.Enum;
-using DomainModel.Enum.Order.v3;
-using DomainModel.Enum.ServiceAggregate;
 using DomainModel.Repository;
-using DomainModel.Repository.v2;
 using DomainModel.Service;
-using DomainModel.Worker.Enum;
 using Newtonsoft.Json.Linq;
 using Ninject;
 using System;
@@ -20,19 +12,13 @@ using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
 using System.Web.Http;
-using Util;
 using WebApiCommon;
 using BELVADEX.Caller.Data;
 using BELVADEX.Caller.DI;
-using BELVADEX.Caller.Framework.BasicDataModel;
 using BELVADEX.Caller.Framework.BasicEnum;
-using BELVADEX.Caller.Framework.Config;
 using BELVADEX.Caller.Framework.Utils;
-using BELVADEX.Caller.Queries;
 using BELVADEX.Caller.WorkerApi.Framework.Common;
 using BELVADEX.Caller.WorkerApi.Models;
-using BELVADEX.Caller.WorkerApi.Models.Bid;
-using BELVADEX.Caller.WorkerApi.Models.Merchant;
 using BELVADEX.Caller.WorkerApi.Models.Order;
 
 namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1

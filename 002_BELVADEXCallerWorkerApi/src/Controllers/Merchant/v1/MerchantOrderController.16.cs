@@ -8,7 +8,6 @@ using DomainModel.Common;
 using DomainModel.Enum;
 using DomainModel.Repository;
 using DomainModel.Service;
-using LitJson;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Ninject;
@@ -17,13 +16,8 @@ using BELVADEX.Caller.Framework.BasicEnum;
 using BELVADEX.Caller.Framework.Token;
 using BELVADEX.Caller.Framework.Utils;
 using BELVADEX.Caller.WorkerApi.Framework.Common;
-using BELVADEX.Caller.WorkerApi.Framework.Exceptions.V2;
-using BELVADEX.Caller.WorkerApi.Models.Merchant.V1;
-using BELVADEX.Caller.WorkerApi.Models.Merchant.V2;
 using WebApiCommon;
 using BELVADEX.Caller.Framework;
-using DomainModel.Aggregate.OrderAggregate.BlueprintAggregate.OrderProcessor;
-using DomainModel.Aggregate.OrderAggregate.BlueprintAggregate.OrderProcessor.Base;
 using BELVADEX.Caller.Data;
 using System.Threading.Tasks;
 using System.Data.Entity;
@@ -40,7 +34,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
         /// <summary>
         ///     关闭订单
         /// </summary>
-        public async Task<BaseResponse<object>> Post([FromBody] JObject obj)
+        public async Task<BaseResponse<object>> PostCloseOrder([FromBody] JObject obj)
         {
             var response = new BaseResponse<object>();
             if (obj == null)
@@ -124,7 +118,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
                     .Include(o => o.ServiceType)
                     .Include(o => o.Pictures)
                     .Include(o => o.OperatingRecords)
-                    .Where(x => x.ServiceProviderId == merchant.UserId && x.ServiceProviderType == (int?)UserTypeEnum.Merchant)
+                    .Where(x => x.ServiceProviderId == merchant.UserId && x.ServiceProviderType == UserTypeEnum.Merchant)
                     .FirstOrDefaultAsync(x => x.Id == id);
                 if (serviceorder == null)
                 {

@@ -24,7 +24,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
         /// <param name="obj"></param>
         /// <returns></returns>
         [HttpPost]
-        public async Task<BaseResponse<MerchantOrderResponse>> Post([FromBody] JObject obj)
+        public async Task<BaseResponse<MerchantOrderResponse>> PostCreateOrder([FromBody] JObject obj)
         {
             BaseResponse<MerchantOrderResponse> res = new BaseResponse<MerchantOrderResponse>();
             Meta meta = new Meta();

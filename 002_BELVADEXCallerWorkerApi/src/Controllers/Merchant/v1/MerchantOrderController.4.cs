@@ -104,7 +104,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
                     .Include(o => o.PaymentRecord).Include(o => o.PaymentRecord.Payments).Include(o => o.Refunds)
                     .Include(o => o.Notes).Include(o => o.ServiceType).Include(o => o.Pictures)
                     .Include(o => o.OperatingRecords)
-                    .Where(x => x.ServiceProviderId == orderToken.UserId && x.ServiceProviderType == (int)UserTypeEnum.Merchant)
+                    .Where(x => x.ServiceProviderId == orderToken.UserId && x.ServiceProviderType == UserTypeEnum.Merchant)
                     .FirstOrDefaultAsync(x => x.Id == orderId);
 
 
@@ -124,7 +124,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
                 {
                     meta.ErrorCode = ErrorCode.SezureServeUnknownException.GetHashCode().ToString();
                     meta.ErrorMsg = "订单服务品类不存在";
-                    response = null;
+                    response.Meta = meta;
                     return response;
                 }
 
@@ -135,7 +135,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
                 {
                     meta.ErrorCode = ErrorCode.SezureServeUnknownException.GetHashCode().ToString();
                     meta.ErrorMsg = "订单服务品类不存在";
-                    response = null;
+                    response.Meta = meta;
                     return response;
                 }
 

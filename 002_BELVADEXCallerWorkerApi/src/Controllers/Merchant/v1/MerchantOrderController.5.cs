@@ -4,9 +4,6 @@ using DomainModel.Common;
 using DomainModel.Enum;
 using DomainModel.Repository;
 using DomainModel.Service;
-using LitJson;
-using log4net;
-using log4net.Repository.Hierarchy;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Ninject;
@@ -20,10 +17,8 @@ using WebApiCommon;
 using BELVADEX.Caller.Data;
 using BELVADEX.Caller.DI;
 using BELVADEX.Caller.Framework.BasicEnum;
-using BELVADEX.Caller.Framework.Common;
 using BELVADEX.Caller.Framework.Token;
 using BELVADEX.Caller.Framework.Utils;
-using BELVADEX.Caller.Framework.Utils.Extensions;
 using BELVADEX.Caller.WorkerApi.Framework.Common;
 
 namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
@@ -77,10 +72,10 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
 
                     // The platform record is matched by comparing its numeric order id, as text,
                     // with OrderCode. It is used only when the order source is TaoLife as well.
-                    DomainModel.Aggregate.TaolifeOrder tll = Ioc.Kernel.Get<DomainModel.Repository.ITaolifeOrderRepository>().First(r => r.taobao_order_id.ToString() == order.OrderCode);
+                    DomainModel.Aggregate.OrderAggregate.TaolifeOrder tll = Ioc.Kernel.Get<DomainModel.Repository.ITaolifeOrderRepository>().First(r => r.taobao_order_id.ToString() == order.OrderCode);
                     if (tll != null && order.Source == OrderFromEnum.TaoLife)
                     {
-                        DomainModel.Aggregate.Taolife.ServerInfo serverInfo = new DomainModel.Aggregate.Taolife.ServerInfo()
+                        ProcessorTaolifeSync.ServerInfo serverInfo = new ProcessorTaolifeSync.ServerInfo()
                         {
                             serverName = merchant.Name,
                             serverPhone = merchant.PhoneNumber

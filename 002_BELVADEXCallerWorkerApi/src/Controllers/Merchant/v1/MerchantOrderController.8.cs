@@ -4,7 +4,6 @@ using System.Linq;
 using System.Linq.Expressions;
 using Hangfire.Server;
 using Ninject;
-using BELVADEX.Caller.Data.BLL;
 using BELVADEX.Caller.DI;
 using BELVADEX.Caller.Framework.Token;
 using BELVADEX.Caller.Framework.Utils;
@@ -14,18 +13,16 @@ using DomainModel.Repository;
 using System.Threading.Tasks;
 using System.Web.Http;
 using System.Web.Http.Cors;
-using BELVADEX.Caller.Framework.Utils.Extension;
 using BELVADEX.Caller.WorkerApi.Framework.Common;
 using BELVADEX.Caller.WorkerApi.Models.Merchants;
 using WebApiCommon;
 using Newtonsoft.Json.Linq;
-using BELVADEX.Caller.WorkerApi.Framework.LogCode.Merchant;
 
 namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
 {
-    public class MerchantOrderController : ApiController
+    public partial class MerchantOrderController : ApiController
     {
-        public async Task<BaseResponse<MerchantWorkerListResponse>> Post(JObject obj)
+        public async Task<BaseResponse<MerchantWorkerListResponse>> PostServiceTypeWorkers(JObject obj)
         {
             var rsp = new BaseResponse<MerchantWorkerListResponse>();
             if (obj == null)

@@ -1,4 +1,3 @@
-using log4net;
 using Newtonsoft.Json.Linq;
 using ProcessorTaolifeSync;
 using System;
@@ -9,7 +8,6 @@ using System.Web.Http;
 using WebApiCommon;
 using DomainModel.Aggregate.OrderAggregate;
 using BELVADEX.Caller.Framework.Token;
-using BELVADEX.Caller.Framework.Error;
 using DomainModel.Enum;
 using WebApiCommon.PushFilter;
 using System.Linq;
@@ -19,7 +17,6 @@ using BELVADEX.Caller.WorkerApi.Models.Merchants;
 using BELVADEX.Caller.Data.Merchants;
 using BELVADEX.Caller.Framework;
 using BELVADEX.Caller.WorkerApi.Models.Merchants.Orders;
-using DomainModel.ValueObject;
 
 namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
 {
@@ -41,7 +38,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
             result.Meta = new Meta();
             MerchantOrderController.timer.LogInfo("传入参数==>>" + obj.ToString(), "MerchantOrderController_GetOrderListEx", ConfigKeyItems.OrderOpen);
             string info = obj["token"] == null ? "" : obj["token"].ToString();
-            IToken token = SecurityAgent.GetToken(info);
+            var token = SecurityAgent.GetToken(info);
             if (token == null)
             {
                 result.Meta.ErrorCode = ErrorCode.Auth.GetHashCode().ToString();
@@ -114,15 +111,12 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
                 // source.
                 if (order.Status == OrderStatusEnum.Cancelled)
                 {
-                    // With no cancel source the description is set here and then overwritten by
-                    // the final else branch below, because null matches none of the enum
-                    // comparisons.
                     if (order.CancelResult == null)
                     {
                         x.Status = "";
                         x.OrderStatusDescription = "已取消";
                     }
-                    if (order.CancelResult == CancelByEnum.Merchant)
+                    else if (order.CancelResult == CancelByEnum.Merchant)
                     {
                         // merchant2 comes from FirstOrDefault, so this throws if the order's
                         // merchant row no longer exists.
@@ -184,7 +178,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
                     var orderserviceinfo = new OrderService();
                     orderserviceinfo.ServiceName = orderservice.Name;
                     orderserviceinfo.Quantity = orderservice.Quantity;
-                    orderserviceinfo.ServiceID = orderservice.MasterServiceID;
+                    orderserviceinfo.ServiceId = orderservice.MasterServiceID;
                     var oi = new List<OrderDetail>();
                     if (orderservice.AdditionalItems == null)
                     {
@@ -221,7 +215,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
                 x.ID = order.ID;
                 // Merchant is looked up again by raw SQL to read MasterMerchantID; FirstOrDefault
                 // means c.MasterMerchantID throws if the row is missing.
-                var c = db.Database.SqlQuery<Merchant>("select * from [Merchants] where id = @id", new object[] { new System.Data.SqlClient.SqlParameter("id", order.MerchantID) }).FirstOrDefault();
+                var c = db.Database.SqlQuery<MerchantRecord>("select * from [Merchants] where id = @id", new object[] { new System.Data.SqlClient.SqlParameter("id", order.MerchantID) }).FirstOrDefault();
                 x.M_ID = c.MasterMerchantID;
                 x.OrderNumber = order.Number;
                 x.ContactUser = order.LinkName;
@@ -250,7 +244,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
                         merchantOrderNoteResponse.Id = item.ID;
                         // Note authors are looked up one query per note; an unknown operator
                         // yields an empty name rather than an error.
-                        var merchantInfo = db.Database.SqlQuery<Merchant>("select * from [Merchants] where id = @id", new object[] { new System.Data.SqlClient.SqlParameter("id", item.OperatorID) }).FirstOrDefault();
+                        var merchantInfo = db.Database.SqlQuery<MerchantRecord>("select * from [Merchants] where id = @id", new object[] { new System.Data.SqlClient.SqlParameter("id", item.OperatorID) }).FirstOrDefault();
                         merchantOrderNoteResponse.Name = merchantInfo?.Name ?? "";
                         x.OrderNoteList.Add(merchantOrderNoteResponse);
                     }

@@ -34,6 +34,16 @@ namespace BELVADEX.Caller.WorkerApi.Models.Merchants.Orders
         ///  服务价格（具体的商品价格等）
         /// </summary>
         public string Price { get; set; }
+
+        /// <summary>
+        /// 数量
+        /// </summary>
+        public int Quantity { get; set; }
+
+        /// <summary>
+        /// 增项
+        /// </summary>
+        public List<OrderDetail> OrderDetail { get; set; }
     }
 
     /// <summary>
