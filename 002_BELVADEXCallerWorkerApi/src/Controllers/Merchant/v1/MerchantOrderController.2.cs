@@ -112,7 +112,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
                         break;
                     case 10:
                         //10：待接单
-                        query = query.Where(x => x.Status == (OrderStatusEnum)orderStatus);
+                        query = query.Where(x => x.Status == OrderStatusEnum.MerchantSendOrder);
                         break;
                     case 20:
                         //20：待确定
