@@ -26,5 +26,7 @@ namespace WebApiCommon
         ParameterError = 400,
         Unauthorized = 401,
         ServerError = 500,
+        // 商家下单（MerchantOrder 部分）的叫法
+        Fail = ServerError,
     }
 }

@@ -13,7 +13,7 @@ namespace WebApiCommon
     /// <summary>
     /// 返回状态
     /// </summary>
-    public class Meta
+    public partial class Meta
     {
         public string ErrorCode { get; set; }
 

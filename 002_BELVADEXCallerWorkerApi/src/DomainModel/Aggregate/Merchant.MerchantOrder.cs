@@ -7,5 +7,16 @@ namespace DomainModel.Aggregate
 
         /// <summary>商户在总部系统中的编号</summary>
         public long? MasterMerchantID { get; set; }
+
+        /// <summary>商户的派单费用</summary>
+        public MerchantCommentCost CommentCost { get; set; } = new MerchantCommentCost();
+    }
+
+    /// <summary>
+    /// 商户的派单费用
+    /// </summary>
+    public class MerchantCommentCost
+    {
+        public decimal CommentCost { get; set; }
     }
 }

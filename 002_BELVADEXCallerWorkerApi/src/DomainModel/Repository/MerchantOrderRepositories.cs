@@ -3,4 +3,6 @@ using DomainModel.Aggregate;
 namespace DomainModel.Repository
 {
     public interface IMerchantSettlementRepository : IRepository<MerchantSettlement> { }
+
+    public interface IMerchantServiceRepository : IRepository<MerchantService> { }
 }

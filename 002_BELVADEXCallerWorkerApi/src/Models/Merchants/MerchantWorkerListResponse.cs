@@ -4,7 +4,7 @@ using System.Web;
 
 namespace BELVADEX.Caller.WorkerApi.Models.Merchants
 {
-    public class MerchantWorkerListResponse
+    public partial class MerchantWorkerListResponse
     {
         public List<MerchantWorkerInfo> Workers { get; set; }
 

@@ -186,7 +186,7 @@ namespace WebApiCommon.Jobs
         }
     }
 
-    public class MerchantAssignWorkerNotifyJobArgs
+    public partial class MerchantAssignWorkerNotifyJobArgs
     {
         public Guid OrderId { get; set; }
 

@@ -1,4 +1,3 @@
-using log4net;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
@@ -8,15 +7,8 @@ using System.Web.Http;
 using WebApiCommon;
 using BELVADEX.Caller.Framework.Token;
 using BELVADEX.Caller.WorkerApi.Models.Merchants;
-using BELVADEX.Caller.WorkerApi.Services;
-using BELVADEX.DataAccess.Mysql.Orders;
-using BELVADEX.DataAccess.Mysql.Workers;
-using BELVADEX.DataAccess.Mysql.Merchants;
-using BELVADEX.DataAccess.Mysql.Common;
 using DomainModel.Aggregate;
 using DomainModel.Aggregate.OrderAggregate;
-using BELVADEX.Caller.WorkerApi.Constants;
-using BELVADEX.Caller.WorkerApi.Helpers;
 
 namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
 {
@@ -40,7 +32,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
                 var order = await _serviceOrderRepository.GetAsync(orderId);
                 // An unknown orderId leaves order null, so this line throws and the request takes
                 // the catch path.
-                var serviceTypeId = (int)order.ServiceType;
+                var serviceTypeId = (int)order.ServiceTypeId;
                 // The filter skips deleted service entries, so a worker whose only matching
                 // service is deleted is left out; no match gives an empty list with an OK meta.
                 var workerList = await _merchantRepository.GetWorkersAsync(merchant.Id, token.CurrentProject.Id, x =>

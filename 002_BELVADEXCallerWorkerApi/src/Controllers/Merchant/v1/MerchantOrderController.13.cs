@@ -1,14 +1,11 @@
 using System;
 using DomainModel.Common;
 using Hangfire;
-using log4net;
 using Newtonsoft.Json.Linq;
 using System.Threading.Tasks;
 using System.Web.Http;
 using WebApiCommon;
 using BELVADEX.Caller.Framework.Token;
-using BELVADEX.Caller.WorkerApi.Identity.Attributes;
-using BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1.DTO;
 
 namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
 {
@@ -52,7 +49,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
             }
             catch (Exception exception)
             {
-                _log.Error(exception);
+                LoggerHelper.Error(exception.Message, exception);
             }
 
             return new BaseResponse<object>(new Meta()

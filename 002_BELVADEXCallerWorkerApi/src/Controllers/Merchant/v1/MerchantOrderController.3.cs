@@ -1,19 +1,16 @@
 using System;
 using System.Threading.Tasks;
 using System.Web.Http;
-using Swashbuckle.Swagger;
 using WebApiCommon;
 using BELVADEX.Caller.Framework.Token;
 using BELVADEX.Caller.WorkerApi.Models.Merchants.Orders;
 using Newtonsoft.Json.Linq;
 using BELVADEX.Caller.DI;
-using IBLL;
 using DomainModel.Aggregate.OrderAggregate;
 using System.Web;
-using WCF;
-using Tracer;
 using DomainModel.Aggregate.NewServiceAggregate;
 using DomainModel.Aggregate;
+using Status = WebApiCommon.StatusCodeEnum;
 namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
 {
     public partial class MerchantOrderController : ApiController
@@ -31,7 +28,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
 
             try
             {
-                IToken token = GetToken();
+                var token = GetToken();
                 var id = Guid.Parse(token.Payload);
                 var order = JsonNetSerializer.Deserialize<ServiceOrder>(obj);
                 
@@ -45,7 +42,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
                 {
                     var merchant = await MerchantManager.GetById(id1);
                     var property = await ServicePropertyManager.GetByMWSI(id2, id3);
-                    if (merchant != null && merchant.Account != null && property != null && property.DepositMoney > 0)
+                    if (merchant != null && merchant.Account != null && property != null)
                     {
                         if (merchant.Account.Balance <= 0)
                         {

@@ -1,5 +1,4 @@
 using DomainModel.Aggregate;
-using log4net;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Linq;
@@ -7,13 +6,8 @@ using System.Threading.Tasks;
 using System.Web.Http;
 using WebApiCommon;
 using BELVADEX.Caller.Framework.Token;
-using BELVADEX.Caller.Framework.User;
 using BELVADEX.Caller.WorkerApi.Filter;
 using BELVADEX.Caller.WorkerApi.Models.Merchants;
-using Queries.Contract.TaolifeQuery;
-using DomainModel.Condition.Taolife;
-using Queries.Contract.WorkerQuery;
-using DomainModel.Condition;
 
 namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
 {
@@ -51,7 +45,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
                 workers = workers.Where(x => x.Services.Any(a => !a.IsDelete && a.ServiceTypeId == serviceTypeId)).ToList();
                 var model = new MerchantWorkerListResponse
                 {
-                   Workers=workers
+                   Workers=workers.Select(x => new MerchantWorkerInfo(x)).ToList()
                 };
                 return new BaseResponse<MerchantWorkerListResponse>
                 {

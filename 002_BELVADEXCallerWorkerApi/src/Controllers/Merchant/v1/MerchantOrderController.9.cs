@@ -6,8 +6,6 @@ using System.Web.Http;
 using DomainModel.Aggregate;
 using DomainModel.Aggregate.OrderAggregate;
 using DomainModel.Common;
-using DomainModel.Extension;
-using log4net;
 using WebApiCommon.Holders;
 using WebApiCommon.Jobs;
 using BELVADEX.Caller.Framework.Token;
@@ -32,7 +30,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
             object data = null;
             Meta meta;
             //商户
-            var token = (IToken)this.RequestContext.Principal;
+            var token = (TokenPrincipal)this.RequestContext.Principal;
             var merchant = await CacheHolder.MerchantRepo.Get(token.GetMerchantId());
             var workerId = Convert.ToInt32(obj["WorkerId"]);
             // These parses run outside the try, so a missing or malformed WorkerId or
@@ -66,9 +64,10 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
                     //指派成功 发送环信推送
                     var model = new MerchantAssignWorkerNotifyJobArgs
                     {
+                        OrderId = id,
                         MasterOrderCode = masterOrderCode,
                         MerchantCost = aggregate.CommentCost.CommentCost,
-                        ServiceOrderCode = serviceOrder.Code,
+                        ServiceOrderCode = serviceOrder.OrderCode,
                         ServiceSubCode = serviceOrder.ServiceType.SubCode,
                         WorkerId = workerId
                     };
@@ -80,7 +79,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
             }
             catch (Exception ex)
             {
-                LogManager.GetLogger(typeof(MerchantOrderController)).Error(actionName, ex);
+                LoggerHelper.Error(actionName, ex);
                 // Any exception becomes code 500 carrying the exception message, with Data left
                 // null.
                 meta = new Meta { Code = 500, Message = ex.Message };

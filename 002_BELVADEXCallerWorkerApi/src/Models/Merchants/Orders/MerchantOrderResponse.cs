@@ -424,6 +424,10 @@ namespace BELVADEX.Caller.WorkerApi.Models.Merchants.Orders
         /// 订单编号 </summary>
         public string OrderCode { get; set; }
 
+        /// <summary>商家下单的订单号</summary>
+        [Newtonsoft.Json.JsonProperty(NullValueHandling = Newtonsoft.Json.NullValueHandling.Ignore)]
+        public string OrderNO { get; set; }
+
         /// <summary>下单时间
         /// 下单时间 </summary>
         public string CreateTime { get; set; }
