@@ -38,7 +38,7 @@ namespace BELVADEX.Caller.Tests.Site
             return (string)reply["Body"]["Token"];
         }
 
-        private JObject Detail(string token, int order) => Post(Api + "GetOrderListAsync", new { Token = token, OrderId = Order(order) });
+        private JObject Detail(string token, int order, string orderId = null) => Post(Api + "GetOrderListAsync", new { Token = token, OrderId = orderId ?? Order(order) });
 
         [Fact]
         public void OrderListsAndDetailShowTheMerchantsOwnOrders()
@@ -124,6 +124,45 @@ namespace BELVADEX.Caller.Tests.Site
             Assert.Equal(Success, Code(Post(Api + "PostCloseOrder", new { Token = token, OrderId = Order(703) })));
             Assert.DoesNotContain(Post(Api + "Post", new { Token = token, OrderStatus = 0 })["Body"]["OrderList"], o => (string)o["OrderId"] == Order(703));
             Assert.Equal("1102", Code(Post(Api + "MerchantCancelOrder", new { Token = token, OrderId = Order(707) })));
+        }
+
+        [Fact]
+        public void MerchantPlacesAnOrderForHisOwnService()
+        {
+            string token = Login();
+            var created = Post(Api + "PostCreateOrder", new
+            {
+                Token = token, MerchantId = "1", CityId = "3301", Contact = "吴先生", PhoneNumber = "13500000777", ServiceAddress1_OneTime = "文一路",
+                ServiceOrderDetails = new[] { new { MerchantWorkerServiceItemId = "2" } }
+            });
+            Assert.Equal(200, (int)created["Status"]);
+            Assert.Contains("您的账户余额已低于50元，请及时充值", created["Meta"]["ErrorMessages"].Select(x => (string)x));
+            var order = Detail(token, 0, (string)created["Data"]["OrderId"])["Body"];
+            Assert.Equal((string)created["Data"]["OrderNO"], (string)order["OrderCode"]);
+            Assert.Equal("3", (string)order["OrderStatus"]);
+            // another merchant's id in the body places no order
+            Assert.Equal(500, (int)Post(Api + "PostCreateOrder", new { Token = token, MerchantId = "401", CityId = "3301", ServiceOrderDetails = new[] { new { MerchantWorkerServiceItemId = "2" } } })["Status"]);
+        }
+
+        [Fact]
+        public void RiderListsForDispatchAndTheOtherAssignments()
+        {
+            string token = Login();
+            var workers = Post(Api + "MerchantGetWorkerList", new { Token = token, serviceTypeId = 3 })["Data"]["Workers"];
+            Assert.Equal(new[] { "700", "701" }, workers.Select(w => (string)w["WorkerId"]).OrderBy(x => x).ToArray());
+            Assert.Equal("非法token", Message(Post(Api + "MerchantGetWorkerList", new { Token = "nope", serviceTypeId = 3 })));
+            var request = new HttpRequestMessage(HttpMethod.Get, Api + "GetDispatchWorkerList?orderId=" + Order(709));
+            request.Headers.Add("Token", token);
+            var dispatch = JObject.Parse(site.Http.SendAsync(request).Result.Content.ReadAsStringAsync().Result);
+            Assert.Equal(new[] { "马师傅", "冯师傅" }, dispatch["List"].Select(w => (string)w["WorkerName"]).OrderByDescending(x => x).ToArray());
+            // the rider is assigned through the token's merchant, once
+            Assert.Equal(Success, Code(Post(Api + "AssignWorkerToServiceOrder", new { Token = token, WorkerId = 701, ServiceOrderId = Order(709) })));
+            Assert.Equal("冯师傅", (string)Detail(token, 709)["Body"]["Worker"]["Name"]);
+            Assert.Equal("订单当前状态不能派单", Message(Post(Api + "AssignWorkerToServiceOrder", new { Token = token, WorkerId = 700, ServiceOrderId = Order(709) })));
+            // the merchant found by its head-office number gets its rider on its order
+            Assert.Equal("对不起没有找到有关商户。", Message(Post(Api + "PostAssignOrderToMerchant", new { Token = token, id = 123, workerId = 710, orderId = Order(708) })));
+            Assert.Equal(Success, Code(Post(Api + "PostAssignOrderToMerchant", new { Token = token, id = 97000001, workerId = 710, orderId = Order(708) })));
+            Assert.Equal("卫师傅", (string)Detail(Login("13600000710"), 708)["Body"]["Worker"]["Name"]);
         }
 
         [Fact]
