@@ -68,6 +68,15 @@ namespace DomainModel.Enum
         // 商户抢单（MerchantPay 部分）：退款已通过的订单不再可抢
         [Description("已通过")]
         Audit_Pass = Success,
+        // 订单退款单（MerchantOrder 部分）的叫法
+        [Description("申请中")]
+        WaitingForAudit = Applying,
+        [Description("申请中")]
+        Untreated = Applying,
+        [Description("已通过")]
+        Ratification = Success,
+        [Description("审核中")]
+        ToBeConfined = Auditing,
     }
 
     /// <summary>
