@@ -1,7 +1,7 @@
 // Stand-in host for the remote HTTP servers the library talks to (UU errand API, ShanSong delivery API,
-// privacy-number "Caller" service, Baidu Map): one HttpListener on this machine. Paths under /uu/, /shansong/,
-// /caller/ and /baidu/ go to the stand-in of that server; the settings UUApiUrl, ShanSongHost, CallBaseUrl and
-// BaiduMapUrl point here.
+// privacy-number "Caller" service, Baidu Map, WeChat): one HttpListener on this machine. Paths under /uu/, /shansong/,
+// /caller/, /baidu/ and /wx/ go to the stand-in of that server; the settings UUApiUrl, ShanSongHost, CallBaseUrl,
+// BaiduMapUrl and WxPay_RefundUrl point here.
 using System;
 using System.IO;
 using System.Net;
@@ -17,6 +17,7 @@ namespace Stubs
         private readonly ShanSongStandIn shanSong = new ShanSongStandIn();
         private readonly MaskNumberStandIn maskNumber = new MaskNumberStandIn();
         private readonly BaiduMapStandIn baiduMap = new BaiduMapStandIn();
+        private readonly WxStandIn wx = new WxStandIn();
 
         /// <summary>Starts listening on a prefix such as "http://127.0.0.1:18080/".</summary>
         public void Start(string prefix)
@@ -68,6 +69,8 @@ namespace Stubs
                     json = maskNumber.Handle(request.QueryString["sig"], request.Headers["Authorization"], body);
                 else if (path.StartsWith("/baidu/"))
                     json = baiduMap.Handle(request.QueryString);
+                else if (path.StartsWith("/wx/"))
+                    json = wx.Handle(path.Substring(4), body);
             }
             catch (Exception ex)
             {

@@ -5,7 +5,7 @@ namespace DomainModel.Common
     /// <summary>
     /// 领域操作结果
     /// </summary>
-    public class ActionResult
+    public partial class ActionResult
     {
         public bool IsSuccess { get; set; }
 

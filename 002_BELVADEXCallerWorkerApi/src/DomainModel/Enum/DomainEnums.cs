@@ -65,6 +65,21 @@ namespace DomainModel.Enum
         Review = AuditFailure,
         [Description("退款涉及异常")]
         退款涉及异常 = 7,
+        // 微信读单（MerchantWx）：待商户处理的退款单为申请中，商户同意后为已通过（退款任务退完记退款时间），拒绝为审核未通过
+        [Description("申请中")]
+        Pending = Applying,
+        [Description("申请中")]
+        UnApplligation = Applying,
+        [Description("申请中")]
+        Untreated = Applying,
+        [Description("申请中")]
+        WaitingForAudit = Applying,
+        [Description("已通过")]
+        Ratification = Success,
+        [Description("已通过")]
+        已退款 = Success,
+        [Description("审核中")]
+        ToBeConfined = Auditing,
     }
 
     /// <summary>

@@ -71,6 +71,37 @@ namespace DomainModel.Enum
         OrderStatus50 = Canceled,
         [Description("已超时")]
         TimeOut = 60,
+        // 微信读单（MerchantWx）：列表中退款行的状态；其余为已有状态的叫法
+        [Description("退款")]
+        Refund = 70,
+        [Description("已取消")]
+        已取消 = Canceled,
+        [Description("待服务商接单")]
+        已投保 = WaitForMerchantAccept,
+        [Description("待师傅接单")]
+        已派发 = WaitingWorkerAccept,
+        [Description("已接单")]
+        已接单 = ServicerAccepted,
+        [Description("已接单")]
+        Paied = ServicerAccepted,
+        [Description("已完工待确认")]
+        App_Finish = WaitConfirm,
+        [Description("线下支付中")]
+        PayingOffline = 31,
+        [Description("待支付")]
+        WaitingPayOff = 32,
+        [Description("已取消")]
+        Refunded = Canceled,
+        [Description("待服务商接单")]
+        MerchantSendOrder = WaitForMerchantAccept,
+        [Description("已上门")]
+        ServicePersonnelHaveVisitedTheDoor = Arrived,
+        [Description("已取消")]
+        UserHasCancelledTheOrder = Canceled,
+        [Description("已超时")]
+        PlatformHasClosedTheOrder = TimeOut,
+        [Description("已确认")]
+        OrderOver = Comfirmed,
     }
 
     /// <summary>
@@ -179,6 +210,11 @@ namespace DomainModel.Enum
     {
         [Description("普通订单")]
         Normal = 0,
+        // 微信读单（MerchantWx）：话费充值等非服务订单，数值即其服务大类（ServiceType.Id）
+        [Description("话费充值")]
+        PHONE = 101,
+        [Description("其他")]
+        OTHER = 102,
     }
 
     /// <summary>
@@ -253,6 +289,8 @@ namespace DomainModel.Enum
         Paid = Payed,
         [Description("已支付")]
         PaySuccess = Payed,
+        [Description("已支付")]
+        Finish = Payed,
         [Description("已作废")]
         Ignore = 2,
         [Description("退款中")]
@@ -324,6 +362,8 @@ namespace DomainModel.Enum
         统一比例 = Rake,
         [Description("按服务单价")]
         UnitPrice = 2,
+        [Description("统一比例")]
+        NotCompleteStageCalcu = Rake,
     }
 
     /// <summary>
@@ -339,6 +379,10 @@ namespace DomainModel.Enum
         SetStartDoorEvent = StartDoor,
         [Description("抢单奖励")]
         抢单 = 3,
+        [Description("抢单奖励")]
+        AcceptOrder = 抢单,
+        [Description("开门奖励")]
+        StartDoorReward = StartDoor,
     }
 
     /// <summary>
@@ -428,6 +472,7 @@ namespace DomainModel.Enum
     {
         public const int Verified = 1;
         public const int 已入驻 = Verified;
+        public const int AllowAcceptOrder = Verified;
     }
 
     /// <summary>

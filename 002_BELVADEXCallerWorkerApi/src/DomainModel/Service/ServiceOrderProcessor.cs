@@ -12,7 +12,7 @@ namespace DomainModel.Service
     /// <summary>
     /// 服务订单的状态流转：接单、改价、上门、开始服务、完工、取消、转抢单、删除、商户派单
     /// </summary>
-    public class ServiceOrderProcessor
+    public partial class ServiceOrderProcessor
     {
         private readonly IServiceOrderRepository orderRepository;
         private readonly IWorkerRepository workerRepository;

@@ -77,7 +77,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
                 // The cache key holds the user, status, paging flag and the raw page index and
                 // size text, so requests that differ only in how the page numbers are written are
                 // cached apart.
-                var _redis_key_merchantwx_get_wx_order_list_ex = string.Format(MerchantWxController._redis_key_merchantwx_get_wx_order_list_ex, token.UserId, orderStatus, isEnablePaging, pageIndexValue, pageSizeValue);
+                var _redis_key_merchantwx_get_wx_order_list_ex = string.Format(MerchantWxController._redis_key_merchantwx_get_wx_order_list_ex, token.UserId, orderStatus, isEnablePaging, pageIndexValue, pageSizeValue, nameof(GetOrderListV3));
                 //从缓存读取
                 var stringSync = RedisHelper.GetStringSync(_redis_key_merchantwx_get_wx_order_list_ex, ConfigService.IndexEx2DBNum);
                 // A cache hit returns the stored body with a success meta, skipping the merchant
@@ -115,7 +115,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
                     .Include(o => o.Notes)
                     .Include(o => o.ServiceType)
                     .Include(o => o.Pictures)
-                    .Include(o => o.OperatingRecords).Where(x => x.ServiceProviderId == (int?)token.UserId && x.ServiceProviderType == (int?)UserTypeEnum.服务商
+                    .Include(o => o.OperatingRecords).Where(x => x.ServiceProviderId == (int?)token.UserId && x.ServiceProviderType == UserTypeEnum.服务商
                     && (int)x.Status != (int)OrderStatusEnum.已取消 && !x.MerchantDeleted && x.WxOrderMerchantId == merchant.Id).OrderByDescending(x => x.CreateTime).ToListAsync();
 
                 // Refunds are loaded again from their own repository for each order, one query per
@@ -152,7 +152,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
                 var serviceTypeIds = serviceProperties.Select(x => x.ServiceTypeId);
                 // Orders whose service type has no undeleted service property are dropped as well,
                 // because each row needs a property to build its pricing.
-                renderList = renderList?.Where(x => serviceTypeIds.Contains(x.ServiceTypeId)).ToList();
+                renderList = renderList?.Where(x => serviceTypeIds.Contains(x.ServiceTypeId ?? 0)).ToList();
 
 
                 //true：带分布  false：不带分页

@@ -5,18 +5,14 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using System.Web;
 using System.Web.Http;
-using BELVADEX.Caller.WorkerApi.Controllers.Merchants.Models;
 using WebApiCommon;
 using BELVADEX.Caller.WorkerApi.Framework.Common;
 using DomainModel.Service;
-using DomainModel.Queries.Server;
-using DomainModel.Queries.Server.QueryObject;
 using BELVADEX.Caller.Framework;
 using BELVADEX.Caller.Framework.BasicEnum;
 using BELVADEX.Caller.Framework.Utils;
 using DomainModel.Repository;
 using DomainModel.Enum;
-using WebApiCommon.Models.RequestModels;
 using BELVADEX.Caller.DI;
 using Ninject;
 using Ninject.Parameters;
@@ -99,13 +95,14 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
                 }
 
                 int num = 0;
+                bool isRepeat;
                 // The loop repeats only when an attempt throws. num is incremented before the
                 // check, so the first try plus up to five retries gives at most six attempts (num
                 // 1 to 6).
                 do
                 {
                     num += 1;
-                    var isRepeat = false;
+                    isRepeat = false;
                     // A fresh unit of work is resolved on every attempt, so a retry never reuses
                     // the context or transaction of an attempt that was rolled back.
                     var unitOfWork = BELVADEX.Caller.DI.Ioc.Kernel.Get<IUnitOfWork>();
@@ -154,7 +151,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
                                 .Include(o => o.ServiceType)
                                 .Include(o => o.Pictures)
                                 .Include(o => o.OperatingRecords)
-                                .FirstOrDefaultAsync(x => x.ServiceProviderId == merchant.UserId && x.ServiceProviderType == (int)UserTypeEnum.Merchant && !x.MerchantDeleted && x.Id == orderId && x.WxOrderMerchantId==merchant.Id);
+                                .FirstOrDefaultAsync(x => x.ServiceProviderId == merchant.UserId && x.ServiceProviderType == UserTypeEnum.Merchant && !x.MerchantDeleted && x.Id == orderId && x.WxOrderMerchantId==merchant.Id);
 
                             if (serviceOrder == null)
                             {
@@ -189,6 +186,11 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
                                 // Disposing the transaction without a commit leaves the data
                                 // unchanged.
                                 transaction.Commit();
+                            }
+                            else
+                            {
+                                meta.ErrorCode = response_result.ErrorCode.GetHashCode().ToString();
+                                meta.ErrorMsg = response_result.Message;
                             }
                         }
                         catch (Exception ex)

@@ -39,7 +39,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
         /// <param name="obj"></param>
         /// <returns></returns>
         [HttpPost]
-        public async Task<BaseResponse<object>> Post(dynamic obj)
+        public async Task<BaseResponse<object>> AgreeRefundByOrderId(dynamic obj)
         {
             // Every exit path returns this response with Meta set. Business failures come back as
             // an error code in Meta, not as an HTTP error status.
@@ -182,7 +182,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
                                                 .Include(a => a.OrderPayDetails)
                                                 .FirstOrDefaultAsync(
 
-                                    x => x.ServiceProviderId == token.UserId && (x.ServiceProviderType == (int)UserTypeEnum.Merchant) &&
+                                    x => x.ServiceProviderId == token.UserId && (x.ServiceProviderType == UserTypeEnum.Merchant) &&
                                          x.Id == orderId && x.WxOrderMerchantId == merchant.Id && !x.MerchantDeleted);
 
 
@@ -230,7 +230,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
                                 // Only finished WeChat payments that still have refundable money
                                 // left can take a share of the refund.
                                 var payments = order.PaymentRecord.Payments.Where(x => x.Startus == PaymentStatusEnum.Finish && x.PaymentMode == PaymentModeEnum.WeChat && x.CanRefundMoneyLeft > 0);
-                                if (payments == null || payments.Count() < 0)
+                                if (payments == null || payments.Count() == 0)
                                 {
                                     Meta.ErrorCode = ((int)ErrorCode.ParameterError).ToString();
                                     Meta.ErrorMsg = "没有支付记录";
@@ -238,13 +238,13 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
                                     return result;
 
                                 }
-                                // For a partial approval, the application amount is lowered first.
+                                // The application amount is set to the approved one first.
                                 // The refund is then spread over the payments in enumeration
                                 // order, and each one takes at most what it has left. For example,
                                 // with 80 to refund and payments with 50 and 60 left, the first
                                 // gets 50 and the second gets 30. The remainder then goes
                                 // negative, so no further entries are added.
-                                if (orderRefundApplilcationForm.RefundAmount > refundamount)
+                                if (orderRefundApplilcationForm.RefundAmount >= refundamount)
                                 {
                                     orderRefundApplilcationForm.SetRefundAmount(refundamount);
                                     decimal totalcanreturundprice = 0;
@@ -286,8 +286,6 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
                                 }
                                 else if (orderRefundApplilcationForm.RefundAmount == refundamount)
                                 {
-                                    // When the full requested amount is approved, each eligible
-                                    // payment is refunded everything it has left.
                                     foreach (var item in payments)
                                     {
                                         refundCollections.Add(new RefundDataCollection()
@@ -347,8 +345,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
                                 decimal payamount = refundamount;
                                 if (order.PaymentRecord != null && order.PaymentRecord.Payments.Count > 0)
                                 {
-                                    // Payments are visited newest first, so wxPayAmount ends up
-                                    // holding the FactPrice of the oldest finished WeChat payment.
+                                    // wxPayAmount sums the FactPrice of the finished WeChat payments.
                                     // One RefundCollection is built per finished WeChat payment,
                                     // with a 32-character hex refund number taken from a new Guid.
                                     order.PaymentRecord.Payments.OrderByDescending(x => x.CreateTime).ToList().ForEach(x =>
@@ -357,7 +354,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
                                         {
                                             if (x.PaymentMode == PaymentModeEnum.WeChat)
                                             {
-                                                wxPayAmount = x.FactPrice;
+                                                wxPayAmount += x.FactPrice;
                                                 dd.Add(new RefundCollection()
                                                 {
                                                     OutTradeNO = x.CashNumber ?? "",
@@ -369,8 +366,6 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
                                         }
                                     });
                                 }
-                                // The amount is checked against that single payment's FactPrice,
-                                // not against the sum of all payments.
                                 if (refundamount > wxPayAmount)
                                 {
                                     Meta.ErrorCode = ((int)ErrorCode.ParameterError).ToString();
@@ -416,6 +411,11 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
                                         OrderRefundId = orderRefundApplilcationForm.ApplicationFormsId.ToString()
                                     });
                                 }
+                            }
+                            if (!refundResult.IsSuccess)
+                            {
+                                Meta.ErrorCode = ((int)refundResult.ErrorCode).ToString();
+                                Meta.ErrorMsg = refundResult.Message;
                             }
 
                         }

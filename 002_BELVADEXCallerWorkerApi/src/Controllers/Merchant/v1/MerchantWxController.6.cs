@@ -10,14 +10,12 @@ using DomainModel.Enum;
 using DomainModel.Repository;
 using Ninject;
 using WebApiCommon;
-using WebApiCommon.Framework.Common.Extensions;
 using WebApiCommon.MethodExtension;
 using BELVADEX.Caller.DI;
 using BELVADEX.Caller.Framework.BasicModels;
 using BELVADEX.Caller.Framework.Cache;
 using BELVADEX.Caller.Framework.Json;
 using BELVADEX.Caller.Framework.Utils;
-using BELVADEX.Caller.Framework.Utils.Helpers;
 using BELVADEX.Caller.WorkerApi.Framework.Common;
 using BELVADEX.Caller.WorkerApi.Models.Merchants.Orders;
 
@@ -37,7 +35,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
         /// reported through Meta, never as thrown exceptions; Body stays null unless the call
         /// succeeds.
         /// </summary>
-        public async Task<BaseResponse<MerchantOrderStatisticsListResponse>> OrderStatisticsList(dynamic obj)
+        public async Task<BaseResponse<MerchantOrderStatisticsListResponse>> OrderStatisticsListByDate(dynamic obj)
         {
             var response = new BaseResponse<MerchantOrderStatisticsListResponse>();
             if (obj == null)

@@ -6,57 +6,32 @@ using System.Threading.Tasks;
 using System.Web.Http;
 using DomainModel.Aggregate;
 using DomainModel.Aggregate.AuditAggregate;
-using DomainModel.Aggregate.Charge;
 using DomainModel.Aggregate.NewServiceAggregate;
 using DomainModel.Aggregate.OrderAggregate;
 using DomainModel.Aggregate.PaymentsAggregate;
-using DomainModel.Aggregate.Wx;
-using DomainModel.Dto.Staff.Order;
-using DomainModel.Dto.Staff.Payment;
 using DomainModel.Enum;
-using DomainModel.QueryInterface.Merchant;
-using DomainModel.QueryInterface.Payment;
-using DomainModel.QueryInterface.Staff.Order;
 using DomainModel.Repository;
-using DomainModel.Table;
-using DomainModel.ValueObject;
-using DomainModel.ValueObject.WxPayment;
-using log4net;
 using Newtonsoft.Json.Linq;
 using Ninject;
 using Queries.Api.Merchant.MerchantWxOrder;
 using BELVADEX.Caller.WorkerApi.Models;
 using BELVADEX.Caller.WorkerApi.Models.Merchants;
 using BELVADEX.Caller.WorkerApi.Models.Merchants.Orders;
-using BELVADEX.Caller.WorkerApi.Models.Staff;
 using BELVADEX.Caller.DI;
 using BELVADEX.Caller.Framework;
 using BELVADEX.Caller.Framework.Exceptions;
 using BELVADEX.Caller.Framework.Token;
-using BELVADEX.Caller.Mapper.Extends;
 using WebApiCommon;
-using BELVADEX.Caller.Data.Refund;
 using BELVADEX.Caller.Framework.BasicModels;
 using YJ.Com.Redis.Util;
-using Common.Utilities;
-using AopSdk;
-using BELVADEX.Caller.WorkerApi.Models.Merchants.Molls;
-using DomainModel.Dto.Tsi;
-using BELVADEX.Caller.Data.Merchant.MerchantOrder;
-using DomainModel.Dto;
 using System.Net.Http.Headers;
 using System.Drawing.Imaging;
 using BELVADEX.Caller.Data;
-using DomainModel.Dto.MerchantsWx;
 using System.Net.Http.Formatting;
-using Pagination;
 using System.Security.Cryptography;
-using Encryption.PKCS7;
-using Com.YJ.Dtk.Payment;
-using BELVADEX.Caller.Data.Query.Item;
-using BELVADEX.Caller.Data.Api.Merchant.Order;
-using DomainModel.Aggregate.MerchantOrder;
-using Config.Magagement;
+using BELVADEX.Caller.Framework.Utils;
+using MerchantOrderListResponse = Queries.Api.Merchant.MerchantWxOrder.MerchantOrderListResponse;
+using MerchantOrderStatisticsList = Queries.Api.Merchant.MerchantWxOrder.MerchantOrderStatisticsList;
 
 namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
 {
@@ -180,10 +155,10 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
                     // whole request fails.
                     List<Guid> orderids = result.data.list.Select(x => new Guid(x.id)).ToList();
 
-                    var serviceTypes = ContainerProvider.Resolve<IServiceTypeRepository>().Find(x => x.ParentId == 0);
+                    var serviceTypes = Ioc.Get<IServiceTypeRepository>().Find(x => x.ParentId == 0);
 
                     //话费充值等非订单的退款
-                    var OutOrderRefunds = ContainerProvider.Resolve<IOrderRefundApplilcationFormsRepository>().Find(x => !x.IsDelete && orderids.Contains(x.OrderId) && x.ApplicationFormsStatus == ApplicationFormsStatusEnum.Pending && (x.OrderType == OrderTypeEnum.PHONE || x.OrderType == OrderTypeEnum.OTHER));
+                    var OutOrderRefunds = Ioc.Get<IOrderRefundApplilcationFormsRepository>().Find(x => !x.IsDelete && orderids.Contains(x.OrderId ?? Guid.Empty) && x.ApplicationFormsStatus == ApplicationFormsStatusEnum.Pending && (x.OrderType == OrderTypeEnum.PHONE || x.OrderType == OrderTypeEnum.OTHER));
                     // The refund counters grow by the number of pending, undeleted PHONE or OTHER
                     // applications whose OrderId appears on this page. For example, 2 such rows of
                     // 5.00 and 3.50 add 2 to partnumber and 8.50 to partamount.
@@ -208,9 +183,9 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
                              status = ((int)OrderStatusEnum.Refund).ToString(),
                              create_time = x.Order.CreateTime.ToString("yyyy-MM-dd HH:mm:ss"),
                              amount = x.Order.OrderAmount.ToString("0.00"),
-                             order_type = OrderStatusEnum.Refund.GetDescription(),
+                             order_type = OrderStatusEnum.Refund.GetDescriptionFromEnumValue(),
                              checked_time = x.Order.CreateTime.ToString("yyyy-MM-dd HH:mm:ss"),
-                             service_type_name = serviceTypes.Where(y => y.ParentId == 0 && y.ID == x.OrderType.GetHashCode()).Select(a => a.Name).FirstOrDefault(),
+                             service_type_name = serviceTypes.Where(y => y.ParentId == 0 && y.Id == x.OrderType.GetHashCode()).Select(a => a.Name).FirstOrDefault(),
                              service_type_id = x.OrderType.GetHashCode()
                          }).ToList().ForEach(c => datas.Add(c));
 

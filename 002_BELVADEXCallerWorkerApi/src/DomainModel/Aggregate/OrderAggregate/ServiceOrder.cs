@@ -304,7 +304,7 @@ namespace DomainModel.Aggregate.OrderAggregate
     /// <summary>
     /// 订单退款申请
     /// </summary>
-    public class OrderRefundApplilcationForms
+    public partial class OrderRefundApplilcationForms
     {
         [System.ComponentModel.DataAnnotations.Key]
         public int ApplicationFormsId { get; set; }

@@ -36,7 +36,7 @@ namespace DomainModel.Aggregate.PaymentsAggregate
     /// <summary>
     /// 一笔支付
     /// </summary>
-    public class Payment
+    public partial class Payment
     {
         protected Payment()
         {

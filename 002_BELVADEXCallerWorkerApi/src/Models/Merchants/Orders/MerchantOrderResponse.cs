@@ -14,7 +14,6 @@ using DomainModel.Repository;
 using DomainModel.Service;
 using BELVADEX.Caller.DI;
 using BELVADEX.Caller.Framework.Utils;
-using BELVADEX.Caller.WorkerApi.Models.WorkerBonuses;
 using WebApiCommon;
 using WebApiCommon.ResponseBody;
 using WebApiCommon.MethodExtension;
@@ -169,7 +168,7 @@ namespace BELVADEX.Caller.WorkerApi.Models.Merchants.Orders
             if (serviceOrder.Status > OrderStatusEnum.Canceled)
                 AcceptTime = serviceOrder.AcceptTime?.ConvertDateTime();
 
-            CanRefund = serviceOrder.CanRefund(Framework.BasicEnum.UserTypeEnum.Merchant).IsSuccess ? "1" : "0";
+            CanRefund = serviceOrder.CanRefund(BELVADEX.Caller.Framework.BasicEnum.UserTypeEnum.Merchant).IsSuccess ? "1" : "0";
             RefundInfo =
                 orders?.Where(r => r.ApplicationFormsStatus == ApplicationFormsStatusEnum.Ratification)
                     .Select(t => new RefundResponse

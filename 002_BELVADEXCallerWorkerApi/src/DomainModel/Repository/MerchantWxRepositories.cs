@@ -1,0 +1,6 @@
+using DomainModel.Aggregate;
+
+namespace DomainModel.Repository
+{
+    public interface IMerchantSettlementRepository : IRepository<MerchantSettlement> { }
+}
