@@ -213,7 +213,7 @@ namespace BELVADEX.Caller.WorkerApi.Models.Merchants.Orders
                             // units at the order's own unit price, then valued at the merchant's
                             // price. Example: TotalPrice 300, Total 3, refund 100, spPrice 80
                             // gives 100 / 100 * 80 = 80.
-                            teaServicePrice = x.RefundAmount / (total / (decimal)serviceOrder.Total.Value) *
+                            teaServicePrice = x.RefundAmount / (total / (decimal)(serviceOrder.Total ?? 1)) *
                                               spPrice;
                         }
                         else
