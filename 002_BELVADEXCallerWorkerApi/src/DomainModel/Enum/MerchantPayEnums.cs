@@ -19,6 +19,10 @@ namespace DomainModel.Enum
         ManualDecrease = 4,
         [Description("手动入账")]
         ManualIncome = 5,
+        [Description("订单收入")]
+        OrderIncome = OrderPay,
+        [Description("订单退款")]
+        OrderRefund = 6,
     }
 
     /// <summary>
