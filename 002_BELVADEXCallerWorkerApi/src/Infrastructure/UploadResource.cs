@@ -37,7 +37,10 @@ namespace BELVADEX.Caller.WorkerApi.Infrastructure
                 .ToDictionary(g => g.Key, g => g.Select(f => SaveFile(f, folderOf(g.Key))).ToList());
         }
 
-        private static string SaveFile(HttpContent file, string folder)
+        /// <summary>
+        /// 保存一个上传文件到 Upload/{folder}，文件名为新 Guid 加原扩展名；返回文件名
+        /// </summary>
+        public static string SaveFile(HttpContent file, string folder)
         {
             string directory = HostingEnvironment.MapPath("~/Upload/" + folder) ?? Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Upload", folder);
             Directory.CreateDirectory(directory);

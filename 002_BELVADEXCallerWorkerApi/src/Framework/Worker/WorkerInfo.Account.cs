@@ -3,10 +3,8 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Configuration;
 using System.Globalization;
-using System.IO;
 using System.Linq;
 using System.Net.Http;
-using System.Web.Hosting;
 using DomainModel.Aggregate;
 using DomainModel.Aggregate.AuditAggregate;
 using DomainModel.Enum;
@@ -21,6 +19,7 @@ using BELVADEX.Caller.Framework.Cache;
 using BELVADEX.Caller.Framework.Utils;
 using BELVADEX.Caller.WorkerApi.Common.Enum;
 using BELVADEX.Caller.WorkerApi.Framework.Common;
+using BELVADEX.Caller.WorkerApi.Infrastructure;
 using BELVADEX.Caller.WorkerApi.Models.Client;
 using BELVADEX.Caller.WorkerApi.Models.LockedFunArgs;
 using BELVADEX.Caller.WorkerApi.Models.Worker;
@@ -763,11 +762,11 @@ namespace BELVADEX.Caller.WorkerApi.Framework.Worker
             HttpContent mask = FindCertificationFile(files, 1);
             if (front != null)
             {
-                certification.IDFrontImg = SaveCertificationFile(front);
+                certification.IDFrontImg = UploadResource.SaveFile(front, "Other");
             }
             if (mask != null)
             {
-                certification.IDMaskImage = SaveCertificationFile(mask);
+                certification.IDMaskImage = UploadResource.SaveFile(mask, "Other");
             }
         }
 
@@ -787,20 +786,6 @@ namespace BELVADEX.Caller.WorkerApi.Framework.Worker
                 return named;
             }
             return files.ElementAtOrDefault(index);
-        }
-
-        /// <summary>
-        /// 把上传的认证文件存到站点 Upload/Other 下，文件名为新 Guid 加原扩展名；返回文件名
-        /// </summary>
-        internal static string SaveCertificationFile(HttpContent file)
-        {
-            string folder = HostingEnvironment.MapPath("~/Upload/Other")
-                            ?? Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Upload", "Other");
-            Directory.CreateDirectory(folder);
-            string fileName = file.Headers.ContentDisposition?.FileName?.Trim('"') ?? "";
-            string name = Guid.NewGuid().ToString("N") + Path.GetExtension(fileName);
-            File.WriteAllBytes(Path.Combine(folder, name), file.ReadAsByteArrayAsync().GetAwaiter().GetResult());
-            return name;
         }
 
         /// <summary>

@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.IO;
 using System.Linq;
 using System.Net.Http;
-using System.Web.Hosting;
 using DomainModel.Enum;
 using DomainModel.Repository;
 using DomainModel.Service.Worker;
@@ -16,6 +14,7 @@ using BELVADEX.Caller.Framework.Token;
 using BELVADEX.Caller.Framework.Utils;
 using BELVADEX.Caller.WorkerApi.Common.Enum;
 using BELVADEX.Caller.WorkerApi.Framework.Common;
+using BELVADEX.Caller.WorkerApi.Infrastructure;
 using BELVADEX.Caller.WorkerApi.Models.Client;
 using BELVADEX.Caller.WorkerApi.Models.Worker;
 
@@ -217,21 +216,7 @@ namespace BELVADEX.Caller.WorkerApi.Framework.Worker
         /// </summary>
         public bool CheckCaptcha(string key, string randomstr, ref Meta meta)
         {
-            var repository = Ioc.Kernel.Get<ICAPTCHARepository>();
-            var captcha = repository.First(key);
-            if (captcha == null)
-            {
-                SetMeta(ref meta, ErrorCode.CaptchaInvalid, "无效验证码或者验证码已超时");
-                return false;
-            }
-            if (!captcha.Value.Equals(randomstr))
-            {
-                SetMeta(ref meta, ErrorCode.CaptchaError, "验证码错误，请确认后重新输入");
-                return false;
-            }
-            repository.Delete(captcha);
-            SetMeta(ref meta, ErrorCode.AcceptSuccessfuly);
-            return true;
+            return new Merchant.MerchantInfo().CheckCaptcha(key, randomstr, ref meta);
         }
 
         #endregion
@@ -405,7 +390,7 @@ namespace BELVADEX.Caller.WorkerApi.Framework.Worker
                 SetMeta(ref meta, ErrorCode.ParameterError, "请上传头像");
                 return string.Empty;
             }
-            worker.HeadPortrait = SavePicture(files[0], "Head");
+            worker.HeadPortrait = UploadResource.SaveFile(files[0], "Head");
             Ioc.Kernel.Get<IWorkerRepository>().Save(worker);
             SetMeta(ref meta, ErrorCode.Success);
             return PicturePath.HeadPicturePathFor1x1 + worker.HeadPortrait;
@@ -421,7 +406,7 @@ namespace BELVADEX.Caller.WorkerApi.Framework.Worker
             {
                 return null;
             }
-            worker.LifePictures.AddRange(files.Select(f => new DomainModel.Aggregate.LifePicture { Name = SavePicture(f, "Other") }));
+            worker.LifePictures.AddRange(files.Select(f => new DomainModel.Aggregate.LifePicture { Name = UploadResource.SaveFile(f, "Other") }));
             Ioc.Kernel.Get<IWorkerRepository>().Save(worker);
             SetMeta(ref meta, ErrorCode.Success);
             return worker.LifePictures.Select(p => PicturePath.OtherPicturePath + p.Name).ToList();
@@ -437,7 +422,7 @@ namespace BELVADEX.Caller.WorkerApi.Framework.Worker
             {
                 return null;
             }
-            worker.WorkPictures.AddRange(files.Select(f => new DomainModel.Aggregate.WorkPicture { Name = SavePicture(f, "Other") }));
+            worker.WorkPictures.AddRange(files.Select(f => new DomainModel.Aggregate.WorkPicture { Name = UploadResource.SaveFile(f, "Other") }));
             Ioc.Kernel.Get<IWorkerRepository>().Save(worker);
             SetMeta(ref meta, ErrorCode.Success);
             return worker.WorkPictures.Select(p => PicturePath.OtherPicturePath + p.Name).ToList();
@@ -474,18 +459,6 @@ namespace BELVADEX.Caller.WorkerApi.Framework.Worker
             Ioc.Kernel.Get<IWorkerRepository>().Save(worker);
             SetMeta(ref meta, ErrorCode.Success);
             return true;
-        }
-
-        /// <summary>
-        /// 图片存到站点 Upload/{folder} 目录，返回文件名
-        /// </summary>
-        private static string SavePicture(HttpContent file, string folder)
-        {
-            string directory = HostingEnvironment.MapPath("~/Upload/" + folder);
-            Directory.CreateDirectory(directory);
-            string name = Guid.NewGuid().ToString("N") + Path.GetExtension(file.Headers.ContentDisposition?.FileName?.Trim('"') ?? string.Empty);
-            File.WriteAllBytes(Path.Combine(directory, name), file.ReadAsByteArrayAsync().Result);
-            return name;
         }
 
         #endregion
