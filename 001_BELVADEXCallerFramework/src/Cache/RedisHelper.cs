@@ -1361,7 +1361,6 @@ namespace BELVADEX.Caller.Framework.Cache
             var result = await db.ScriptEvaluateAsync(LuaScript.Prepare(@"local t1=redis.call('KEYS',@pattern)
 for k,v in pairs(t1) do
 redis.call('del',v)
-print(v)
 end
 return table.getn(t1)"), new { pattern = key });
             // A null or nil script result is reported as -1, the same value used when no database
@@ -1393,7 +1392,6 @@ return table.getn(t1)"), new { pattern = key });
             RedisResult result = db.ScriptEvaluate(LuaScript.Prepare(@"local t1=redis.call('KEYS',@pattern)
 for k,v in pairs(t1) do
 redis.call('del',v)
-print(v)
 end
 return table.getn(t1)"), new { pattern = key });
             if (result == null || result.IsNull)

@@ -629,7 +629,7 @@ namespace BELVADEX.Caller.Framework.UU
                 //如果字段或字段值为空, 则忽略此字段
                 if (data == null || string.IsNullOrEmpty(data.ToString()))
                     continue;
-                postDataStr.Add(string.Format("{0}={1}", item.Name, data));
+                postDataStr.Add(string.Format("{0}={1}", item.Name, Uri.EscapeDataString(data.ToString())));
             }
             return string.Join("&", postDataStr);
         }

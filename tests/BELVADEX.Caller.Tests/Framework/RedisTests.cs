@@ -34,6 +34,18 @@ namespace BELVADEX.Caller.Tests.Framework
         }
 
         [Fact]
+        public async Task BatchDeleteRemovesTheKeysOfThePatternOnly()
+        {
+            foreach (string key in new[] { "test:batch:" + Id + ":a", "test:batch:" + Id + ":b", "test:other:" + Id })
+                RedisHelper.InsertStringSync(key, "1", TimeSpan.FromMinutes(1));
+            Assert.Equal(2, RedisHelper.DelKeyBatchSync("test:batch:" + Id + ":*"));
+            Assert.False(RedisHelper.ExistsSync("test:batch:" + Id + ":a"));
+            Assert.True(RedisHelper.ExistsSync("test:other:" + Id));
+            Assert.Equal(1, await RedisHelper.DelKeyBatch("test:other:" + Id + "*"));
+            Assert.False(RedisHelper.ExistsSync("test:other:" + Id));
+        }
+
+        [Fact]
         public void CacheReturnsTheJsonUntilItExpires()
         {
             string key = "test:cache:" + Id;

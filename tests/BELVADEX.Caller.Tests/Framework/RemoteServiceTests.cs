@@ -19,13 +19,13 @@ namespace BELVADEX.Caller.Tests.Framework
         [Fact]
         public void UUQuotesByDistanceThenOrdersAndCancels()
         {
-            var price = UUHepler.OrderPrice(id, "甲地", "", "30.280859", "120.161208", "乙地", "", "30.253964", "120.222292", "杭州市", "0", null, "1");
+            var price = UUHepler.OrderPrice(id, "甲地", "", "30.280859", "120.161208", "文一路1+2号&3幢", "", "30.253964", "120.222292", "杭州市", "0", null, "1");
             Assert.Equal("0000", price.Code);
             Assert.Equal(6.59, double.Parse(price.Distance), 2);
             Assert.Equal("18.00", price.Price);
             var order = UUHepler.OrderRaise(id, price.Token, price.Price, price.Balance, "李四", "13900000002", "", "");
             Assert.Equal(id, order.OrderId);
-            Assert.Equal("乙地", UUHepler.OrderDetail(order.OrderCode).ToAddress);
+            Assert.Equal("文一路1+2号&3幢", UUHepler.OrderDetail(order.OrderCode).ToAddress);
             Assert.Equal("0000", UUHepler.OrderCancel(order.OrderCode, "test").Code);
             Assert.Equal("订单已取消", UUHepler.OrderDetail(order.OrderCode).StateMsg);
             Assert.NotEqual("0000", UUHepler.OrderRaise(id, "bad-token", "1", "1", "", "", "", "").Code);
