@@ -53,6 +53,15 @@ namespace BELVADEX.Caller.Tests.Site
         }
 
         [Fact]
+        public void ResetBeforeTheFirstLoginGivesAToken()
+        {
+            Assert.Equal(Success, Code(Post(Info + "SendCaptcha", new { Phone = "13600448815", Type = 3 })));
+            var reset = Post(Info + "ResetPwd", new { Phone = "13600448815", Password = "123456", Captcha = CaptchaFromOutbox("13600448815"), DeviceId = "d4" });
+            Assert.Equal(Success, Code(reset));
+            Assert.Equal(Success, Code(Post(Merchant + "Index", new { Token = (string)reset["Body"]["Token"] })));
+        }
+
+        [Fact]
         public void LoginWithCaptchaResetPasswordAndLogout()
         {
             Assert.Equal("密码错误", Message(Post(Info + "Login", new { LoginName = "13600000001", Password = "wrong1" })));

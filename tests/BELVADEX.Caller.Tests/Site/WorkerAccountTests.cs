@@ -69,6 +69,20 @@ namespace BELVADEX.Caller.Tests.Site
         }
 
         [Fact]
+        public void RegistrationChecksTheCaptchaThenUsesIt()
+        {
+            Assert.Equal(Success, Code(Post("api/v2/Helper/SendCaptcha", new { Phone = "13700000020", Type = 1 })));
+            string captcha = CaptchaFromOutbox("13700000020");
+            Assert.NotEqual(Success, Code(Post("api/v2/WorkerInfo/CheckRegInfo", new { PhoneNumber = "13700000020", Captcha = "x" + captcha })));
+            Assert.Equal(Success, Code(Post("api/v2/WorkerInfo/CheckRegInfo", new { PhoneNumber = "13700000020", Captcha = captcha })));
+            var data = new JObject { ["PhoneNumber"] = "13700000020", ["Captcha"] = "x" + captcha, ["PassWord"] = "abc123", ["ConfirmPassWord"] = "abc123", ["WorkerSystemType"] = "1", ["RealName"] = "新师傅", ["IdNumber"] = "330101199001011234" };
+            Assert.NotEqual(Success, Code(Upload("api/v2/WorkerInfo/AddWorker", data, 2)));
+            data["Captcha"] = captcha;
+            Assert.Equal(Success, Code(Upload("api/v2/WorkerInfo/AddWorker", data, 2)));
+            Assert.Contains("注册申请已提交", SiteFixture.OutboxLastLine());
+        }
+
+        [Fact]
         public void LoginLogoutAndTokenErrors()
         {
             Assert.NotEqual(Success, Code(Post("api/v2/WorkerInfo/Login", new { UserName = "13700000001", PassWord = "wrong1" })));
@@ -152,11 +166,14 @@ namespace BELVADEX.Caller.Tests.Site
             Assert.NotEqual(Success, Code(Post("api/v2/Worker/UploadQRCode", new { Token = token, Url = url })));
         }
 
-        private JObject Upload(string url, string token)
+        private JObject Upload(string url, string token) => Upload(url, new JObject { ["Token"] = token }, 1);
+
+        private JObject Upload(string url, JObject data, int files)
         {
             var form = new MultipartFormDataContent();
-            form.Add(new StringContent(new JObject { ["Token"] = token }.ToString()), "json_data");
-            form.Add(new ByteArrayContent(new byte[] { 137, 80, 78, 71 }), "file", "a.png");
+            form.Add(new StringContent(data.ToString()), "json_data");
+            for (int i = 0; i < files; i++)
+                form.Add(new ByteArrayContent(new byte[] { 137, 80, 78, 71 }), "file", "a.png");
             return JObject.Parse(site.Http.PostAsync(url, form).Result.Content.ReadAsStringAsync().Result);
         }
     }

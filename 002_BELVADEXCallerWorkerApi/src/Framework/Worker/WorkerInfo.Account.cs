@@ -215,7 +215,7 @@ namespace BELVADEX.Caller.WorkerApi.Framework.Worker
                 SetMeta(ref meta, ErrorCode.ParamsHasNull);
                 return false;
             }
-            if (!CheckCaptcha(CaptchaType.Register.ToString() + phone, captcha, ref meta))
+            if (!CheckCaptcha(CaptchaType.Register.ToString() + phone, captcha, ref meta, true))
             {
                 return false;
             }
@@ -299,7 +299,7 @@ namespace BELVADEX.Caller.WorkerApi.Framework.Worker
             {
                 return;
             }
-            if (!CheckCaptcha(CaptchaType.Register.ToString() + phone, captcha, ref meta))
+            if (!CheckCaptcha(CaptchaType.Register.ToString() + phone, captcha, ref meta, true))
             {
                 return;
             }

@@ -125,19 +125,8 @@ namespace BELVADEX.Caller.WorkerApi.Framework.Worker
         public bool CheckResetPwd(dynamic acceptform, ref Meta meta)
         {
             string phone = (acceptform.UserName ?? acceptform.UserID)?.ToString();
-            var captcha = Ioc.Kernel.Get<ICAPTCHARepository>().First(CaptchaType.ResetPwd + phone);
-            if (captcha == null)
-            {
-                SetMeta(ref meta, ErrorCode.CaptchaInvalid, "无效验证码或者验证码已超时");
-                return false;
-            }
-            if (captcha.Value != (acceptform.Captcha ?? acceptform.Code)?.ToString())
-            {
-                SetMeta(ref meta, ErrorCode.CaptchaError, "验证码错误，请确认后重新输入");
-                return false;
-            }
-            SetMeta(ref meta, ErrorCode.AcceptSuccessfuly);
-            return true;
+            string code = (acceptform.Captcha ?? acceptform.Code)?.ToString();
+            return CheckCaptcha(CaptchaType.ResetPwd + phone, code, ref meta);
         }
 
         /// <summary>
@@ -154,7 +143,7 @@ namespace BELVADEX.Caller.WorkerApi.Framework.Worker
                 return string.Empty;
             }
             string captcha = acceptform.Captcha?.ToString();
-            if (captcha != null && !CheckCaptcha(CaptchaType.ResetPwd + phone, captcha, ref meta))
+            if (captcha != null && !CheckCaptcha(CaptchaType.ResetPwd + phone, captcha, ref meta, true))
             {
                 return string.Empty;
             }
@@ -212,11 +201,27 @@ namespace BELVADEX.Caller.WorkerApi.Framework.Worker
         }
 
         /// <summary>
-        /// 校验验证码，通过后验证码作废
+        /// 校验验证码：use 为 true 时通过后验证码作废；否则只校验，不使用验证码（注册校验 CheckRegInfo、忘记密码校验 CheckResetPwd）
         /// </summary>
-        public bool CheckCaptcha(string key, string randomstr, ref Meta meta)
+        public bool CheckCaptcha(string key, string randomstr, ref Meta meta, bool use = false)
         {
-            return new Merchant.MerchantInfo().CheckCaptcha(key, randomstr, ref meta);
+            if (use)
+            {
+                return new Merchant.MerchantInfo().CheckCaptcha(key, randomstr, ref meta);
+            }
+            var captcha = Ioc.Kernel.Get<ICAPTCHARepository>().First(key);
+            if (captcha == null)
+            {
+                SetMeta(ref meta, ErrorCode.CaptchaInvalid, "无效验证码或者验证码已超时");
+                return false;
+            }
+            if (captcha.Value != randomstr)
+            {
+                SetMeta(ref meta, ErrorCode.CaptchaError, "验证码错误，请确认后重新输入");
+                return false;
+            }
+            SetMeta(ref meta, ErrorCode.AcceptSuccessfuly);
+            return true;
         }
 
         #endregion
@@ -247,7 +252,8 @@ namespace BELVADEX.Caller.WorkerApi.Framework.Worker
                 ContactGuaranteed = worker.ContactGuaranteed ? "1" : "0",
                 LifePictures = worker.LifePictures.Select(p => PicturePath.OtherPicturePath + p.Name).ToList(),
                 WorkPictures = worker.WorkPictures.Select(p => PicturePath.OtherPicturePath + p.Name).ToList(),
-                WorkLife = worker.WorkLife.ToString()
+                WorkLife = worker.WorkLife.ToString(),
+                PayConfigResponse = new Models.Common.RechargeListResponse()
             };
         }
 
@@ -306,7 +312,7 @@ namespace BELVADEX.Caller.WorkerApi.Framework.Worker
                 return false;
             }
             string code = acceptform.Code?.ToString();
-            if (code != null && !CheckCaptcha(CaptchaType.UpdatePhone + phone, code, ref meta))
+            if (code != null && !CheckCaptcha(CaptchaType.UpdatePhone + phone, code, ref meta, true))
             {
                 return false;
             }

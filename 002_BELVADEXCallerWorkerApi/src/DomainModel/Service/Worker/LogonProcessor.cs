@@ -1,3 +1,4 @@
+using BELVADEX.Caller.Framework.Utils;
 using DomainModel.Aggregate;
 using DomainModel.Common;
 using DomainModel.Enum;
@@ -26,7 +27,7 @@ namespace DomainModel.Service.Worker
             var user = userRepository.First(a => a.LoginName == loginName && (userType == 0 || (int)a.UserType == userType));
             if (user == null)
             {
-                return ActionResult.Fail(result, ErrorCode.UserNotExit, ErrorCode.UserNotExit.ToString());
+                return ActionResult.Fail(result, ErrorCode.UserNotExit, ErrorCode.UserNotExit.GetDescriptionFromEnumValue());
             }
             if (string.IsNullOrEmpty(password) || user.Password != password)
             {
