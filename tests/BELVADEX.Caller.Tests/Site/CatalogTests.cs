@@ -55,7 +55,7 @@ namespace BELVADEX.Caller.Tests.Site
                 var reply = Post(url, new { });
                 Assert.Equal(Success, Code(reply));
                 Assert.Equal(new[] { "100", "200", "500" }, Names(reply["Body"]["RechargeList"], "NeedPay"));
-                Assert.Equal("充200送10", (string)reply["Body"]["RechargeList"][1]["Activity"]);
+                Assert.Equal("充200元到账200元", (string)reply["Body"]["RechargeList"][1]["Description"]);
                 Assert.NotEmpty((string)reply["Body"]["RechargeDescription"]);
             }
         }

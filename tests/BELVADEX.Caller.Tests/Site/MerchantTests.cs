@@ -132,12 +132,23 @@ namespace BELVADEX.Caller.Tests.Site
             Assert.Equal("6217000010001234567", (string)bank["UserAccount"]);
             var recharge = (JObject)Post(Info + "GetMerchantRechargeList", new { Token = token })["Body"];
             Assert.Equal("13600000401", (string)recharge["PhoneNumber"]);
-            Assert.Equal("充200送10", (string)recharge["RechargeList"][1]["Activity"]);
+            Assert.Equal("充200元到账200元", (string)recharge["RechargeList"][1]["Description"]);
             var calls = (JObject)Post("api/merchant/v1/MerchantCall/GetCallRecord", new { Token = token })["Body"];
             Assert.Equal("35", (string)calls["Rank"]);
             Assert.Equal(new[] { "匿名", "李女士" }, calls["CallRecordList"].Select(c => (string)c["Name"]));
             Assert.Equal(Success, Code(Post("api/merchant/v1/MerchantCall/CanBeCall", new { Token = token, IsCanBeCall = "true" })));
             Assert.Equal("IsCanBeCall不能为空。", Message(Post("api/merchant/v1/MerchantCall/CanBeCall", new { Token = token })));
+        }
+
+        [Fact]
+        public void WithdrawalShowsInTheSettlementList()
+        {
+            string token = Login("13600000401");
+            Assert.Equal(Success, Code(Post(Info + "WithdrawApplyByAliPay", new { Token = token, WithdrawAmount = "90", aliPayAccount = "13600000401", aliPayRealname = "安心维修" })));
+            var row = Post(Merchant + "MySettlemetListEx", new { Token = token, PageIndex = 1, PageSize = 10 })["Body"]["List"].First(r => (string)r["SettlementAmount"] == "90.00");
+            Assert.Equal("提现中", (string)row["StatusNote"]);
+            var detail = Post(Merchant + "MySettlemetDetail", new { Token = token, SettlementId = (string)row["Id"] })["Body"];
+            Assert.Equal("支付宝 13600000401", (string)detail["SettlementDetail"][0]["Content"]);
         }
 
         [Fact]

@@ -155,8 +155,9 @@ namespace BELVADEX.Caller.Tests.Site
             var detail = Detail(token, 7);
             Assert.Equal("30", (string)detail["OrderStatus"]);
             Assert.Equal("1", (string)detail["IsPayOffline"]);
-            // 200 collected in cash, the worker's share is 80%: the platform's 40 is taken from the balance
+            // 200 collected in cash, the worker's share is 80%: the platform's 40 is taken from the balance, the income is 160
             Assert.Equal(before - 40, Balance(token));
+            Assert.Equal("160.00", (string)detail["OrderProviderIncome"]);
         }
 
         [Fact]
@@ -242,6 +243,14 @@ namespace BELVADEX.Caller.Tests.Site
         }
 
         [Fact]
+        public void EveryOfferedRechargePackageCanBeSigned()
+        {
+            string token = Login("13700000500");
+            foreach (var item in Post("api/v2/Recharge/GetRechargeList", new { })["Body"]["RechargeList"])
+                Assert.Equal(Success, Code(Post("api/v2/Pay/GetAlipaySign", new { Token = token, NeedPay = (string)item["NeedPay"], TotalMoney = (string)item["TotalMoney"] })));
+        }
+
+        [Fact]
         public void TopUpsAreCreditedOnceByTheSignedPaymentNotices()
         {
             string token = Login("13700000500");
@@ -273,6 +282,10 @@ namespace BELVADEX.Caller.Tests.Site
             Assert.Equal("1099", Code(Post("api/v2/Pay/ScanCodePay", unpaid)));
             Assert.Equal("1101", Code(Post("api/v2/Pay/ScanCodePay", unpaid)));
             Assert.Equal("0", (string)Detail(token, 18)["IsPayOff"]);
+            // a new code that the buyer confirmed pays it on the next scan (a new payment record and trade number)
+            PayStandIn.ConfirmByBuyer("130000000000018002", AppData);
+            Assert.Equal(Success, Code(Post("api/v2/Pay/ScanCodePay", new { Token = token, OrderId = Order(18), ScanCode = "130000000000018002" })));
+            Assert.Equal("1", (string)Detail(token, 18)["IsPayOff"]);
 
             PayStandIn.ConfirmByBuyer("280000000000019001", AppData);
             Assert.Equal(Success, Code(Post("api/v2/Pay/ScanCodePay", new { Token = token, OrderId = Order(19), ScanCode = "280000000000019001" })));

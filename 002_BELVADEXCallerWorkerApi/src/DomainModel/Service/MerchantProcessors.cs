@@ -48,15 +48,17 @@ namespace DomainModel.Service
     }
 
     /// <summary>
-    /// 提现申请：单号，从最新账期的可提现余额冻结提现金额
+    /// 提现申请：单号，从最新账期的可提现余额冻结提现金额，申请转为提现中，记商户收支明细（交易号为提现单号）
     /// </summary>
     public class AccountWithdrawalsProcessor : IAccountWithdrawalsProcessor
     {
         private readonly IAccountPeriodRepository accountPeriodRepository;
+        private readonly IMerchantSettlementRepository settlementRepository;
 
-        public AccountWithdrawalsProcessor(IAccountPeriodRepository accountPeriodRepository)
+        public AccountWithdrawalsProcessor(IAccountPeriodRepository accountPeriodRepository, IMerchantSettlementRepository settlementRepository)
         {
             this.accountPeriodRepository = accountPeriodRepository;
+            this.settlementRepository = settlementRepository;
         }
 
         public string CreateBillNumber(int userId)
@@ -74,6 +76,21 @@ namespace DomainModel.Service
             period.CanWithdrawBalance -= withdrawals.ApplyAmount;
             period.LockedBalance += withdrawals.ApplyAmount;
             accountPeriodRepository.Save(period);
+            withdrawals.ApplyStatus = ApplyStatusEnum.InDealWith;
+            bool alipay = withdrawals.UserGetMoneyType == UserGetMoneyTypeEnum.Alipay;
+            settlementRepository.Add(new MerchantSettlement
+            {
+                UserId = withdrawals.UserId,
+                IsSettled = true,
+                IsMinus = true,
+                SettlementType = SettlementTypeEnum.Merchant_Balance,
+                TradeType = TradeTypeEnum.Withdrawals,
+                SettlementAmount = withdrawals.ApplyAmount,
+                SettlementTime = withdrawals.ApplyTime,
+                TradeNo = withdrawals.WithdrawalCode,
+                ReceivablesChannelType = alipay ? ChannelTypeEnum.ALIPAYTRANSFER : ChannelTypeEnum.UNIONPAY,
+                ReceivablesChannelTypeStr = alipay ? $"支付宝 {withdrawals.aliPayAccount}" : $"{withdrawals.BankName} {withdrawals.Bankcard}"
+            });
             return ActionResult.Succeed(new ActionResult());
         }
     }

@@ -46,10 +46,18 @@ namespace DomainModel.Service
                 return ServiceOrderProcessor.Fail(ErrorCode.WORKER_NO_EXIST, "订单的师傅不存在");
             }
             decimal income = orderProcessor.ServiceProviderIncome(order, worker) ?? 0;
-            bool offline = order.IsPayOffline;
-            decimal amount = offline ? Math.Max((order.FinalPrice ?? order.TotalPrice ?? 0) - income, 0) : income;
-            string remark = offline ? $"{order.ServiceType?.Name}订单线下收款，扣除平台服务费" : $"{order.ServiceType?.Name}订单收入";
-            var settlement = accountBook.Book(worker.UserId, SettlementTypeEnum.OrderIncome, amount, offline, order.OrderCode, remark);
+            WorkerSettlement settlement;
+            if (order.IsPayOffline)
+            {
+                //线下收款：师傅已收全款，余额扣除平台服务费；订单的结算记录记师傅的收入，不入余额
+                decimal fee = Math.Max((order.FinalPrice ?? order.TotalPrice ?? 0) - income, 0);
+                accountBook.Book(worker.UserId, SettlementTypeEnum.OrderIncome, fee, true, order.OrderCode, $"{order.ServiceType?.Name}订单线下收款，扣除平台服务费");
+                settlement = new WorkerSettlement { UserId = worker.UserId, SettlementType = SettlementTypeEnum.OrderIncome, SettlementAmount = income, SettlementTime = DateTime.Now, CreationTime = DateTime.Now, TradeNo = order.OrderCode, Remark = $"{order.ServiceType?.Name}订单线下收款收入" };
+            }
+            else
+            {
+                settlement = accountBook.Book(worker.UserId, SettlementTypeEnum.OrderIncome, income, false, order.OrderCode, $"{order.ServiceType?.Name}订单收入");
+            }
             settlement.Order = order;
             settlement.OrderId = order.Id;
             settlement.ServiceTypeId = order.ServiceType?.Id;

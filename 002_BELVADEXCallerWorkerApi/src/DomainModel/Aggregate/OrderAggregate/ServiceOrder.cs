@@ -213,7 +213,7 @@ namespace DomainModel.Aggregate.OrderAggregate
         }
 
         /// <summary>
-        /// 支付失败：未付的支付作废，下次重新生成
+        /// 支付失败：未付的支付与支付记录作废，订单脱离该记录，下次重新生成支付记录（新的交易号）
         /// </summary>
         public void ResetPaymentRecord()
         {
@@ -225,7 +225,9 @@ namespace DomainModel.Aggregate.OrderAggregate
             {
                 payment.Startus = PaymentStatusEnum.Ignore;
             }
-            PaymentRecord.Status = PaymentStatusEnum.Payment;
+            PaymentRecord.Status = PaymentStatusEnum.Ignore;
+            PaymentRecord = null;
+            PaymentRecordId = null;
         }
 
         /// <summary>
