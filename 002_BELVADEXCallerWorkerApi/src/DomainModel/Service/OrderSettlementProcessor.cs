@@ -52,7 +52,16 @@ namespace DomainModel.Service
                 //线下收款：师傅已收全款，余额扣除平台服务费；订单的结算记录记师傅的收入，不入余额
                 decimal fee = Math.Max((order.FinalPrice ?? order.TotalPrice ?? 0) - income, 0);
                 accountBook.Book(worker.UserId, SettlementTypeEnum.OrderIncome, fee, true, order.OrderCode, $"{order.ServiceType?.Name}订单线下收款，扣除平台服务费");
-                settlement = new WorkerSettlement { UserId = worker.UserId, SettlementType = SettlementTypeEnum.OrderIncome, SettlementAmount = income, SettlementTime = DateTime.Now, CreationTime = DateTime.Now, TradeNo = order.OrderCode, Remark = $"{order.ServiceType?.Name}订单线下收款收入" };
+                settlement = new WorkerSettlement
+                {
+                    UserId = worker.UserId,
+                    SettlementType = SettlementTypeEnum.OrderIncome,
+                    SettlementAmount = income,
+                    SettlementTime = DateTime.Now,
+                    CreationTime = DateTime.Now,
+                    TradeNo = order.OrderCode,
+                    Remark = $"{order.ServiceType?.Name}订单线下收款收入"
+                };
             }
             else
             {
