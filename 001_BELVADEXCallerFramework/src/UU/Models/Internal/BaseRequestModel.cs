@@ -16,9 +16,10 @@ namespace BELVADEX.Caller.Framework.UU.Models.Internal
         {
             get
             {
-                return "QWERTYUIOP987654321";
+                return _nonceStr;
             }
         }
+        private readonly string _nonceStr = System.Guid.NewGuid().ToString("N");
         /// <summary>
         /// 时间(单位: 秒)
         /// </summary>
