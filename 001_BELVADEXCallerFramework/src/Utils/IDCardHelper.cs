@@ -34,6 +34,8 @@ namespace BELVADEX.Caller.Framework.Utils
                 // 12–14.
                 sex = identityCard.Substring(12, 3);
             }
+            if (sex == "")
+                return GenderEnum.不明;
             if ((int.Parse(sex) % 2) == 0)
             {
                 return GenderEnum.女;
