@@ -754,7 +754,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
 
             //取得该商户最新账户
             var entity = Ioc.Kernel.Get<IAccountPeriodRepository>().All.OrderByDescending(x => x.Id).FirstOrDefault(x => x.UserId == args.userId && !x.IsDelete);
-            if (entity != null && entity.CanWithdrawBalance < args.withdrawAmount)
+            if (entity == null || entity.CanWithdrawBalance < args.withdrawAmount)
             {
                 meta.ErrorCode = ErrorCode.NOT_EMPTY_REQUEST.GetHashCode().ToString();
                 meta.ErrorMsg = "可提现余额不足，不能申请提现";
