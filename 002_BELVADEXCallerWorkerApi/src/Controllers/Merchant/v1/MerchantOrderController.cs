@@ -36,7 +36,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
         {
             var result = new BaseResponse<MerchantOrderListResponse>();
             result.Meta = new Meta();
-            MerchantOrderController.timer.LogInfo("传入参数==>>" + obj.ToString(), "MerchantOrderController_GetOrderListEx", ConfigKeyItems.OrderOpen);
+            MerchantOrderController.timer.LogInfo("传入参数==>>" + new JObject(obj.Properties().Where(pr => pr.Name != "token")).ToString(), "MerchantOrderController_GetOrderListEx", ConfigKeyItems.OrderOpen);
             string info = obj["token"] == null ? "" : obj["token"].ToString();
             var token = SecurityAgent.GetToken(info);
             if (token == null)
