@@ -49,9 +49,9 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.v1
                 if (myToken != null)
                 {
                     var modelRepository = DI.Ioc.Kernel.Get<IClientRepository>();
-                    // First is used, so a verified token whose user has no client record fails
-                    // here instead of falling back to an anonymous search with client id 0.
-                    intClientId = modelRepository.First(t => t.UserId == myToken.UserId).Id;
+                    // A verified token whose user has no client record falls back to an anonymous
+                    // search with client id 0.
+                    intClientId = modelRepository.First(t => t.UserId == myToken.UserId)?.Id ?? 0;
                 }
 
                 //本人的token
