@@ -33,9 +33,8 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.v1
                 IToken myToken = new Helper().VerifyToken(json.Token.ToString(), ref Meta);
                 if(myToken!=null)
                 {
-                    // First throws if no customer account matches the token's user, so a valid
-                    // token without an account fails the whole request.
-                    clientId = Ioc.Kernel.Get<IClientRepository>().First(a => a.UserId == myToken.UserId).Id;
+                    // A valid token without a customer account leaves clientId at 0.
+                    clientId = Ioc.Kernel.Get<IClientRepository>().First(a => a.UserId == myToken.UserId)?.Id ?? 0;
                 }
             }
             var query = Ioc.Kernel.Get<IWorkerInfoQuery>();
