@@ -144,7 +144,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.v2
             // filters in the loop, so it can be larger than the number of orders returned.
             responseBody.OrderCount = allOrders.Count().ToString();
 
-            // 1 sorts by price, highest first, with a missing price counted as 0; 2 adds no sort;
+            // 1 sorts by price, highest first, with a missing price counted as 0; 2 sorts by Id;
             // any other value sorts by newest creation time.
             if (orderBy == 1)
             {
@@ -152,6 +152,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.v2
             }
             else if (orderBy == 2)
             {
+                allOrders = allOrders.OrderBy(r => r.Id);
             }
             else
             {
