@@ -117,7 +117,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.v2
                         if (user == null)
                         {
                             //查询工人信息登记表
-                            var regWorker = workerRegisterApplicationFormsRepository.All.Include(x => x.AuditFlow).Where(x => !x.IsDelete).OrderBy(a => a.ApplicationFormsCreateDate)
+                            var regWorker = workerRegisterApplicationFormsRepository.All.Include(x => x.AuditFlow).Where(x => !x.IsDelete).OrderByDescending(a => a.ApplicationFormsCreateDate)
                                 .FirstOrDefault(a => a.PhoneNumber == phone);
 
                             if (regWorker == null)
