@@ -197,7 +197,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.v2
 
                 // A user who already has a referrer cannot bind another one, so a referral can be
                 // set only once.
-                if (user.RecommendUserId > 0 || user.RecommendUserId != null)
+                if (user.RecommendUserId > 0 && user.RecommendUserId != null)
                 {
                     response.Meta.ErrorCode = ErrorCode.WorkerRecommendedWorkerStatusError.GetHashCode().ToString();
                     response.Meta.ErrorMsg = user.Name + "已存在推荐人";
@@ -206,7 +206,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.v2
 
                 // The transaction is committed only when SetRecommendInfo reports success; any
                 // failure rolls it back and passes its error code and message on to the caller.
-                var result1 = Ioc.Kernel.Get<UserProcessor>().SetRecommendInfo(owner, user);
+                var result1 = Ioc.Kernel.Get<UserProcessor>(constructorArgument).SetRecommendInfo(owner, user);
                 if (result1.IsSuccess)
                 {
                     response.Meta.ErrorCode = ErrorCode.Success.GetHashCode().ToString();
