@@ -79,11 +79,6 @@ namespace BELVADEX.Caller.WorkerApi.Framework.Common
 
             string randomstr = Utility.GetRandNumber(4);
 
-            if (string.Equals(phone, "13800000001") || string.Equals(phone, "13800000002") || string.Equals(phone, "13800000003") || string.Equals(phone, "13800000004") || string.Equals(phone, "13800000005") || string.Equals(phone, "13800000006"))
-            {
-                randomstr = "8888";
-            }
-
             ICAPTCHA captcha = new CAPTCHA();
 
             if (accept_factor == (int)acceptform.Type)
