@@ -45,9 +45,14 @@ namespace BELVADEX.Caller.WorkerApi.Framework.Common
                     // The user being linked is the token's owner, not anyone named in the request.
                     var user = Ioc.Kernel.Get<IUserRepository>().First(a => a.UserId == Token.UserId);
 
-                    // Fails when the token owner registered later than the referrer; equal times
+                    if (firstUser == null)
+                    {
+                        meta.ErrorCode = ((int)DomainModel.Enum.ErrorCode.Failed).ToString();
+                        meta.ErrorMsg = "用户信息错误";
+                    }
+                    // Fails when the referrer registered later than the token owner; equal times
                     // pass.
-                    if (user.CreateTime > firstUser.CreateTime)
+                    else if (firstUser.CreateTime > user.CreateTime)
                     {
                         meta.ErrorCode = ((int)DomainModel.Enum.ErrorCode.Failed).ToString();
                         meta.ErrorMsg = "推荐人注册时间不能晚于被推荐人";
