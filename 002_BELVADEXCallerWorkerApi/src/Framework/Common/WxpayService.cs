@@ -112,7 +112,7 @@ namespace BELVADEX.Caller.WorkerApi.Framework.Common
             // return_code or return_msg throws here.
             string return_code = data.GetValue("return_code").ToString();
             string return_msg = data.GetValue("return_msg").ToString();
-            if (return_code == "FAIL") //调用统一下单接口出错
+            if (return_code == "FAIL" || data.GetValue("result_code")?.ToString() != "SUCCESS") //调用统一下单接口出错
             {
                 meta.ErrorCode = ErrorCode.CallUnifiedOrderError.GetHashCode().ToString();
                 meta.ErrorMsg = ErrorCode.CallUnifiedOrderError.GetDescriptionFromEnumValue() + "," + return_msg;
