@@ -257,11 +257,17 @@ namespace BELVADEX.Caller.WorkerApi.Framework.Merchant
                 BELVADEX.Caller.Framework.BD_API.addressComponent addressComponent =
                     BELVADEX.Caller.Framework.BD_API.GeocodingAPI.ReGeocoding(coordinates.Longitude,
                         coordinates.Latitude)?.result?.addressComponent;
-                // When reverse geocoding returns nothing, Code is left unset and agent matching
-                // uses its default value.
+                // When reverse geocoding returns nothing, no agent can be matched and the request
+                // ends.
                 if (addressComponent != null)
                 {
                     merchantAddress.Code = Convert.ToInt32(addressComponent.adcode);
+                }
+                else
+                {
+                    meta.ErrorCode = ((ErrorCode)2018).GetHashCode().ToString();
+                    meta.ErrorMsg = "该区域不存在代理商";
+                    return;
                 }
                 myForms.Address = merchantAddress;
                 #endregion
