@@ -131,7 +131,7 @@ namespace BELVADEX.Caller.WorkerApi.Framework.Merchant
             meta.ErrorCode = ErrorCode.AcceptSuccessfuly.GetHashCode().ToString();
             meta.ErrorMsg = EnumHelper.GetDescriptionFromEnumValue(ErrorCode.AcceptSuccessfuly);
 
-            var token = Utility.MD5Encrypt(m.User.LoginName);
+            var token = Guid.NewGuid().ToString("N");
             Ioc.Kernel.Get<TokenRepository>().Add(new Token() { Key = token, UserId = m.User.UserId });
             return token;
         }
