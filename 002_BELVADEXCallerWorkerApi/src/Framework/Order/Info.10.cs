@@ -82,8 +82,6 @@ namespace BELVADEX.Caller.WorkerApi.Framework.Order
                             paymentChangeBuilder.Create(paymentRecord);
                             paymentChangeBuilder.IsSuccessEx(paymentRecord);
                             
-                            var orderSettleBuilder1 = Ioc.Kernel.Get<IOrderSettlementProcessor>(paraUnitOfWork);
-                            orderSettleBuilder1.SettleOrder(order);
                         }
                         else
                         {
@@ -104,8 +102,6 @@ namespace BELVADEX.Caller.WorkerApi.Framework.Order
                             paymentChangeBuilder.Edit(paymentRecord);
                             paymentChangeBuilder.IsSuccessEx(paymentRecord);
                             
-                            var orderSettleBuilder1 = Ioc.Kernel.Get<IOrderSettlementProcessor>(paraUnitOfWork);
-                            orderSettleBuilder1.SettleOrder(order);
                         }
                         order.ProcessIsPayOff(0);
 
