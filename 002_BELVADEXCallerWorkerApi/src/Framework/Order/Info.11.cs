@@ -26,6 +26,12 @@ namespace BELVADEX.Caller.WorkerApi.Framework.Order
             }
             Guid orderId = new Guid(obj.OrderId.ToString());
             var orderModel = Ioc.Kernel.Get<IServiceOrderRepository>().All.Include(a => a.Client).Include(a => a.ServiceType).FirstOrDefault(a => a.Id == orderId);
+            if (orderModel == null)
+            {
+                meta.ErrorCode = ErrorCode.NotFind.GetHashCode().ToString();
+                meta.ErrorMsg = ErrorCode.NotFind.GetDescriptionFromEnumValue();
+                return;
+            }
             var client = orderModel.Client.Logon;
             var push = new Push(BELVADEX.Caller.Framework.BasicEnum.UserTypeEnum.Client);
             Dictionary<string, string> dic = push.GetLinkToAppDic((int)ClientAppLinkEnum.ClientPayNoticeLink);
