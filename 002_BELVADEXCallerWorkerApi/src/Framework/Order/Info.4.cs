@@ -36,11 +36,11 @@ namespace BELVADEX.Caller.WorkerApi.Framework.Order
                 return null;
             }
 
-            // Loads this worker's Paid and Cancelled orders into memory with client, service type
-            // and pictures, so the category filters below run over this list and not in the
-            // database.
+            // Loads this worker's Appointed, Paid, Finished and Cancelled orders into memory with
+            // client, service type and pictures, so the category filters below run over this list
+            // and not in the database.
             List<ServiceOrder> order_list = Ioc.Kernel.Get<IServiceOrderRepository>().All.Include(a => a.Client).Include(a => a.ServiceType).Include(a => a.Pictures)
-                .Where(t => t.ServiceProviderId == token.UserId && (t.Status == OrderStatusEnum.Paid || t.Status == OrderStatusEnum.Cancelled)).ToList();
+                .Where(t => t.ServiceProviderId == token.UserId && (t.Status == OrderStatusEnum.Appointed || t.Status == OrderStatusEnum.Paid || t.Status == OrderStatusEnum.Finished || t.Status == OrderStatusEnum.Cancelled)).ToList();
             // The unfiltered order_list is kept because the total order count is taken from it.
             var query_order_list = order_list.AsEnumerable();
 
