@@ -121,9 +121,9 @@ namespace BELVADEX.Caller.WorkerApi.Framework.Order
             {
                 if (worker.UserId == 141925)
                 {
-                    // Orders with no service start time would fail this check, and only months
-                    // after March of years after 2017 pass.
-                    orders = orders.Where(x => x.ServiceStartAt.Value.Year > 2017 && x.ServiceStartAt.Value.Month > 3);
+                    // Orders with no service start time would fail this check, and only orders
+                    // starting from April 2018 onward pass.
+                    orders = orders.Where(x => x.ServiceStartAt.Value.Year > 2018 || (x.ServiceStartAt.Value.Year == 2018 && x.ServiceStartAt.Value.Month > 3));
                 }
 
                 if (orderStatus == 20)
