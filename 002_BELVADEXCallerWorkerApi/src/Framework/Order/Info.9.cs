@@ -101,6 +101,12 @@ namespace BELVADEX.Caller.WorkerApi.Framework.Order
                             }
                         }
                     }
+                    else
+                    {
+                        meta.ErrorCode = result.ErrorCode.GetHashCode().ToString();
+                        meta.ErrorMsg = result.Message;
+                        return;
+                    }
                     #endregion
                     meta.ErrorCode = ErrorCode.ProcessSuccessed.GetHashCode().ToString();
                     meta.ErrorMsg = EnumHelper.GetDescriptionFromEnumValue(ErrorCode.ProcessSuccessed);
