@@ -95,7 +95,7 @@ namespace BELVADEX.Caller.WorkerApi.Framework.Worker
 
 
             JArray jarray = acceptform.Ids;
-            List<Message> messages = jarray.Select(p => Ioc.Kernel.Get<IMessageRepository>().Get(p.ToString())).Where(message => message != null).ToList();
+            List<Message> messages = jarray.Select(p => Ioc.Kernel.Get<IMessageRepository>().Get(p.ToString())).Where(message => message != null && message.OwnerId == token.UserId).ToList();
             Ioc.Kernel.Get<MessageProcessor>().Read(messages);
 
             meta.ErrorCode = ErrorCode.Success.GetHashCode().ToString();
@@ -118,7 +118,7 @@ namespace BELVADEX.Caller.WorkerApi.Framework.Worker
 
 
             JArray jarray = acceptform.Ids;
-            List<Message> messages = jarray.Select(p => Ioc.Kernel.Get<IMessageRepository>().Get(p.ToString())).Where(message => message != null).ToList();
+            List<Message> messages = jarray.Select(p => Ioc.Kernel.Get<IMessageRepository>().Get(p.ToString())).Where(message => message != null && message.OwnerId == token.UserId).ToList();
             Ioc.Kernel.Get<MessageProcessor>().Delete(messages);
 
             meta.ErrorCode = ErrorCode.Success.GetHashCode().ToString();
