@@ -65,7 +65,7 @@ namespace BELVADEX.Caller.WorkerApi.Models.Order
             }
             else
             {
-                worker = Ioc.Kernel.Get<IWorkerRepository>().All.FirstOrDefault(o => o.UserId == order.AssignedToWorker.Value);
+                worker = Ioc.Kernel.Get<IWorkerRepository>().All.FirstOrDefault(o => o.UserId == order.AssignedToWorker);
             }
             var workerSer = worker?.Services?.FirstOrDefault(o=>o.ServiceTypeId == order.ServiceType.Id);
             
@@ -189,7 +189,7 @@ namespace BELVADEX.Caller.WorkerApi.Models.Order
                             // (refund ÷ unit price paid) and revalued at the provider's own price.
                             // Example: TotalPrice 300, Total 3, RefundAmount 100, provider price
                             // 80 gives 100 / (300 / 3) * 80 = 80.
-                            refundMoney = x.RefundAmount / (totalPrice / (decimal)order.Total.Value) * spPrice;
+                            refundMoney = x.RefundAmount / (totalPrice / (decimal)(order.Total ?? 1)) * spPrice;
                         }
                         else
                         {
