@@ -60,10 +60,11 @@ namespace BELVADEX.Caller.WorkerApi.Models.Order
             if (serviceOrder.ServiceProviderType == UserTypeEnum.Worker)
             {
                 // The lookup uses ServiceProviderId for a worker-provided order and
-                // AssignedToWorker otherwise. Calling .Value throws if the id used is null.
+                // AssignedToWorker otherwise. Calling .Value throws if ServiceProviderId is null;
+                // an order with no AssignedToWorker leaves the worker null.
                 worker = Ioc.Kernel.Get<IWorkerRepository>().All.FirstOrDefault(o => o.UserId == serviceOrder.ServiceProviderId.Value);
             }
-            else
+            else if (serviceOrder.AssignedToWorker.HasValue)
             {
                 worker = Ioc.Kernel.Get<IWorkerRepository>().All.FirstOrDefault(o => o.UserId == serviceOrder.AssignedToWorker.Value);
             }
@@ -197,7 +198,7 @@ namespace BELVADEX.Caller.WorkerApi.Models.Order
                         // (TotalPrice / Total), then times the worker's price. Example: TotalPrice
                         // 300 for 3 units, RefundAmount 100, worker price 80 gives (100 / 100) *
                         // 80 = 80.
-                        refundMoney = (x.RefundAmount / (origTotalPrice / (decimal)serviceOrder.Total.Value)) * spPrice;
+                        refundMoney = (x.RefundAmount / (origTotalPrice / (decimal)(serviceOrder.Total ?? 1))) * spPrice;
                     }
                     else
                     {
