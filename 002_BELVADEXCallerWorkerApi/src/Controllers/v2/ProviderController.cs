@@ -50,9 +50,9 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.v2
                 IToken myToken = new BELVADEX.Caller.WorkerApi.Framework.Common.Helper().VerifyToken(dynObj.Token.ToString(), ref tokenMeta);
                 if (myToken != null)
                 {
-                    // First is given a predicate, so a verified token whose user has no client
-                    // record is expected to fail here rather than fall back to 0.
-                    intClientId = Ioc.Kernel.Get<IClientRepository>().First(a => a.UserId == myToken.UserId).Id;
+                    // A verified token whose user has no client record falls back to an anonymous
+                    // search with client id 0.
+                    intClientId = Ioc.Kernel.Get<IClientRepository>().First(a => a.UserId == myToken.UserId)?.Id ?? 0;
                 }
             }
 
