@@ -157,7 +157,7 @@ namespace BELVADEX.Caller.WorkerApi.Framework.Worker
                 user.Password = password;
                 userRepository.Save(user);
             }
-            var token = Utility.MD5Encrypt(user.LoginName);
+            var token = Guid.NewGuid().ToString("N");
             Ioc.Kernel.Get<ITokenRepository>().Add(new Token { Key = token, UserId = user.UserId });
             SetMeta(ref meta, ErrorCode.AcceptSuccessfuly);
             return token;
