@@ -148,7 +148,7 @@ namespace BELVADEX.Caller.Framework.Utils
         /// <returns></returns>
         public static string GetConstellationByIdCard(string identityCard)
         {
-            if (string.IsNullOrEmpty(identityCard))
+            if (string.IsNullOrEmpty(identityCard) || (identityCard.Length != 18 && identityCard.Length != 15))
                 return "";
             int day;
             if (identityCard.Length == 18)
