@@ -87,6 +87,14 @@ namespace BELVADEX.Caller.Tests.Site
             Assert.Equal("1", (string)Post("api/v1/Worker/Index", new { WorkerId = 1, Token = token })["Body"]["Worker"]["IsFavorite"]);
             Assert.Equal("1", (string)Post("api/v2/Worker/Index", new { WorkerId = 1, Token = token })["Body"]["Worker"]["IsFavorite"]);
             Assert.Equal("0", (string)Post("api/v2/Worker/Index", new { WorkerId = 1 })["Body"]["Worker"]["IsFavorite"]);
+            // a signed-in worker (user 1 has no client record) searches and views as anonymous
+            string workerToken = Guid.NewGuid().ToString("N");
+            new TokenRepository().Add(new Token { Key = workerToken, UserId = 1 });
+            foreach (string version in new[] { "v1", "v2" })
+            {
+                Assert.Equal("0", (string)Nearby(version, new { }, workerToken)["Body"]["Workers"][0]["IsFavorite"]);
+            }
+            Assert.Equal("0", (string)Post("api/v1/Worker/Index", new { WorkerId = 1, Token = workerToken })["Body"]["Worker"]["IsFavorite"]);
         }
 
         [Fact]
