@@ -75,6 +75,7 @@ namespace BELVADEX.Caller.Tests.Site
             string token = Login("13700000001");
             var list = Post("api/v2/Order/GetOrderList", new { Token = token, Type = 1 });
             Assert.Contains(list["Body"]["OrderList"], o => (string)o["OrderCode"] == "SO202404280001");
+            Assert.Contains(Post("api/v2/Order/GetOrderList", new { Token = token, Type = 3 })["Body"]["OrderList"], o => (string)o["OrderCode"] == "SO202404280015");
             var pending = Post("api/v2/Order/GetOrderListEx", new { Token = token, OrderStatus = 20, IsEnablePaging = "1", PageIndex = 1, PageSize = 50 }, "2.7.0");
             var codes = pending["Body"]["OrderList"].Select(o => (string)o["OrderCode"]).ToList();
             Assert.Contains("SO202404280001", codes);
