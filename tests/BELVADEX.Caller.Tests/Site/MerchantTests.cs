@@ -172,8 +172,9 @@ namespace BELVADEX.Caller.Tests.Site
             Assert.NotEqual(Success, Code(Post(Info + "WithdrawApplyByAliPay", new { Token = token, WithdrawAmount = "2" })));
             Assert.Equal(Success, Code(Post(Info + "WithdrawApplyByAliPay", new { Token = token, WithdrawAmount = (amount + 40).ToString(), aliPayAccount = "chen@example.com", aliPayRealname = "陈老板" })));
             Assert.Equal("chen@example.com", (string)Post(Info + "GetUserAliPayAccount", new { Token = token })["Body"]["aliPayAccount"]);
-            // merchant 1 has no bank account
+            // merchant 1 has no bank account; merchant 448815 has one but no account period, so nothing to withdraw
             Assert.Equal("绑定账号不存在", Message(Post(Info + "WithdrawApply", new { Token = Login("13600000001"), WithdrawAmount = "1" })));
+            Assert.Equal("可提现余额不足，不能申请提现", Message(Post(Info + "WithdrawApply", new { Token = Login("13600448815"), WithdrawAmount = "1" })));
         }
 
         [Fact]
