@@ -113,9 +113,9 @@ namespace BELVADEX.Caller.Framework.Push
 
             if (this._userType == UserTypeEnum.Client)
             {
-                for (int i = 1001; i <= 1010; i++)
+                for (int i = (int)DeviceTypeEnum.Apple1; i <= (int)DeviceTypeEnum.Apple10; i++)
                 {
-                    if (i == 1003)
+                    if (i == (int)DeviceTypeEnum.Apple3)
                     {
                         continue;
                     }
@@ -127,7 +127,7 @@ namespace BELVADEX.Caller.Framework.Push
                     }
                 }
 
-                for (int i = 211; i <= 212; i++)
+                for (int i = (int)DeviceTypeEnum.KDSM_H5; i <= (int)DeviceTypeEnum.CCJZ_H5; i++)
                 {
                     JPush jpush = new JPush(this._userType, ((DeviceTypeEnum)i), this._isTestEnvironment);
                     strRet += jpush.PushAll(strTitle, strText, payLoad);

@@ -76,7 +76,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.v1
             // before any search runs, so no partial body is returned.
             if (result2 == null || result2.status != 0)
             {
-                result.Meta = new Meta { ErrorCode = ((int)ErrorCode.result2Failed).ToString(), ErrorMsg = ((ErrorCode)ErrorCode.result2Failed).GetDescriptionFromEnumValue() };
+                result.Meta = new Meta { ErrorCode = ((int)ErrorCode.result2Failed).ToString(), ErrorMsg = ErrorCode.result2Failed.GetDescriptionFromEnumValue() };
                 return result;
             }
             // The area code is the first four characters of the geocoder's adcode, converted to an
@@ -99,7 +99,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.v1
                     break;
             }
 
-            result.Meta = new Meta { ErrorCode = ((int)ErrorCode.Success).ToString(), ErrorMsg = ((ErrorCode)ErrorCode.Success).GetDescriptionFromEnumValue() };
+            result.Meta = new Meta { ErrorCode = ((int)ErrorCode.Success).ToString(), ErrorMsg = ErrorCode.Success.GetDescriptionFromEnumValue() };
             result.Body = info;
             return result;
         }

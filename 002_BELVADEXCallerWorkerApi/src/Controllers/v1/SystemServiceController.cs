@@ -37,7 +37,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.v1
 
             // Meta is filled through an object initializer on the existing instance, so this
             // relies on BaseResponse creating Meta itself.
-            return new BaseResponse<ServiceTypeResponse> { Meta = { ErrorCode = ((int)ErrorCode.Success).ToString(), ErrorMsg = ((ErrorCode)ErrorCode.Success).GetDescriptionFromEnumValue() }, Body = info };
+            return new BaseResponse<ServiceTypeResponse> { Meta = { ErrorCode = ((int)ErrorCode.Success).ToString(), ErrorMsg = ErrorCode.Success.GetDescriptionFromEnumValue() }, Body = info };
         }
 
         /// <summary>
@@ -56,7 +56,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.v1
                 info.Services.Add(new mServiceType(a.ServiceType));
             }
 
-            return new BaseResponse<ServiceTypeResponse> { Meta = { ErrorCode = ((int)ErrorCode.Success).ToString(), ErrorMsg = ((ErrorCode)ErrorCode.Success).GetDescriptionFromEnumValue() }, Body = info };
+            return new BaseResponse<ServiceTypeResponse> { Meta = { ErrorCode = ((int)ErrorCode.Success).ToString(), ErrorMsg = ErrorCode.Success.GetDescriptionFromEnumValue() }, Body = info };
         }
     }
 }

@@ -172,7 +172,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.v2
                 cuDataEx = GetServiceUnitConfig(_id);
                 if (cuDataEx == null)
                     continue;
-                var childCuIds = (IList<ServiceType>)Ioc.Kernel.Get<IServiceTypeRepository>().Find(s => s.ParentId == _id && !s.IsDelete);
+                var childCuIds = Ioc.Kernel.Get<IServiceTypeRepository>().Find(s => s.ParentId == _id && !s.IsDelete);
                 if (childCuIds != null)
                 {
                     foreach (var childCu in childCuIds)

@@ -98,14 +98,14 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.v2
                 // value returns success with an empty body.
                 switch (type)
                 {
-                    case 0:
+                    case (int)TypeValue.all:
                         GetWorker(response1, queryType, query, serviceId, coordinates, distance, code, intClientId);
                         GetBusiness(response1, queryType, query, serviceId, coordinates, distance, code, intClientId);
                         break;
-                    case 1:
+                    case (int)TypeValue.worker:
                         GetWorker(response1, queryType, query, serviceId, coordinates, distance, code, intClientId);
                         break;
-                    case 2:
+                    case (int)TypeValue.business:
                         GetBusiness(response1, queryType, query, serviceId, coordinates, distance, code, intClientId);
                         break;
                 }
@@ -130,8 +130,8 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.v2
             int intTotal = 0;
             switch (type)
             {
-                case 0:
-                case 1:
+                case (int)Queries.QueryType.Keywords:
+                case (int)Queries.QueryType.Address:
                     var parser = Ioc.Kernel.Get<DomainModel.Contract.ISearchTextParserProcessor>();
                     var serviceIds = parser.Parse(query);
 
@@ -144,7 +144,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.v2
                         info.Workers.Add(new mWorker(cInfo));
                     }
                     break;
-                case 2:
+                case (int)Queries.QueryType.ServiceTypeId:
                     // ServiceId must be a comma-separated list of integers, e.g. "3,7" gives [3,
                     // 7]; a null ServiceId, an empty entry or a non-numeric entry throws.
                     var QyServiceType = servicetype.Split(',');
@@ -179,8 +179,8 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.v2
 
             switch (type)
             {
-                case 0:
-                case 1:
+                case (int)Queries.QueryType.Keywords:
+                case (int)Queries.QueryType.Address:
                     //搜索关键字提取
                     var parser = Ioc.Kernel.Get<DomainModel.Contract.ISearchTextParserProcessor>();
                     var serviceIds = parser.Parse(query);
@@ -192,7 +192,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.v2
                         info.Business.Add(new mBusiness(cInfo));
                     }
                     break;
-                case 2:
+                case (int)Queries.QueryType.ServiceTypeId:
                     // Same parsing rule as for workers: "3,7" gives [3, 7], and null or
                     // non-numeric input throws.
                     var QyServiceType = serviceType.Split(',');

@@ -221,7 +221,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.v2
                 return response;
             }
             var applyforms = Ioc.Kernel.Get<IOrderRefundApplilcationFormsRepository>().All.Where(a => a.Order.ServiceProviderType == UserTypeEnum.Worker && a.Order.ServiceProviderId == t.UserId && (a.ApplicationFormsStatus == ApplicationFormsStatusEnum.UnderReview || (int)a.ApplicationFormsStatus == 4) && a.ServiceProviderConfirm == false).ToList();
-            var directpays= Ioc.Kernel.Get<IDirectPayRefoundsRepository>().All.Where(a => a.DirectPay.Receiver.UserId == t.UserId && ((int)a.Status == 0 || (int)a.Status == 2) && a.IsWorkerCheck == false);
+            var directpays= Ioc.Kernel.Get<IDirectPayRefoundsRepository>().All.Where(a => a.DirectPay.Receiver.UserId == t.UserId && (a.Status == DirectPayRefoundStatusEnum.UnderReview || a.Status == DirectPayRefoundStatusEnum.Refund) && a.IsWorkerCheck == false);
             var list= new List<RefundAduitItem>();
             response.Body = new List<RefundAduitItem>();
             foreach (var item in applyforms)

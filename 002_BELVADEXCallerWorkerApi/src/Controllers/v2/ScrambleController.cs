@@ -75,7 +75,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.v2
 
             var workerRepo = Ioc.Kernel.Get<IWorkerRepository>();
             // Only an enabled, not deleted worker whose status is YES counts as a valid worker.
-            var worker = await workerRepo.All.FirstOrDefaultAsync(x => x.UserId == token.UserId && !x.IsDelete && x.IsEnable && (int)x.Status == (int)CommonEnum.YesOrNo.YES);
+            var worker = await workerRepo.All.FirstOrDefaultAsync(x => x.UserId == token.UserId && !x.IsDelete && x.IsEnable && x.Status == (int)CommonEnum.YesOrNo.YES);
             if (worker == null)
             {
                 return new BaseResponse<ScrambleOrderListResponse>

@@ -248,10 +248,10 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.v2
                 return response;
             }
             // Only approved, non-deleted tags owned by this worker's user are returned, and the
-            // owner type must match the user type. The enums are compared as integers.
+            // owner type must match the user type.
             var tags = Ioc.Kernel.Get<ITagRepository>().Find(a => a.OwnerId == user.UserId &&
-            (int)a.OwnerType == (int)user.UserType &&
-            (int)a.ApplicationFormsStatus == (int)ApplicationFormsStatusEnum.Success && a.IsDelete==false);
+            a.OwnerType == user.UserType &&
+            a.ApplicationFormsStatus == ApplicationFormsStatusEnum.Success && a.IsDelete==false);
             TagListResponse taglist = new TagListResponse(tags);
             response.Meta.ErrorCode = ErrorCode.Success.GetHashCode().ToString();
             response.Meta.ErrorMsg = EnumHelper.GetDescriptionFromEnumValue(ErrorCode.Success);

@@ -313,7 +313,7 @@ namespace BELVADEX.Caller.WorkerApi.Framework.Merchant
                             System.Configuration.ConfigurationManager.AppSettings["MerchantRegisterAuditDays"]),
                         false);
                     #endregion
-                    meta.ErrorCode = ((ErrorCode)0).GetHashCode().ToString();
+                    meta.ErrorCode = ((int)ErrorCode.SUCCESS).ToString();
                     meta.ErrorMsg = EnumHelper.GetDescriptionFromEnumValue(ErrorCode.SUCCESS);
                 }
                 else

@@ -57,7 +57,7 @@ namespace BELVADEX.Caller.WorkerApi.Framework.Order
                         //定价、协商定价的订单检查是否被工人抢单，如被抢则转为抢单订单重新发布
                         bool takenByWorker = false;
                         var c = order.ServiceType.ServiceConfigurations.FirstOrDefault();
-                        if (c?.PriceType == 1)
+                        if (c?.PriceType == (int)ServicePriceTypeEnum.FixedPrice)
                         {
                             takenByWorker = true;
                         }

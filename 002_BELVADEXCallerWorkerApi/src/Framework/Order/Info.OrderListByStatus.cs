@@ -89,7 +89,7 @@ namespace BELVADEX.Caller.WorkerApi.Framework.Order
                     .Include(o=>o.ServiceType).Include(o => o.Pictures).Include(o=>o.OperatingRecords).Include(o => o.Activity)
                     .Where(t => t.AssignedToWorker == token.UserId && !t.MerchantWorkerDeleted // 指定给服务商接单服务商可直接接单
                         && t.ServiceProviderType == UserTypeEnum.ServiceProvider  //改单位订单
-                        && (int)t.Status != 1);  //订单状态不能为待服务商结单
+                        && t.Status != OrderStatusEnum.WaitForMerchantAccept);  //订单状态不能为待服务商结单
 
             }
             else//订单对应的serviceprovider = worker.UserId并且 对应订单serviceprovider 没被删除
@@ -99,7 +99,7 @@ namespace BELVADEX.Caller.WorkerApi.Framework.Order
                     .Include(o => o.ServiceType).Include(o => o.Pictures).Include(o => o.OperatingRecords).Include(o => o.Activity)
                     .Where(t => t.ServiceProviderId == token.UserId &&  !t.WorkerDeleted
                         && t.ServiceProviderType == UserTypeEnum.Worker
-                        && (int)t.Status != 1);//订单状态不能为待服务商结单
+                        && t.Status != OrderStatusEnum.WaitForMerchantAccept);//订单状态不能为待服务商结单
             }
 
             // 旧版本客户端对部分服务商过滤掉2017年以前已完成或已取消的订单
@@ -111,7 +111,7 @@ namespace BELVADEX.Caller.WorkerApi.Framework.Order
                 {
                     // Removes orders with status 30 to 50 whose service started before 2017;
                     // orders with no start time are kept.
-                    orders = orders.Where(x => !((int)x.Status >= 30 && (int)x.Status <= 50
+                    orders = orders.Where(x => !(x.Status >= OrderStatusEnum.OrderStatus30 && x.Status <= OrderStatusEnum.OrderStatus50
                         && x.ServiceStartAt.HasValue && x.ServiceStartAt.Value.Year < 2017));
                 }
             }

@@ -120,9 +120,9 @@ namespace BELVADEX.Caller.WorkerApi.Models.Order
             }
             // These comparisons rely on the numeric values of OrderStatusEnum; accept time is
             // shown only above 10 and finish time only above 20.
-            if ((int)order.Status > 10)
+            if (order.Status > OrderStatusEnum.WaitingWorkerAccept)
                 AcceptTime = order.AcceptTime.HasValue ? Utility.ConvertDateTime(order.AcceptTime.Value) : null;
-            if ((int)order.Status > 20)
+            if (order.Status > OrderStatusEnum.InService)
                 CompleteTime = order.FinishTime.HasValue ? Utility.ConvertDateTime(order.FinishTime.Value) : null;
             ClientPhone = order.Client?.PhoneNumber;
             CanChangePrice = order.CanWorkerChangePrice().IsSuccess ? "1" : "0";
@@ -247,11 +247,11 @@ namespace BELVADEX.Caller.WorkerApi.Models.Order
                                     per = Convert.ToDecimal(percentage.Value);
                                 }
                                 // Example: ratio 0.85 and recalculated income 200 show 170.00.
-                                OrderProviderIncome = (Math.Round(per * (decimal)incomeResult.ServiceProviderIncome,2)).ToAppDisplay();
+                                OrderProviderIncome = (Math.Round(per * incomeResult.ServiceProviderIncome,2)).ToAppDisplay();
                             }
                             else
                             {
-                                OrderProviderIncome = ((decimal)incomeResult.ServiceProviderIncome).ToAppDisplay();
+                                OrderProviderIncome = incomeResult.ServiceProviderIncome.ToAppDisplay();
                             }
                         }
                     }

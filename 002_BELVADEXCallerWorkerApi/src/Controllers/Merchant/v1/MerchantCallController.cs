@@ -73,7 +73,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
                     return br;
                 }
                 // Only logs owned by this merchant as AfterSalesOwn are returned, newest first.
-                List<CallLog> log = Ioc.Kernel.Get<ICallLogRepository>().Find(x => (int)x.OwnerType == (int)SmallType.AfterSalesOwn && x.OwnerId == merchant.Id).OrderByDescending(x => x.Date).ToList();
+                List<CallLog> log = Ioc.Kernel.Get<ICallLogRepository>().Find(x => x.OwnerType == (int)SmallType.AfterSalesOwn && x.OwnerId == merchant.Id).OrderByDescending(x => x.Date).ToList();
                 // Reaching this branch sends an empty body with the success code, and CallCount
                 // and Rank stay unset.
                 if (null == log)

@@ -108,7 +108,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
                 // Template 21, step 1 is the first step of the merchant-tag review; First throws
                 // when no row matches, which lands in the catch and returns a generic failure
                 // instead of the specific message below.
-                var auditStep = Ioc.Kernel.Get<IAuditStepRepository>().First(a => (int)a.AuditTemplateId == 21 && a.No == 1);
+                var auditStep = Ioc.Kernel.Get<IAuditStepRepository>().First(a => a.AuditTemplateId == AuditTemplateEnum.MerchantTagAudit && a.No == 1);
                 if (auditStep == null)
                 {
                     meta.ErrorCode = ErrorCode.操作失败.GetHashCode().ToString();

@@ -51,7 +51,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
                 if (merchant == null) { meta.ErrorCode = ErrorCode.ERROR_MERCHANT_USER.GetHashCode().ToString(); meta.ErrorMsg = ErrorCode.ERROR_MERCHANT_USER.GetDescriptionFromEnumValue(); res.Meta = meta; return res; }
                 // Owner is matched on both id and type, so orders of another owner type sharing
                 // the same id are excluded. An empty match still succeeds with an empty list.
-                IList<Tag> Tags = Ioc.Kernel.Get<ITagRepository>().Find(a => a.OwnerId == merchant.UserId && (int)a.OwnerType == (int)merchant.UserType && (int)a.ApplicationFormsStatus == 2 && !a.IsDelete);
+                IList<Tag> Tags = Ioc.Kernel.Get<ITagRepository>().Find(a => a.OwnerId == merchant.UserId && a.OwnerType == merchant.UserType && a.ApplicationFormsStatus == ApplicationFormsStatusEnum.Refused && !a.IsDelete);
                 var data = new TagListResponse(Tags);
                 res.Body = data;
             }
@@ -90,7 +90,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
                 if (token == null) { res.Meta = meta; return res; }
                 DomainModel.Aggregate.Merchant merchant = await Ioc.Kernel.Get<IMerchantRepository>().All.Where(x => !x.IsDelete && x.UserId == token.UserId).FirstOrDefaultAsync();
                 if (merchant == null) { meta.ErrorCode = ErrorCode.ERROR_MERCHANT_USER.GetHashCode().ToString(); meta.ErrorMsg = ErrorCode.ERROR_MERCHANT_USER.GetDescriptionFromEnumValue(); res.Meta = meta; return res; }
-                IList<Tag> Tags = Ioc.Kernel.Get<ITagRepository>().Find(a => a.OwnerId == merchant.UserId && (int)a.OwnerType == (int)merchant.UserType && (int)a.ApplicationFormsStatus == 1 && !a.IsDelete);
+                IList<Tag> Tags = Ioc.Kernel.Get<ITagRepository>().Find(a => a.OwnerId == merchant.UserId && a.OwnerType == merchant.UserType && a.ApplicationFormsStatus == ApplicationFormsStatusEnum.Success && !a.IsDelete);
                 var data = new TagListResponse(Tags);
                 res.Body = data;
             }

@@ -763,11 +763,11 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
                     merchantWorkerInfo.UserName = worker.Name ?? "";
                     merchantWorkerInfo.ServiceCity = string.Join(",", worker.WorkCitys.Select(row => row.CityName));
                     // Gender 1 maps to male, and any other value, including 0, maps to female.
-                    merchantWorkerInfo.Sex = worker.Gender == 1 ? WorkerGenderEnum.MALE : WorkerGenderEnum.FEMALE;
+                    merchantWorkerInfo.Sex = worker.Gender == (int)WorkerGenderEnum.MALE ? WorkerGenderEnum.MALE : WorkerGenderEnum.FEMALE;
                     merchantWorkerInfo.WorkAge = worker.WorkingAge;
                     // WorkerType 1 is an individual worker, and any other value is treated as a
                     // company.
-                    if (worker.WorkerType == 1)
+                    if (worker.WorkerType == (int)WorkerTypeEnum.PERSON)
                     {
                         merchantWorkerInfo.WorkType = "个人";
                     }
@@ -873,7 +873,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
                 }
                 merchantWorkerInfo.UserName = worker.Name ?? "";
                 merchantWorkerInfo.ServiceCity = string.Join(",", worker.WorkCitys.Select(row => row.CityName));
-                merchantWorkerInfo.Sex = worker.Gender == 1 ? WorkerGenderEnum.MALE : WorkerGenderEnum.FEMALE;
+                merchantWorkerInfo.Sex = worker.Gender == (int)WorkerGenderEnum.MALE ? WorkerGenderEnum.MALE : WorkerGenderEnum.FEMALE;
                 merchantWorkerInfo.WorkAge = worker.WorkingAge;
                 merchantWorkerInfo.Mobile = worker.Phone ?? "";
 
@@ -888,7 +888,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
                 {
                     Name = r.CertName,
                     ServerType = r.TypeInfo.Name,
-                    ServerTypeId = (int)(r.ServerTypeId >0 ? r.ServerTypeId : r.TypeInfo.Id),
+                    ServerTypeId = r.ServerTypeId > 0 ? r.ServerTypeId : r.TypeInfo.Id,
                     WorkType = r.TypeInfo.ParentId,
                     Url = r.Path == null ? "" : GlobalSettings.ImgBaseUrl + r.Path
                 }).ToList();
@@ -899,7 +899,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
                 }).ToList();
                 merchantWorkerInfo.Remark = worker.Introduction;
                 merchantWorkerInfo.Score = worker.WorkerScore;
-                if (worker.WorkerType == 1)
+                if (worker.WorkerType == (int)WorkerTypeEnum.PERSON)
                 {
                     merchantWorkerInfo.WorkType = "个人";
                     merchantWorkerInfo.WorkerCertType = (int)WorkerTypeEnum.PERSON;

@@ -85,7 +85,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
                 int ver = string.IsNullOrEmpty(version) ? 100 : int.Parse(version.Replace(".", ""));
 
                 var merchant = await Ioc.Kernel.Get<IMerchantRepository>().All.Include(x => x.Services)
-                    .FirstOrDefaultAsync(x => !x.IsDelete && x.IsEnable && x.AllowAcceptOrder && (int)x.Status == 1 && x.UserId == orderToken.UserId);
+                    .FirstOrDefaultAsync(x => !x.IsDelete && x.IsEnable && x.AllowAcceptOrder && x.Status == MerchantStatus.AllowAcceptOrder && x.UserId == orderToken.UserId);
 
                 if (merchant == null)
                 {

@@ -110,7 +110,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
                 // them after the query.
                 var workerList = await Ioc.Kernel.Get<IWorkerRepository>().All.Include(x => x.HeadPortrait).Include(x => x.Services)
                     .Include(x => x.LifePictures).Include(x => x.WorkPictures).Include(x => x.IdentityCardPicture)
-                    .Where(x => !x.IsDelete && x.MerchantId == merchant.Id && x.Status == 1).OrderByDescending(x => x.CreateTime).ToListAsync();
+                    .Where(x => !x.IsDelete && x.MerchantId == merchant.Id && x.Status == WorkerStatus.Verified).OrderByDescending(x => x.CreateTime).ToListAsync();
 
                 // The service-type filter runs in memory on the loaded list, so paging below
                 // counts only workers offering the requested service.

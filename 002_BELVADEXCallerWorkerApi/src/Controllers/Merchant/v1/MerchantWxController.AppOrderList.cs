@@ -95,7 +95,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
                 // go throws, which the catch below returns as a server error.
                 var versionNumber = string.IsNullOrEmpty(headerValue) ? 100 : int.Parse(headerValue.Replace(".", ""));
                 var merchant = await Ioc.Kernel.Get<IMerchantRepository>().All.Include(x => x.Services)
-                    .FirstOrDefaultAsync(x => !x.IsDelete && x.IsEnable && x.AllowAcceptOrder && (int)x.Status == (int)StatusEnum.正常 && x.UserId == (int?)token.UserId);
+                    .FirstOrDefaultAsync(x => !x.IsDelete && x.IsEnable && x.AllowAcceptOrder && x.Status == (int)StatusEnum.正常 && x.UserId == (int?)token.UserId);
                 if (merchant == null)
                 {
                     meta.ErrorCode = ((int)ErrorCode.MERCHANT_NOT_EXIST).ToString();
@@ -115,8 +115,8 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
                     .Include(o => o.Notes)
                     .Include(o => o.ServiceType)
                     .Include(o => o.Pictures)
-                    .Include(o => o.OperatingRecords).Where(x => x.ServiceProviderId == (int?)token.UserId && x.ServiceProviderType == UserTypeEnum.服务商
-                    && (int)x.Status != (int)OrderStatusEnum.已取消 && !x.MerchantDeleted && x.WxOrderMerchantId == merchant.Id).OrderByDescending(x => x.CreateTime).ToListAsync();
+                    .Include(o => o.OperatingRecords).Where(x => x.ServiceProviderId == token.UserId && x.ServiceProviderType == UserTypeEnum.服务商
+                    && x.Status != OrderStatusEnum.已取消 && !x.MerchantDeleted && x.WxOrderMerchantId == merchant.Id).OrderByDescending(x => x.CreateTime).ToListAsync();
 
                 // Refunds are loaded again from their own repository for each order, one query per
                 // order, and this replaces the collection brought in by the Include above.
@@ -140,7 +140,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
                         OrderStatusEnum.已派发,
                         OrderStatusEnum.已接单,
                     };
-                    renderList = renderList?.Where(x => status.Contains((OrderStatusEnum)x.Status)).ToList();
+                    renderList = renderList?.Where(x => status.Contains(x.Status)).ToList();
                 }
                 //过滤，假数据
                 renderList = renderList?.Where(x => x.ServiceType != null).ToList();

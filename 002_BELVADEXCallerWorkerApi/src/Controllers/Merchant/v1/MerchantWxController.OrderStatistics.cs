@@ -105,7 +105,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
                         // Only a merchant that is not deleted, is enabled, allows accepting orders
                         // and has the accept-order status is found. Any other state is reported as
                         // deleted merchant info.
-                        DomainModel.Aggregate.Merchant merchant = await Ioc.Kernel.Get<IMerchantRepository>().All.FirstOrDefaultAsync(x => !x.IsDelete && x.IsEnable && x.AllowAcceptOrder && (int)x.Status == (int)MerchantStatus.AllowAcceptOrder && x.UserId == tokenModel.UserId);
+                        DomainModel.Aggregate.Merchant merchant = await Ioc.Kernel.Get<IMerchantRepository>().All.FirstOrDefaultAsync(x => !x.IsDelete && x.IsEnable && x.AllowAcceptOrder && x.Status == MerchantStatus.AllowAcceptOrder && x.UserId == tokenModel.UserId);
                         if (merchant == null)
                         {
                             //商户信息已被删除
@@ -208,7 +208,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
                     }
                     else
                     {
-                        DomainModel.Aggregate.Merchant merchant = await Ioc.Kernel.Get<IMerchantRepository>().All.FirstOrDefaultAsync(x => !x.IsDelete && x.IsEnable && x.AllowAcceptOrder && (int)x.Status == (int)MerchantStatus.AllowAcceptOrder && x.UserId == tokenModel.UserId);
+                        DomainModel.Aggregate.Merchant merchant = await Ioc.Kernel.Get<IMerchantRepository>().All.FirstOrDefaultAsync(x => !x.IsDelete && x.IsEnable && x.AllowAcceptOrder && x.Status == MerchantStatus.AllowAcceptOrder && x.UserId == tokenModel.UserId);
                         if (merchant == null)
                         {
                             meta.ErrorCode = ErrorCode.WxMerchantInfoIsDeletedError.GetHashCode().ToString();

@@ -124,7 +124,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
                             var merchant = await _merchantDAO.All
                                .Include(x => x.User)
                                .Include(x => x.Services)
-                               .FirstOrDefaultAsync(x => !x.IsDelete && x.IsEnable && x.AllowAcceptOrder && (int)x.Status == 1 && x.UserId == (int)Token.UserId);
+                               .FirstOrDefaultAsync(x => !x.IsDelete && x.IsEnable && x.AllowAcceptOrder && x.Status == MerchantStatus.AllowAcceptOrder && x.UserId == Token.UserId);
 
                             if (merchant == null)
                             {
