@@ -15,8 +15,7 @@ namespace BELVADEX.Caller.WorkerApi
         {
             // Allowed origins come from configuration; every header and method is allowed for
             // those origins.
-            var cors = new EnableCorsAttribute(BELVADEX.Caller.Framework.BasicModels.ConfigService.CorsDomain, "*", "*");
-            config.EnableCors(cors);
+            config.EnableCors(new EnableCorsAttribute(BELVADEX.Caller.Framework.BasicModels.ConfigService.CorsDomain, "*", "*"));
 
             // Web API 配置和服务
             config.Formatters.XmlFormatter.SupportedMediaTypes.Clear();

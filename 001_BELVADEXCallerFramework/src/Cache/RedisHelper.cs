@@ -654,8 +654,7 @@ namespace BELVADEX.Caller.Framework.Cache
         /// </summary>
         public static async Task<long> Publish(string channel, string message)
         {
-            var sub = GetSubscriber();
-            return await sub.PublishAsync(channel, message);
+            return await GetSubscriber().PublishAsync(channel, message);
         }
 
         #endregion 发布订阅
@@ -1169,8 +1168,7 @@ namespace BELVADEX.Caller.Framework.Cache
         /// </summary>
         public static long PublishSync(string channel, string message)
         {
-            var sub = GetSubscriber();
-            return sub.Publish(channel, message);
+            return GetSubscriber().Publish(channel, message);
         }
 
         #endregion 发布订阅
@@ -1203,8 +1201,7 @@ namespace BELVADEX.Caller.Framework.Cache
             if (Manager == null)
                 return null;
 
-            var sub = Manager.GetSubscriber();
-            return sub;
+            return Manager.GetSubscriber();
         }
 
         #region 基础方法

@@ -341,9 +341,7 @@ namespace BELVADEX.Caller.Framework.Push
             // then pushed against that id.
             string taskId = push.getContentId(message);
 
-            string result = push.pushMessageToList(taskId, targetList);
-
-            return result;
+            return push.pushMessageToList(taskId, targetList);
         }
         /// <summary>
         /// 推送消息给用户组cid

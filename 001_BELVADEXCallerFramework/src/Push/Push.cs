@@ -398,8 +398,7 @@ namespace BELVADEX.Caller.Framework.Push
             template.TransmissionContent = transmissionContent;
             //iOS推送信息
             APNPayload apnpayload = new APNPayload();
-            SimpleAlertMsg alertMsg = new SimpleAlertMsg(alertMeg);
-            apnpayload.AlertMsg = alertMsg;
+            apnpayload.AlertMsg = new SimpleAlertMsg(alertMeg);
             apnpayload.Badge = 1;
             apnpayload.ContentAvailable = 1;
             apnpayload.Category = "";
@@ -558,8 +557,7 @@ namespace BELVADEX.Caller.Framework.Push
             template.IsClearable = true;
         
             APNPayload apnpayload = new APNPayload();
-            SimpleAlertMsg alertMsg = new SimpleAlertMsg(text);
-            apnpayload.AlertMsg = alertMsg;
+            apnpayload.AlertMsg = new SimpleAlertMsg(text);
             apnpayload.Badge = 11;
             apnpayload.ContentAvailable = 1;
             apnpayload.Category = "";

@@ -576,8 +576,7 @@ namespace BELVADEX.Caller.Framework.UU
             }
             sb.Append("key=" + UUContext.AppSecret);
             //生成加密后的签名
-            string sign = MD5(sb.ToString().ToUpper()).ToUpper();
-            return sign;
+            return MD5(sb.ToString().ToUpper()).ToUpper();
         }
         /// <summary>
         /// MD5计算

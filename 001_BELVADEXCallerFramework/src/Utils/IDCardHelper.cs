@@ -124,8 +124,7 @@ namespace BELVADEX.Caller.Framework.Utils
         /// <returns></returns>
         public static int GetAgeByIdCard(string identityCard)
         {
-            DateTime birthDate = GetBirthdayByIdCard(identityCard);
-            return CalculateAgeCorrect(birthDate);
+            return CalculateAgeCorrect(GetBirthdayByIdCard(identityCard));
         }
 
         public static int CalculateAgeCorrect(DateTime birthDate)

@@ -12,8 +12,7 @@ namespace BELVADEX.Caller.WorkerApi.Web
         /// </summary>
         protected void Page_Load(object sender, EventArgs e)
         {
-            ResultNotify resultNotify = new ResultNotify(this);
-            resultNotify.ProcessNotify();//回调接口
+            new ResultNotify(this).ProcessNotify();//回调接口
         }
     }
 }

@@ -28,8 +28,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.v1
             // SendCaptcha fills thisMeta through ref; the reply carries only that Meta and never a
             // body.
             new Helper().SendCaptcha(t, ref thisMeta);
-            var thisResponse = new BaseResponse<object> { Meta = thisMeta, Body = null };
-            return thisResponse;
+            return new BaseResponse<object> { Meta = thisMeta, Body = null };
         }
         /// <summary>
         /// 验证Token
@@ -74,8 +73,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.v1
             thisMeta.ErrorMsg = EnumHelper.GetDescriptionFromEnumValue(ErrorCode.Success);
             var baseResponse = new AndroidUpdateResponse();
 
-            var thisResponse = new BaseResponse<AndroidUpdateResponse> { Meta = thisMeta, Body = baseResponse };
-            return thisResponse;
+            return new BaseResponse<AndroidUpdateResponse> { Meta = thisMeta, Body = baseResponse };
         }
     }
 }

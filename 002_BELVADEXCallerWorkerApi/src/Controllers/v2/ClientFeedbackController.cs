@@ -32,8 +32,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.v2
 
             if (!ClientFeedback.Index(obj, ref meta))
             {
-                var f_result = new WebApiCommon.BaseResponse<object>{Meta = meta,Body = null};
-                return f_result;
+                return new WebApiCommon.BaseResponse<object>{Meta = meta,Body = null};
             }
 
             return new WebApiCommon.BaseResponse<object>

@@ -33,8 +33,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.v2
         public string Test()
         {
             // Returns the raw zjsh_version request header.
-            var a = WebApiCommon.HeaderHelper.GetHeaderValue(System.Web.HttpContext.Current, "zjsh_version");
-            return a;
+            return WebApiCommon.HeaderHelper.GetHeaderValue(System.Web.HttpContext.Current, "zjsh_version");
         }
 
         [HttpPost]

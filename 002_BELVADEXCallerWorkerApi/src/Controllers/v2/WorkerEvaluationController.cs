@@ -61,8 +61,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.v2
             var p = new Evaluation(entity);
             meta.ErrorCode = ErrorCode.Success.GetHashCode().ToString();
             meta.ErrorMsg = ErrorCode.Success.GetDescriptionFromEnumValue();
-            BaseResponse<Evaluation> response = new BaseResponse<Evaluation>() { Meta = meta, Body = p};
-            return response;
+            return new BaseResponse<Evaluation>() { Meta = meta, Body = p};
 
         }
     }

@@ -12,9 +12,7 @@ namespace BELVADEX.Caller.WorkerApi.Framework.Business
             DomainModel.Contract.IMerchant business = DI.Ioc.Kernel.Get<DomainModel.Repository.IMerchantRepository>().First(x => x.UserId == id);
 
 
-            BELVADEX.Caller.WorkerApi.Models.Business.BusinessInfoResponse response = new Models.Business.BusinessInfoResponse();
-
-            return response;
+            return new Models.Business.BusinessInfoResponse();
         }
     }
 }

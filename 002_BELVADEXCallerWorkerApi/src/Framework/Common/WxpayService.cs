@@ -153,8 +153,7 @@ namespace BELVADEX.Caller.WorkerApi.Framework.Common
         {
             // Returns only whether the processor's check succeeded, with no error details.
             var processor = DI.Ioc.Kernel.Get<RechargeDirectProcessor>();
-            var result = processor.CheckRechargePayStatus(rechargeCode);
-            return result.IsSuccess;
+            return processor.CheckRechargePayStatus(rechargeCode).IsSuccess;
         }
     }
 }

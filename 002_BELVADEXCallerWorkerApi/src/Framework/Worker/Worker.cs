@@ -18,8 +18,7 @@ namespace BELVADEX.Caller.WorkerApi.Framework.Worker
     {
         public WorkerInfoResponse GetBusinessInfo(int id)
         {
-            var worker = new WorkerInfoResponse();
-            return worker;
+            return new WorkerInfoResponse();
         }
 
         /// <summary>

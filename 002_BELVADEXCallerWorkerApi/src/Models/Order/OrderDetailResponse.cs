@@ -115,8 +115,7 @@ namespace BELVADEX.Caller.WorkerApi.Models.Order
             OrderType = order.OrderType.GetHashCode() + "";
             if (order.Pictures != null)
             {
-                var pics = order.Pictures.Select(pic => PicturePath.ServicePicturePath + pic.Name).ToList();
-                OrderPic = pics;
+                OrderPic = order.Pictures.Select(pic => PicturePath.ServicePicturePath + pic.Name).ToList();
             }
             // These comparisons rely on the numeric values of OrderStatusEnum; accept time is
             // shown only above 10 and finish time only above 20.

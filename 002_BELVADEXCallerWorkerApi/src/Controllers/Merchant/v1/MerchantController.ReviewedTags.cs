@@ -52,8 +52,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
                 // Owner is matched on both id and type, so orders of another owner type sharing
                 // the same id are excluded. An empty match still succeeds with an empty list.
                 IList<Tag> Tags = Ioc.Kernel.Get<ITagRepository>().Find(a => a.OwnerId == merchant.UserId && a.OwnerType == merchant.UserType && a.ApplicationFormsStatus == ApplicationFormsStatusEnum.Refused && !a.IsDelete);
-                var data = new TagListResponse(Tags);
-                res.Body = data;
+                res.Body = new TagListResponse(Tags);
             }
             catch (Exception ex)
             {
@@ -91,8 +90,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
                 DomainModel.Aggregate.Merchant merchant = await Ioc.Kernel.Get<IMerchantRepository>().All.Where(x => !x.IsDelete && x.UserId == token.UserId).FirstOrDefaultAsync();
                 if (merchant == null) { meta.ErrorCode = ErrorCode.ERROR_MERCHANT_USER.GetHashCode().ToString(); meta.ErrorMsg = ErrorCode.ERROR_MERCHANT_USER.GetDescriptionFromEnumValue(); res.Meta = meta; return res; }
                 IList<Tag> Tags = Ioc.Kernel.Get<ITagRepository>().Find(a => a.OwnerId == merchant.UserId && a.OwnerType == merchant.UserType && a.ApplicationFormsStatus == ApplicationFormsStatusEnum.Success && !a.IsDelete);
-                var data = new TagListResponse(Tags);
-                res.Body = data;
+                res.Body = new TagListResponse(Tags);
             }
             catch (Exception ex)
             {

@@ -117,9 +117,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
                     return result;
                 }
 
-                Models.MerchantWorkerInfo info = new Models.MerchantWorkerInfo(worker);
-
-                result.Body = info;
+                result.Body = new Models.MerchantWorkerInfo(worker);
                 #endregion
 
             }
@@ -277,8 +275,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
                         transaction.Commit();
                         // The response is built after the commit, from worker.Services, which now
                         // holds both the old and the new entries.
-                        Models.NewServiceInfo model = new Models.NewServiceInfo(worker); 
-                        result.Body = model;
+                        result.Body = new Models.NewServiceInfo(worker);
                     }
                     catch (Exception exp)
                     {

@@ -30,10 +30,9 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
             try
             {
 
-                AndroidUpdateMerchantResponse body = new AndroidUpdateMerchantResponse();
                 // Body is assigned inside the try, so if construction throws, Body stays unset and
                 // only the error status returns.
-                resultObj.Body = body; 
+                resultObj.Body = new AndroidUpdateMerchantResponse();
             }
             catch (Exception ex)
             {

@@ -85,8 +85,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
                     result.Meta = meta;
                     return result;
                 }
-                TokenResponse postData = _merchantInfo.Login(acceptform, ref meta);
-                result.Body = postData;
+                result.Body = _merchantInfo.Login(acceptform, ref meta);
             }
             catch (Exception ex)
             {
@@ -380,8 +379,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
 
                 entity.User.MobileDevice.PushDeviceId = pushDeviceId;
                 entity.User.MobileDevice.DeviceType = (DeviceTypeEnum)deviceType;
-                var service = Ioc.Kernel.Get<MerchantProcessor>();
-                service.Edit(entity);
+                Ioc.Kernel.Get<MerchantProcessor>().Edit(entity);
             }
             catch (Exception ex)
             {
@@ -766,8 +764,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
             {
                 merchant.aliPayRealname = args.aliPayRealname;
                 merchant.aliPayAccount = args.aliPayAccount;
-                var p = Ioc.Kernel.Get<IMerchantRepository>();
-                p.Save(merchant);
+                Ioc.Kernel.Get<IMerchantRepository>().Save(merchant);
             }
 
             //启事务开始事务

@@ -85,8 +85,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
                 var id = new Guid(orderId);
                 // Only a merchant record that is not deleted counts; User is loaded because it
                 // becomes the note's author.
-                var data = Ioc.Kernel.Get<IMerchantRepository>().All.Include(x => x.User).FirstOrDefaultAsync(x => !x.IsDelete && x.UserId == userToken.UserId);
-                var merchant = await data;
+                var merchant = await Ioc.Kernel.Get<IMerchantRepository>().All.Include(x => x.User).FirstOrDefaultAsync(x => !x.IsDelete && x.UserId == userToken.UserId);
                 if (merchant == null)
                 {
                     meta.ErrorCode = ErrorCode.UserNotExist.GetHashCode().ToString();

@@ -258,8 +258,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
             // they may differ from the page if orders change in between.
             var orderindex = db.GetOrderListCount(token.Merchant.ID, orderStatus2);
             var p = new Pagination<MerchantOrderRequest>(list, pageNumber, orderindex.Count, orderindex.StatusCount);
-            var response = MapperProvider.Mapper.Map<MerchantOrderListResponse>(p);
-            result.Result = response;
+            result.Result = MapperProvider.Mapper.Map<MerchantOrderListResponse>(p);
             result.Meta.ErrorCode = ErrorCode.Successful.GetHashCode().ToString();
             result.Meta.ErrorMsg = "成功";
             return result;

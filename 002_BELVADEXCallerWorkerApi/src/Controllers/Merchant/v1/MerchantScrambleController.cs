@@ -332,8 +332,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
             }
 
             dynamic request = obj;
-            var rres = new ScrambleOrder().IWantU(request.Token?.ToString(), request.OrderId?.ToString(), request.RewardId?.ToString(), true);
-            res.Meta = rres;
+            res.Meta = new ScrambleOrder().IWantU(request.Token?.ToString(), request.OrderId?.ToString(), request.RewardId?.ToString(), true);
             return res;
         }
     }
