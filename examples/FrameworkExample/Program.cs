@@ -131,7 +131,7 @@ namespace FrameworkExample
             Console.WriteLine("  captcha sms: " + string.Format(MessageHelper.GetMessageContent("captcha", "content"), Utility.GetRandNumber(4)));
             Console.WriteLine("  recharge: " + DescrptionHelper.GetDescrptionContent("RechargeDescrption", "content"));
             Console.WriteLine("  recharge list: " + string.Join(", ", RechargeListHelper.GetRechargeListContent().Cast<System.Xml.XmlNode>().Select(n => n["NeedPay"].InnerText + "->" + n["TotalMoney"].InnerText)));
-            SMS._.SendSMS("13800000001", "示例短信");
+            SMS.Instance.SendSMS("13800000001", "示例短信");
 
             Console.WriteLine("== Helpers");
             string id = "11010519491231002X";

@@ -64,7 +64,7 @@ namespace BELVADEX.Caller.Tests.Framework
         public void SmsAndMailLandInTheOutbox()
         {
             string captcha = string.Format(MessageHelper.GetMessageContent("captcha", "content"), id);
-            Assert.True(SMS._.SendSMS("13800000001", captcha, true));
+            Assert.True(SMS.Instance.SendSMS("13800000001", captcha, true));
             Assert.Contains("\tSMS\t13800000001\t", StandIns.Outbox(id).Single());
             Assert.NotEmpty(DescrptionHelper.GetDescrptionContent("RechargeDescrption", "content"));
             MailHelper.Send("noreply@example.com", "pwd", "127.0.0.1", new[] { "ops@example.com" }, "日报" + id, "今日订单3单");

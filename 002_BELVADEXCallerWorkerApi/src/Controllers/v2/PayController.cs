@@ -682,7 +682,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.v2
                 if (worker != null)
                 {
                     //付款成功通知帮佣
-                    SMS.Send.SendSMS(worker.PhoneNumber, string.Format(MessageHelper.GetMessageContent("haspay", "content"), string.Format("{0:MM月dd日HH:mm}", order.ServiceStartAt), order.ServiceType.Name, order.TotalPrice), false);
+                    SMS.Instance.SendSMS(worker.PhoneNumber, string.Format(MessageHelper.GetMessageContent("haspay", "content"), string.Format("{0:MM月dd日HH:mm}", order.ServiceStartAt), order.ServiceType.Name, order.TotalPrice), false);
                 }
             }
             catch (Exception)

@@ -108,7 +108,7 @@ namespace BELVADEX.Caller.WorkerApi.Framework.Common
             var repositoryICAPTCHA = Ioc.Kernel.Get<ICAPTCHARepository>();
             if (repositoryICAPTCHA.Add(captcha))
             {
-                SMS.@_.SendSMS(acceptform.Phone.ToString(), string.Format(MessageHelper.GetMessageContent("captcha", "content"), randomstr), true);
+                SMS.Instance.SendSMS(acceptform.Phone.ToString(), string.Format(MessageHelper.GetMessageContent("captcha", "content"), randomstr), true);
                 meta.ErrorCode = ErrorCode.请求成功.GetHashCode().ToString();
                 meta.ErrorMsg = $"验证码已发送至手机{phone}";
             }

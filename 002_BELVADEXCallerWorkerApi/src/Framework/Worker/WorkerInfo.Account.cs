@@ -343,7 +343,7 @@ namespace BELVADEX.Caller.WorkerApi.Framework.Worker
                     return;
                 }
             }
-            SMS._.SendSMS(phone, string.Format(MessageHelper.GetMessageContent("workerRegSucceed", "content"),
+            SMS.Instance.SendSMS(phone, string.Format(MessageHelper.GetMessageContent("workerRegSucceed", "content"),
                 ConfigurationManager.AppSettings["WorkerRegisterAuditDays"] ?? "7"), false);
             SetMeta(ref meta, ErrorCode.Success);
         }

@@ -195,7 +195,7 @@ namespace BELVADEX.Caller.WorkerApi.Framework.Worker
                 SetMeta(ref meta, ErrorCode.生成验证码失败);
                 return false;
             }
-            SMS._.SendSMS(phone, string.Format(MessageHelper.GetMessageContent("captcha", "content"), captcha.Value), true);
+            SMS.Instance.SendSMS(phone, string.Format(MessageHelper.GetMessageContent("captcha", "content"), captcha.Value), true);
             SetMeta(ref meta, ErrorCode.请求成功, $"验证码已发送至手机{phone}");
             return true;
         }

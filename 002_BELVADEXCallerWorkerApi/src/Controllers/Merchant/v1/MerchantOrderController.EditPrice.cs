@@ -171,14 +171,14 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
                         // otherwise no SMS goes out, and the request still ends with meta holding
                         // the link error.
                         if (meta.ErrorCode == ErrorCode.SUCCESS.GetHashCode().ToString())
-                            BELVADEX.Caller.Framework.Utils.SMS._.SendSMS(order.PhoneNumber, string.Format("您预约{0}的{1}服务费用为{2}元，待支付{3}元，安全支付链接：{4}，请及时支付剩余费用", string.Format("{0:MM月dd日HH:mm}", order.ServiceStartAt), order.ServiceType.Name, order.TotalPrice, remmidAmount, paymentmos.Url), false);
+                            BELVADEX.Caller.Framework.Utils.SMS.Instance.SendSMS(order.PhoneNumber, string.Format("您预约{0}的{1}服务费用为{2}元，待支付{3}元，安全支付链接：{4}，请及时支付剩余费用", string.Format("{0:MM月dd日HH:mm}", order.ServiceStartAt), order.ServiceType.Name, order.TotalPrice, remmidAmount, paymentmos.Url), false);
                     }
                     else
                     {
                         // The template depends on whether FinalPrice already has a value; both
                         // templates are formatted with start time, service name and total price.
                         string templateKey = order.FinalPrice.HasValue ? "confirmorderprice" : "setorderprice";
-                        BELVADEX.Caller.Framework.Utils.SMS._.SendSMS(order.PhoneNumber, string.Format(BELVADEX.Caller.Framework.Utils.MessageHelper.GetMessageContent(templateKey, "content"), string.Format("{0:MM月dd日HH:mm}", order.ServiceStartAt), order.ServiceType.Name, order.TotalPrice), false);
+                        BELVADEX.Caller.Framework.Utils.SMS.Instance.SendSMS(order.PhoneNumber, string.Format(BELVADEX.Caller.Framework.Utils.MessageHelper.GetMessageContent(templateKey, "content"), string.Format("{0:MM月dd日HH:mm}", order.ServiceStartAt), order.ServiceType.Name, order.TotalPrice), false);
                     }
                 }
                 else
