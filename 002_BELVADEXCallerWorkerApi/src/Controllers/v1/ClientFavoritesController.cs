@@ -220,13 +220,12 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.v1
             var thisImerchantinfoQuery = Ioc.Kernel.Get<IMerchantInfoQuery>();
 
             var count = 0;
-            // Same fixed first page of 100 as WorkerList; the list variable holds merchant records
-            // despite its name.
-            IList<MerchantInfo> thisWorkerinfos = thisImerchantinfoQuery.FindCollected(thisClient.Id, 1, 100, out count);
+            // Same fixed first page of 100 as WorkerList.
+            IList<MerchantInfo> thisMerchantinfos = thisImerchantinfoQuery.FindCollected(thisClient.Id, 1, 100, out count);
             thisBusinessResponse.BusinessFavoritesList = new List<mBusiness>();
-            foreach (var workerInfo in thisWorkerinfos)
+            foreach (var merchantInfo in thisMerchantinfos)
             {
-                thisBusinessResponse.BusinessFavoritesList.Add(new mBusiness(workerInfo));
+                thisBusinessResponse.BusinessFavoritesList.Add(new mBusiness(merchantInfo));
             }
 
             thisResponse.Meta.ErrorCode = Convert.ToInt32(ErrorCode.Success).ToString();

@@ -54,8 +54,8 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.v2
             }
             // The merchant record carries the owner id and type that tags are filed under; the
             // business id is not used as the owner directly.
-            var user = Ioc.Kernel.Get<IMerchantRepository>().First(item => item.Id == bizId);
-            if (user == null)
+            var merchant = Ioc.Kernel.Get<IMerchantRepository>().First(item => item.Id == bizId);
+            if (merchant == null)
             {
                 result.Meta.ErrorCode = ErrorCode.MerchantItemNotFound.GetHashCode().ToString();
                 result.Meta.ErrorMsg = ErrorCode.MerchantItemNotFound.GetDescriptionFromEnumValue();
@@ -63,7 +63,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.v2
             }
             // Only approved tags that are not deleted are returned; pending or rejected ones stay
             // hidden.
-            var tagList = Ioc.Kernel.Get<ITagRepository>().Find(a => a.OwnerId == user.UserId && a.OwnerType == user.UserType && a.ApplicationFormsStatus == ApplicationFormsStatusEnum.Success && a.IsDelete == false); //查找商户已审核通过的标签
+            var tagList = Ioc.Kernel.Get<ITagRepository>().Find(a => a.OwnerId == merchant.UserId && a.OwnerType == merchant.UserType && a.ApplicationFormsStatus == ApplicationFormsStatusEnum.Success && a.IsDelete == false); //查找商户已审核通过的标签
             var tagListResponse = new TagListResponse(tagList);
             // Success is set only after the tag query, so an empty list still reports success.
             result.Meta.ErrorCode = ErrorCode.Success.GetHashCode().ToString();

@@ -230,18 +230,18 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.v2
             Meta meta = new Meta();
             BaseResponse<TagListResponse> response = new BaseResponse<TagListResponse>();
             // WorkerId may be absent or blank; both return Fail before any parsing.
-            var worker = obj["WorkerId"]?.ToString();
-            if (string.IsNullOrWhiteSpace(worker))
+            var workerId = obj["WorkerId"]?.ToString();
+            if (string.IsNullOrWhiteSpace(workerId))
             {
                 response.Meta.ErrorCode = ErrorCode.Fail.GetHashCode().ToString();
                 response.Meta.ErrorMsg = EnumHelper.GetDescriptionFromEnumValue(ErrorCode.Fail);
                 return response;
             }
             // A value that is not numeric throws here instead of returning an error code.
-            int workerIdInt = int.Parse(worker);
+            int workerIdInt = int.Parse(workerId);
 
-            var user = Ioc.Kernel.Get<IWorkerRepository>().First(item => item.Id == workerIdInt);
-            if (user == null)
+            var worker = Ioc.Kernel.Get<IWorkerRepository>().First(item => item.Id == workerIdInt);
+            if (worker == null)
             {
                 response.Meta.ErrorCode = ErrorCode.WorkerInvalid.GetHashCode().ToString();
                 response.Meta.ErrorMsg = EnumHelper.GetDescriptionFromEnumValue(ErrorCode.WorkerInvalid);
@@ -249,8 +249,8 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.v2
             }
             // Only approved, non-deleted tags owned by this worker's user are returned, and the
             // owner type must match the user type.
-            var tags = Ioc.Kernel.Get<ITagRepository>().Find(a => a.OwnerId == user.UserId &&
-            a.OwnerType == user.UserType &&
+            var tags = Ioc.Kernel.Get<ITagRepository>().Find(a => a.OwnerId == worker.UserId &&
+            a.OwnerType == worker.UserType &&
             a.ApplicationFormsStatus == ApplicationFormsStatusEnum.Success && a.IsDelete==false);
             TagListResponse taglist = new TagListResponse(tags);
             response.Meta.ErrorCode = ErrorCode.Success.GetHashCode().ToString();

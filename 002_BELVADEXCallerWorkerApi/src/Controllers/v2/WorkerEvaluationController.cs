@@ -26,9 +26,9 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.v2
         {
             BaseResponse<EvaluationListResponse> response = new BaseResponse<EvaluationListResponse>();
 
-            IToken m = Ioc.Kernel.Get<ITokenRepository>().First(obj.GetValue("Token").ToString());
+            IToken token = Ioc.Kernel.Get<ITokenRepository>().First(obj.GetValue("Token").ToString());
 
-            if (m == null || obj["PageIndex"] == null || obj["PageSize"] == null)
+            if (token == null || obj["PageIndex"] == null || obj["PageSize"] == null)
             {
                 response.Meta.ErrorCode = DomainModel.Enum.ErrorCode.ParameterError.GetHashCode().ToString();
                 response.Meta.ErrorMsg = DomainModel.Enum.ErrorCode.ParameterError.GetDescriptionFromEnumValue();
@@ -36,7 +36,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.v2
             }
             int PageIndex = Convert.ToInt32(obj["PageIndex"]);
             var PageSize = Convert.ToInt32(obj["PageSize"]);
-            var ownerId = m.UserId;
+            var ownerId = token.UserId;
             var query = Ioc.Kernel.Get<IEvaluationRepository>().All.Include(a => a.Pictures).Where(o => o.OwnerId == ownerId).OrderByDescending(a => a.CreateTime).ToList();
 
              EvaluationListResponse p = new EvaluationListResponse(query.Skip((PageIndex - 1) * PageSize).Take(PageSize).ToList());

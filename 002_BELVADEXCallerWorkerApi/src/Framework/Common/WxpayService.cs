@@ -29,15 +29,15 @@ namespace BELVADEX.Caller.WorkerApi.Framework.Common
         /// </returns>
         public WxpayParam GetWxpayParam(dynamic acceptform, ref WebApiCommon.Meta meta)
         {
-            // VerifyToken fills meta with the failure reason, so a null user simply returns null.
-            IToken user = new Helper().VerifyToken(acceptform.Token?.ToString(), ref meta);
-            if (user == null)
+            // VerifyToken fills meta with the failure reason, so a null token simply returns null.
+            IToken token = new Helper().VerifyToken(acceptform.Token?.ToString(), ref meta);
+            if (token == null)
             {
                 return null;
             }
 
             // meta.ErrorCode carries the enum's numeric value through GetHashCode.
-            var workerModel = DI.Ioc.Kernel.Get<IWorkerRepository>().First(x => x.UserId == user.UserId);
+            var workerModel = DI.Ioc.Kernel.Get<IWorkerRepository>().First(x => x.UserId == token.UserId);
             if(workerModel == null)
             {
                 meta.ErrorCode = DomainModel.Enum.ErrorCode.LoginError.GetHashCode().ToString();
@@ -58,7 +58,7 @@ namespace BELVADEX.Caller.WorkerApi.Framework.Common
             }
             Recharge recharge = new Recharge()
             {
-                UserId = user.UserId,
+                UserId = token.UserId,
                 ActualMoney = actualmoney,
                 Money = totalmoney,
                 Status = DomainModel.Enum.RechargeStatusEnum.Wait,

@@ -18,10 +18,10 @@ namespace BELVADEX.Caller.WorkerApi.Models.Merchants
                 var registerApplicationForm = DI.Ioc.Kernel.Get<IWorkerRegisterApplicationFormsRepository>().Find(x => !x.IsDelete && x.WorkerId == workerInfo.Id).OrderByDescending(x => x.ApplicationFormsCreateDate).FirstOrDefault();
                 if (registerApplicationForm != null)
                 {
-                    var isPass = registerApplicationForm == null ? false : registerApplicationForm.ApplicationFormsStatus == ApplicationFormsStatusEnum.AuditFail;
+                    var isRejected = registerApplicationForm == null ? false : registerApplicationForm.ApplicationFormsStatus == ApplicationFormsStatusEnum.AuditFail;
                     // AuditFail maps to "审核不通过", Done to "已通过", and every other form status to
                     // "审核中".
-                    AuditStatus = isPass ? "审核不通过" : (registerApplicationForm == null ? false : registerApplicationForm.ApplicationFormsStatus == ApplicationFormsStatusEnum.Done) ? "已通过" : "审核中";
+                    AuditStatus = isRejected ? "审核不通过" : (registerApplicationForm == null ? false : registerApplicationForm.ApplicationFormsStatus == ApplicationFormsStatusEnum.Done) ? "已通过" : "审核中";
                     // The remark is the advice of the latest audit log entry in that form's audit
                     // flow, or null when the flow has no entries.
                     var auditLog = DI.Ioc.Kernel.Get<IAuditLogRepository>().Find(x => x.AuditFlowId == registerApplicationForm.AuditFlowId).OrderByDescending(x => x.CreateTime).FirstOrDefault();
