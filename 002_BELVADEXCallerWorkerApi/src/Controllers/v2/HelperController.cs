@@ -149,12 +149,12 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.v2
             Meta _meta = new Meta();
             _meta.ErrorCode = ErrorCode.Success.GetHashCode().ToString();
             _meta.ErrorMsg = EnumHelper.GetDescriptionFromEnumValue(ErrorCode.Success);
-            var SU = (List<ServiceUnit>)GetServiceUnitsByIds(requestBody.ServiceIds);
+            var serviceUnits = (List<ServiceUnit>)GetServiceUnitsByIds(requestBody.ServiceIds);
             var result = new BaseResponse<ServiceUnitResponse>();
             result.Meta = _meta;
             result.Body = new ServiceUnitResponse()
             {
-                ServiceUnitList = SU
+                ServiceUnitList = serviceUnits
             };
             return result;
         }

@@ -347,7 +347,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.v2
                 .Get<IOrderRefundApplilcationFormsRepository>().All;
             var directPayRefounds = Ioc.Kernel.Get<IDirectPayRefoundsRepository>().All;
 
-            var __directRefundAuditRecord = orderRefunds.Where(or => or.ServiceProviderConfirm == true && or.Order.ServiceProviderId == t.UserId && or.Order.ServiceProviderType == UserTypeEnum.Worker && (or.ApplicationFormsStatus == ApplicationFormsStatusEnum.Review || or.ApplicationFormsStatus == ApplicationFormsStatusEnum.Refund) && or.RefundedTime != null)
+            var orderRefundHistory = orderRefunds.Where(or => or.ServiceProviderConfirm == true && or.Order.ServiceProviderId == t.UserId && or.Order.ServiceProviderType == UserTypeEnum.Worker && (or.ApplicationFormsStatus == ApplicationFormsStatusEnum.Review || or.ApplicationFormsStatus == ApplicationFormsStatusEnum.Refund) && or.RefundedTime != null)
                 .Select(or => new _refundHistoryItem()
                 {
                     Id = or.ApplicationFormsId,
@@ -360,7 +360,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.v2
                     Amount = or.RefundAmount.ToString()
                 });
 
-            var __directPayRefund = directPayRefounds.Where(dr => (dr.Status == DirectPayRefoundStatusEnum.Review || dr.Status == DirectPayRefoundStatusEnum.Refunded) && dr.DirectPay.Receiver.UserId == t.UserId)
+            var directPayRefundHistory = directPayRefounds.Where(dr => (dr.Status == DirectPayRefoundStatusEnum.Review || dr.Status == DirectPayRefoundStatusEnum.Refunded) && dr.DirectPay.Receiver.UserId == t.UserId)
                 .Select(dr => new _refundHistoryItem()
                 {
                     Id = dr.Id,
@@ -373,10 +373,10 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.v2
                     Amount = dr.Money.Amount.ToString()
                 });
 
-            var __union = __directRefundAuditRecord.Union(__directPayRefund)
+            var page = orderRefundHistory.Union(directPayRefundHistory)
                 .OrderByDescending(a => a.Time).Skip((pIndex - 1) * pSize).Take(pSize);
-            var _refundAuditRecord = new List<RefundHistoryItem>();
-            foreach (var or in __union)
+            var historyItems = new List<RefundHistoryItem>();
+            foreach (var or in page)
             {
                 var model = new RefundHistoryItem();
                 model.Id = or.Id.ToString();
@@ -387,15 +387,15 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.v2
                 model.Time = or.Time == null ? null : Utility.ConvertDateTime(or.Time.Value);
                 model.Type = or.Type.ToString();
                 model.Amount = or.Amount;
-                _refundAuditRecord.Add(model);
+                historyItems.Add(model);
             }
 
-            var __count = __directRefundAuditRecord.Union(__directPayRefund).Count();
+            var total = orderRefundHistory.Union(directPayRefundHistory).Count();
 
             var body = new
             {
-                List = _refundAuditRecord,
-                Count = __count
+                List = historyItems,
+                Count = total
             };
 
             response.Meta.ErrorCode = ErrorCode.Success.GetHashCode().ToString();

@@ -36,8 +36,8 @@ namespace BELVADEX.Caller.WorkerApi.Framework.Order
             Guid orderId = new Guid(obj.OrderId.ToString());
             string key2 = string.Format(CACHE_KEY_ORDER_FINISH, token.UserId, orderId);
 
-            var x = CacheHelper.GetCache(key2);
-            if (x == null)
+            var recentFinish = CacheHelper.GetCache(key2);
+            if (recentFinish == null)
             {
                 var expired = new TimeSpan(0, 0, 10);
                 CacheHelper.SetCache(key2, obj, expired);
@@ -51,8 +51,8 @@ namespace BELVADEX.Caller.WorkerApi.Framework.Order
 
             string key3 = string.Format(CACHE_KEY_FINISHUSER, token.UserId);
 
-            var x1 = CacheHelper.GetCache(key3);
-            if (x1 == null)
+            var recentFinishByUser = CacheHelper.GetCache(key3);
+            if (recentFinishByUser == null)
             {
                 var expired = new TimeSpan(0, 0, 10);
                 CacheHelper.SetCache(key3, obj, expired);

@@ -211,12 +211,12 @@ namespace BELVADEX.Caller.WorkerApi.Framework.Scramble
                 // The processor reports why it refused through the code passed by reference;
                 // SERVICE_ERROR remains if it sets none.
                 var sop = Ioc.Kernel.Get<ScrambleOrderProcessor>();
-                var b = false;
+                var grabbed = false;
                 var code = ErrorCode.SERVICE_ERROR;
 
-                b = sop.IWANTYOU(order, worker,lockModel.RewardId, ref code);
+                grabbed = sop.IWANTYOU(order, worker,lockModel.RewardId, ref code);
 
-                if (!b)
+                if (!grabbed)
                 {
                     return new Meta
                     {
@@ -445,9 +445,9 @@ namespace BELVADEX.Caller.WorkerApi.Framework.Scramble
                     // The processor is given the same unit of work so that its writes belong to
                     // the transaction opened above.
                     var sop = Ioc.Kernel.Get<ScrambleOrderProcessor>(new ConstructorArgument("unitOfWork", unitOfWork, true));
-                var b=sop.IWANTYOU(order, merchant, lockModel.RewardId, ref code);
+                var grabbed=sop.IWANTYOU(order, merchant, lockModel.RewardId, ref code);
 
-                if (!b)
+                if (!grabbed)
                 {
                     return new Meta
                     {

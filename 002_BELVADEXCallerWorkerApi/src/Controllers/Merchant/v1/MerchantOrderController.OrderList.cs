@@ -94,7 +94,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
                 // request ends as SystemError.
                 int userVersion = string.IsNullOrEmpty(headerVersion) ? 100 : int.Parse(headerVersion.Replace(".", ""));
 
-                var @return = new MerchantOrderListResponse();
+                var body = new MerchantOrderListResponse();
 
                 // Every status option applies this filter: orders the merchant owns as provider,
                 // not in WaitForAccept, not deleted by the merchant, and with WxOrderMerchantId
@@ -180,11 +180,11 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
                                 .Find(o => o.Order.Id == order.Id)
                                 .ToList();
 
-                        @return.OrderList.Add(new MerchantOrderResponse(order, property, userVersion));
+                        body.OrderList.Add(new MerchantOrderResponse(order, property, userVersion));
                     }
                 }
 
-                response.Body = @return;
+                response.Body = body;
             }
             catch (Exception ex)
             {

@@ -256,8 +256,8 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
 
             // Totals are counted by a separate query with the same merchant and status filter, so
             // they may differ from the page if orders change in between.
-            var orderindex = db.GetOrderListCount(token.Merchant.ID, orderStatus2);
-            var p = new Pagination<MerchantOrderRequest>(list, pageNumber, orderindex.Count, orderindex.StatusCount);
+            var orderCounts = db.GetOrderListCount(token.Merchant.ID, orderStatus2);
+            var p = new Pagination<MerchantOrderRequest>(list, pageNumber, orderCounts.Count, orderCounts.StatusCount);
             result.Result = MapperProvider.Mapper.Map<MerchantOrderListResponse>(p);
             result.Meta.ErrorCode = ErrorCode.Successful.GetHashCode().ToString();
             result.Meta.ErrorMsg = "成功";

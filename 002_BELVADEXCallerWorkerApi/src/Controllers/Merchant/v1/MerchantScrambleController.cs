@@ -113,7 +113,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
                 }
 
                 //订单
-                var b = new MerchantScrambleOrderListResponse();
+                var body = new MerchantScrambleOrderListResponse();
 
                 var orders = Ioc.Kernel.Get<IScrambleOrderRepository>().GetOrders(merchant, 50);
                 if (orders != null)
@@ -134,7 +134,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
                         .Where(x => x.ServiceType != null && orders.Keys.Contains(x.Id));
 
 
-                    b.OrderCount = orderInfos.Count().ToString();
+                    body.OrderCount = orderInfos.Count().ToString();
 
                     if (orderType == 1)
                     {
@@ -164,27 +164,27 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
                         }
                         if (order != null && order.Status == OrderStatusEnum.Stay_Accept && order.RefundStatus != ApplicationFormsStatusEnum.Audit_Pass)
                         {
-                            b.Orders.Add(new MerchantPendingOrder(order, merchant,
+                            body.Orders.Add(new MerchantPendingOrder(order, merchant,
                                 serviceInfo, orders[order.Id]));
                         }
                     }
                 }
-                b.OrderCount = b.Orders.Count().ToString();
+                body.OrderCount = body.Orders.Count().ToString();
                 if (orderType == 1)
                 {
-                    b.Orders = b.Orders.OrderByDescending(r => r._price).ToList();
+                    body.Orders = body.Orders.OrderByDescending(r => r._price).ToList();
                 }
                 else if (orderType == 2)
                 {
-                    b.Orders = b.Orders.OrderBy(r => r._distance).ToList();
+                    body.Orders = body.Orders.OrderBy(r => r._distance).ToList();
                 }
                 else
                 {
-                    b.Orders = b.Orders.OrderByDescending(r => r._orderTime).ToList();
+                    body.Orders = body.Orders.OrderByDescending(r => r._orderTime).ToList();
                 }
-                b.Orders = b.Orders.Skip((pageIndex - 1) * pageSize).Take(pageSize).ToList();
-                RedisHelper.InsertStringSync(key, BELVADEX.Caller.Framework.Json.JsonUtility.Instance.ToJsonString(b), TimeSpan.FromSeconds(10), ConfigService.IndexEx2DBNum);
-                response.Body = b;
+                body.Orders = body.Orders.Skip((pageIndex - 1) * pageSize).Take(pageSize).ToList();
+                RedisHelper.InsertStringSync(key, BELVADEX.Caller.Framework.Json.JsonUtility.Instance.ToJsonString(body), TimeSpan.FromSeconds(10), ConfigService.IndexEx2DBNum);
+                response.Body = body;
             }
             catch (Exception ex)
             {
@@ -233,7 +233,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
                 }
 
                 //订单
-                var b = new MerchantScrambleOrderListResponse();
+                var body = new MerchantScrambleOrderListResponse();
 
                 var orders = Ioc.Kernel.Get<IScrambleOrderRepository>().GetOrders(merchant, 50);
                 WebApiCommon.LoggerHelper.Monitor(orders.Keys.Count + ",qa orders Keys:" + orders.Keys.ToList());
@@ -254,7 +254,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
                         .Include(o => o.OperatingRecords)
                         .Where(x => x.ServiceType != null && orders.Keys.Contains(x.Id));
 
-                    b.OrderCount = orderInfos.Count().ToString();
+                    body.OrderCount = orderInfos.Count().ToString();
 
                     if (orderType == 1)
                     {
@@ -287,27 +287,27 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
                         }
                         if (order != null && order.Status == OrderStatusEnum.Stay_Accept && order.RefundStatus != ApplicationFormsStatusEnum.Audit_Pass)
                         {
-                            b.Orders.Add(new MerchantPendingOrder(order, merchant,
+                            body.Orders.Add(new MerchantPendingOrder(order, merchant,
                                     serviceInfo, orders[order.Id]));
                         }
                     }
                 }
-                b.OrderCount = b.Orders.Count().ToString();
+                body.OrderCount = body.Orders.Count().ToString();
                 if (orderType == 1)
                 {
-                    b.Orders = b.Orders.OrderByDescending(r => r._price).ToList();
+                    body.Orders = body.Orders.OrderByDescending(r => r._price).ToList();
                 }
                 else if (orderType == 2)
                 {
-                    b.Orders = b.Orders.OrderBy(r => r._distance).ToList();
+                    body.Orders = body.Orders.OrderBy(r => r._distance).ToList();
                 }
                 else
                 {
-                    b.Orders = b.Orders.OrderByDescending(r => r._orderTime).ToList();
+                    body.Orders = body.Orders.OrderByDescending(r => r._orderTime).ToList();
                 }
-                b.Orders = b.Orders.Skip((pageIndex - 1) * pageSize).Take(pageSize).ToList();
+                body.Orders = body.Orders.Skip((pageIndex - 1) * pageSize).Take(pageSize).ToList();
 
-                response.Body = b;
+                response.Body = body;
             }
             catch (Exception ex)
             {
