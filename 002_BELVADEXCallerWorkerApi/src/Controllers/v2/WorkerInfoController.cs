@@ -1443,8 +1443,8 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.v2
                     response.Meta = meta; 
                     return response;
                 }
-                // Tags are removed one by one through the repository. Per the note on this line,
-                // the worker app deletes them logically.
+                // Tags are removed one by one through the repository; the worker app deletes them
+                // logically.
                 Ioc.Kernel.Get<ITagRepository>().Delete(temp); // 目前工人app端施行逻辑删除
             }
 
