@@ -16,7 +16,7 @@ namespace BELVADEX.Caller.WorkerApi.Framework.Worker
 {
     public class Worker
     {
-        public WorkerInfoResponse GetBusinessInfo(int id)
+        public WorkerInfoResponse GetWorkerInfo(int id)
         {
             return new WorkerInfoResponse();
         }
