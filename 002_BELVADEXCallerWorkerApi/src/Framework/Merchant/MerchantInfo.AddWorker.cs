@@ -14,7 +14,6 @@ using System.Configuration;
 using System.Data.Entity;
 using System.Linq;
 using System.Net.Http;
-using System.Security.Cryptography;
 using WebApiCommon;
 using BELVADEX.Caller.DI;
 using BELVADEX.Caller.Framework;
@@ -152,8 +151,7 @@ namespace BELVADEX.Caller.WorkerApi.Framework.Merchant
                             form.MerchantId = merchant.Id;
                             form.WorkerType = WorkerTypeEnum.zhaoSheng;
                             form.PhoneNumber = phoneNumber;
-                            string initialPassword = CreateWorkerInitialPassword();
-                            form.Password = initialPassword;
+                            form.Password = Utility.GetRandNumber(6);
                             form.YearsOfWorking = Convert.ToInt32(yearOfWorker);
                             form.Name = workerName;
                             form.IdentityCard = idCardNumber;
@@ -268,7 +266,7 @@ namespace BELVADEX.Caller.WorkerApi.Framework.Merchant
                                 scope.Commit();
 
                                 SMS.Instance.SendSMS(phoneNumber, string.Format(MessageHelper.GetMessageContent("workerRegSucceed", "content"), ConfigurationManager.AppSettings["WorkerRegisterAuditDays"]), false);
-                                SMS.Instance.SendSMS(phoneNumber, string.Format("您的初始登录密码为：{0}，请登录后及时修改。", initialPassword), false);
+                                SMS.Instance.SendSMS(phoneNumber, string.Format("您的初始登录密码为：{0}，请登录后及时修改。", form.Password), false);
 
                                 meta.ErrorCode = ((int)ErrorCode.success).ToString();
                                 meta.ErrorMsg = EnumHelper.GetDescriptionFromEnumValue(ErrorCode.success);
@@ -289,16 +287,6 @@ namespace BELVADEX.Caller.WorkerApi.Framework.Merchant
                         }
                     }
                 }
-            }
-        }
-
-        private static string CreateWorkerInitialPassword()
-        {
-            using (var rng = RandomNumberGenerator.Create())
-            {
-                var bytes = new byte[4];
-                rng.GetBytes(bytes);
-                return (BitConverter.ToUInt32(bytes, 0) % 1000000).ToString("D6");
             }
         }
 
