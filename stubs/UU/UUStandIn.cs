@@ -1,8 +1,11 @@
 // Stand-in for the UU errand (UU跑腿) open API: price quote, order, cancel, detail and user binding.
 // Answers are computed from the form posted: price from the trip distance, ids derived from the request.
+// Each answer is signed as UU signs: its non-empty fields sorted by name, with the app secret (setting UUAppSecret).
 using System;
 using System.Collections.Generic;
 using System.Collections.Concurrent;
+using System.Configuration;
+using System.Linq;
 using System.Globalization;
 using System.Web;
 using Newtonsoft.Json;
@@ -41,7 +44,7 @@ namespace Stubs
                         { "to_address", form["to_address"] }, { "to_lat", form["to_lat"] }, { "to_lng", form["to_lng"] },
                     };
                     quotes[token] = quote;
-                    return Ok(reply, quote);
+                    return Ok(reply, quote.Where(kv => !kv.Key.StartsWith("from_") && !kv.Key.StartsWith("to_")).ToDictionary(kv => kv.Key, kv => kv.Value));
                 case "addorder":
                     if (!quotes.TryGetValue(form["price_token"] ?? "", out var q))
                         return Fail(reply, "价格token无效");
@@ -101,14 +104,20 @@ namespace Stubs
             if (extra != null)
                 foreach (var kv in extra)
                     reply[kv.Key] = kv.Value;
-            reply["sign"] = StandInServer.Hash(JsonConvert.SerializeObject(reply));
-            return JsonConvert.SerializeObject(reply);
+            return Signed(reply);
         }
 
         private static string Fail(Dictionary<string, string> reply, string msg)
         {
             reply["return_code"] = "fail";
             reply["return_msg"] = msg;
+            return Signed(reply);
+        }
+
+        private static string Signed(Dictionary<string, string> reply)
+        {
+            string text = string.Concat(reply.Where(kv => !string.IsNullOrEmpty(kv.Value)).OrderBy(kv => kv.Key).Select(kv => kv.Key + "=" + kv.Value + "&"));
+            reply["sign"] = StandInServer.Hash((text + "key=" + ConfigurationManager.AppSettings["UUAppSecret"]).ToUpper());
             return JsonConvert.SerializeObject(reply);
         }
     }

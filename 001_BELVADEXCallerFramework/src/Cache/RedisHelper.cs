@@ -184,10 +184,9 @@ namespace BELVADEX.Caller.Framework.Cache
             T obj = null;
             try
             {
-                // The instance is created by loading an assembly named after the type's namespace.
-                // This only works when the assembly name matches the namespace; any failure is
-                // logged and rethrown rather than returning null.
-                obj = (T)Assembly.Load(type.Namespace).CreateInstance(type.ToString());
+                // The instance is created from the type's own assembly; any failure is logged and
+                // rethrown rather than returning null.
+                obj = (T)type.Assembly.CreateInstance(type.ToString());
             }
             catch (Exception ex)
             {
@@ -343,7 +342,7 @@ namespace BELVADEX.Caller.Framework.Cache
         /// offlinemessageshashid id  一般是发送方id
         /// </summary>
         /// <param name="key">队列key</param>
-        public static async Task<IEnumerable<string>> GetListString(string key, long start = 0, long stop = -1, int dbIndex = 0)
+        public static async Task<IEnumerable<string>> GetListString(string key, long start = 0, long stop = -1, int? dbIndex = null)
         {
             IDatabase db = GetDB(dbIndex);
             if (db == null)
@@ -879,7 +878,7 @@ namespace BELVADEX.Caller.Framework.Cache
         /// offlinemessageshashid id  一般是发送方id
         /// </summary>
         /// <param name="key">队列key</param>
-        public static IEnumerable<string> GetListStringSync(string key, long start = 0, long stop = -1, int dbIndex = 0)
+        public static IEnumerable<string> GetListStringSync(string key, long start = 0, long stop = -1, int? dbIndex = null)
         {
             IDatabase db = GetDB(dbIndex);
             if (db == null)
@@ -1182,9 +1181,7 @@ namespace BELVADEX.Caller.Framework.Cache
             if (Manager == null)
                 return null;
 
-            // With no index given, the database number comes from configuration. Calls to
-            // GetListString and GetListStringSync always pass an int, so they default to database
-            // 0, not the configured one.
+            // With no index given, the database number comes from configuration.
             int index = dbIndex.HasValue ? dbIndex.Value : ConfigService.RedisDbNum;
             IDatabase db = Manager.GetDatabase(index);
             if (db == null)
@@ -1502,12 +1499,12 @@ return table.getn(t1)"), new { pattern = key });
             {
                 // This check is outside the lock, and the inner block rebuilds the endpoint
                 // unconditionally, so two first callers can both build it; the last assignment
-                // wins.
+                // wins. The endpoint is published only once its hosts are in.
                 if (redisEndPoint != null)
                     return redisEndPoint;
                 lock (_lockerRedisEndPoint)
                 {
-                    redisEndPoint = new RedLockEndPoint();
+                    var endPoint = new RedLockEndPoint();
                     // The RedisHost setting is split on ';' into hosts and each host on ':', with
                     // 6379 as the default port, for example "a:6380;b" yields a:6380 and b:6379.
                     // Any extra connection options in the string would be taken as hosts, and
@@ -1517,8 +1514,9 @@ return table.getn(t1)"), new { pattern = key });
                     {
                         string[] ipandport = host.Split(':');
                         EndPoint ep = new DnsEndPoint(ipandport[0], Convert.ToInt16(ipandport.Length > 1 ? ipandport[1] : "6379"));
-                        redisEndPoint.EndPoints.Add(ep);
+                        endPoint.EndPoints.Add(ep);
                     }
+                    redisEndPoint = endPoint;
                 }
                 return redisEndPoint;
             }

@@ -603,7 +603,7 @@ namespace BELVADEX.Caller.Framework.UU
         /// <returns></returns>
         public static bool VerifySign<T>(T model, string sign)
         {
-            return true;
+            return !string.IsNullOrEmpty(sign) && sign.Equals(GenerateSign(model), StringComparison.OrdinalIgnoreCase);
         }
         #endregion
 

@@ -12,6 +12,8 @@ namespace BELVADEX.Caller.Tests.Framework
     {
         public class Sample
         {
+            public string id { get; set; }
+
             public string Name { get; set; }
         }
 
@@ -31,6 +33,9 @@ namespace BELVADEX.Caller.Tests.Framework
             RedisHelper.InsertOnePropertySync<Sample>(Id, "Extra", "y", 3);
             RedisHelper.DeleteSync<Sample>(Id, 3);
             Assert.False(RedisHelper.ExistsSync(typeof(Sample) + "-" + Id, 3));
+            // a typed read of a type whose namespace is not its assembly's name
+            RedisHelper.SetHashDicSync("test:t:" + Id, new Dictionary<string, string> { { "id", "test:t:" + Id }, { "Name", "x" } });
+            Assert.Equal("x", RedisHelper.Get<Sample>("test:t:" + Id).Result.Name);
         }
 
         [Fact]

@@ -5,6 +5,7 @@ using BELVADEX.Caller.Framework.Caller;
 using BELVADEX.Caller.Framework.ShanSong;
 using BELVADEX.Caller.Framework.ShanSong.Models;
 using BELVADEX.Caller.Framework.UU;
+using BELVADEX.Caller.Framework.UU.Models.Internal;
 using BELVADEX.Caller.Framework.Utils;
 using Newtonsoft.Json;
 using Xunit;
@@ -29,6 +30,8 @@ namespace BELVADEX.Caller.Tests.Framework
             Assert.Equal("0000", UUHepler.OrderCancel(order.OrderCode, "test").Code);
             Assert.Equal("订单已取消", UUHepler.OrderDetail(order.OrderCode).StateMsg);
             Assert.NotEqual("0000", UUHepler.OrderRaise(id, "bad-token", "1", "1", "", "", "", "").Code);
+            // a reply is trusted only when its sign matches its fields
+            Assert.False(UUHepler.VerifySign(new OrderCancelResponseModel { return_code = "ok", order_code = order.OrderCode }, "0"));
             string mobile = "139" + id.Substring(id.Length - 8);
             UUHepler.BindApply(mobile);
             string code = StandIns.Outbox(mobile).Last().Split('：').Last();

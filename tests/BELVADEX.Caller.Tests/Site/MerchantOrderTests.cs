@@ -140,8 +140,10 @@ namespace BELVADEX.Caller.Tests.Site
             var order = Detail(token, 0, (string)created["Data"]["OrderId"])["Body"];
             Assert.Equal((string)created["Data"]["OrderNO"], (string)order["OrderCode"]);
             Assert.Equal("3", (string)order["OrderStatus"]);
-            // another merchant's id in the body places no order
-            Assert.Equal(500, (int)Post(Api + "PostCreateOrder", new { Token = token, MerchantId = "401", CityId = "3301", ServiceOrderDetails = new[] { new { MerchantWorkerServiceItemId = "2" } } })["Status"]);
+            // another merchant's id in the body places no order; the balance checked is the token's merchant's
+            var foreign = Post(Api + "PostCreateOrder", new { Token = token, MerchantId = "401", CityId = "3301", ServiceOrderDetails = new[] { new { MerchantWorkerServiceItemId = "2" } } });
+            Assert.Equal(500, (int)foreign["Status"]);
+            Assert.Contains("您的账户余额已低于50元，请及时充值", foreign["Meta"]["ErrorMessages"].Select(x => (string)x));
         }
 
         [Fact]
@@ -159,9 +161,10 @@ namespace BELVADEX.Caller.Tests.Site
             Assert.Equal(Success, Code(Post(Api + "AssignWorkerToServiceOrder", new { Token = token, WorkerId = 701, ServiceOrderId = Order(709) })));
             Assert.Equal("冯师傅", (string)Detail(token, 709)["Body"]["Worker"]["Name"]);
             Assert.Equal("订单当前状态不能派单", Message(Post(Api + "AssignWorkerToServiceOrder", new { Token = token, WorkerId = 700, ServiceOrderId = Order(709) })));
-            // the merchant found by its head-office number gets its rider on its order
+            // the merchant found by its head-office number gets its rider on its order, through its own token only
             Assert.Equal("对不起没有找到有关商户。", Message(Post(Api + "PostAssignOrderToMerchant", new { Token = token, id = 123, workerId = 710, orderId = Order(708) })));
-            Assert.Equal(Success, Code(Post(Api + "PostAssignOrderToMerchant", new { Token = token, id = 97000001, workerId = 710, orderId = Order(708) })));
+            Assert.Equal("对不起没有找到有关商户。", Message(Post(Api + "PostAssignOrderToMerchant", new { Token = token, id = 97000001, workerId = 710, orderId = Order(708) })));
+            Assert.Equal(Success, Code(Post(Api + "PostAssignOrderToMerchant", new { Token = Login("13600000710"), id = 97000001, workerId = 710, orderId = Order(708) })));
             Assert.Equal("卫师傅", (string)Detail(Login("13600000710"), 708)["Body"]["Worker"]["Name"]);
         }
 

@@ -90,6 +90,7 @@ namespace BELVADEX.Caller.Tests.Site
             Assert.Equal("1172", Code(Post(Merchant + "MySettlemetDetail", new { Token = token, SettlementId = "907" })));
             Assert.Equal("1172", Code(Post(Merchant + "MySettlemetDetail", new { Token = token, SettlementId = "abc" })));
             Assert.Equal("1114", Code(Post(Merchant + "MerchantSettlementDetail", new { Token = token, Id = 99999 })));
+            Assert.Equal("1114", Code(Post(Merchant + "MerchantSettlementDetail", new { Token = token, Id = 907 })));
             Assert.Equal("1156", Code(Post(Merchant + "MerchantSettlementDetail", new { Id = 903 })));
         }
 

@@ -187,6 +187,7 @@ namespace BELVADEX.Caller.Tests.Site
             Assert.Equal("孙师傅", (string)Post("api/merchant/v1/worker/401", new { Token = token, Id = 401 })["Body"]["Name"]);
             Assert.NotEqual(Success, Code(Post("api/merchant/v1/worker/1", new { Token = token, Id = 1 })));
             Assert.Equal("孙师傅", (string)Send(HttpMethod.Get, Merchant + "GetWorkerInfo", new { Token = token, WorkerId = 401 })["Body"]["Name"]);
+            Assert.Equal("孙师傅", (string)Post(Merchant + "GetWorkerInfo", new { Token = token, WorkerId = 401 })["Body"]["Name"]);
             Assert.NotEqual(Success, Code(Send(HttpMethod.Get, Merchant + "GetWorkerInfo", new { Token = token, WorkerId = 1 })));
             // services: the merchant's own, then a new one for worker 402
             Assert.Equal(2, Post(Merchant + "Post", new { Token = token })["Body"]["Services"].Count());
@@ -208,6 +209,7 @@ namespace BELVADEX.Caller.Tests.Site
             string token = Login("13600000401");
             Assert.Equal("价格实惠", (string)Post(Merchant + "PostRefusedTags", new { Token = token })["Body"]["Tags"][0]["TagName"]);
             Assert.Equal("服务周到", (string)Send(HttpMethod.Get, Merchant + "GetPassedTags", new { Token = token })["Body"]["Tags"][0]["TagName"]);
+            Assert.Equal("服务周到", (string)Post(Merchant + "GetPassedTags", new { Token = token })["Body"]["Tags"][0]["TagName"]);
             Assert.Equal("服务周到", (string)Post(Merchant + "GetMerchantTags", new { Token = token, MerchantId = 401 })["Data"]["Tags"][0]["TagName"]);
             // a new tag and a platform tag go to the audit; both can be deleted again
             string name = "标签" + Guid.NewGuid().ToString("N").Substring(0, 6);
@@ -235,7 +237,7 @@ namespace BELVADEX.Caller.Tests.Site
                 ["Password"] = "abc123",
                 ["Name"] = "新商户",
                 ["ServiceTypeList"] = "[{\"ServiceTypeId\":2,\"Price\":\"60\",\"PriceType\":1,\"Unit\":1}]",
-                ["ServiceTypeCustomList"] = "[{\"ParentId\":1,\"Name\":\"擦玻璃\",\"Discription\":\"高空擦玻璃\",\"Price\":\"30\",\"PriceType\":1,\"Unit\":1}]",
+                ["ServiceTypeCustomList"] = "[{\"ParentId\":1,\"Name\":\"擦玻璃\",\"Discription\":\"高空擦玻璃\",\"Price\":\"30\",\"PriceType\":2,\"Unit\":1}]",
                 ["Longitude"] = "120.13",
                 ["Latitude"] = "30.26"
             }.ToString();
@@ -253,6 +255,10 @@ namespace BELVADEX.Caller.Tests.Site
             Assert.Contains("您的注册资料已提交", SiteFixture.OutboxLastLine());
             Assert.Contains(phone, SiteFixture.OutboxLastLine());
             Assert.True(Directory.GetFiles(Path.Combine(SiteFixture.Root, "002_BELVADEXCallerWorkerApi/src/Upload/Other"), "*.png").Any());
+            // the custom service gets its own price type; its parent keeps its configuration
+            var parent = Post("api/v2/Helper/GetServiceUnitEx", new { ServiceIds = new[] { 1 } })["Body"]["ServiceUnitList"][0];
+            Assert.Equal("1", (string)parent["PriceType"]);
+            Assert.Contains(parent["Children"], c => (string)c["ServiceName"] == "擦玻璃" && (string)c["PriceType"] == "2");
         }
     }
 }

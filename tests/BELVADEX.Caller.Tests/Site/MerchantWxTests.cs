@@ -118,6 +118,7 @@ namespace BELVADEX.Caller.Tests.Site
             Assert.Equal(Success, Code(Post("Post", new { Token = token, OrderId = Order(803) })));
             Assert.Equal("1124", Code(Post("Post", new { Token = token, OrderId = Order(803) })));
             // a paid order waiting for service: at most the requested amount, a part of it is allowed
+            Assert.Equal("RefundAmount参数不正确", Message(Post("AgreeRefundByOrderId", new { Token = token, OrderId = Order(801), RefundAmount = -20 })));
             Assert.Equal("退款金额不能大于可退款金额", Message(Post("AgreeRefundByOrderId", new { Token = token, OrderId = Order(801), RefundAmount = 40 })));
             Assert.Equal(Success, Code(Post("AgreeRefundByOrderId", new { Token = token, OrderId = Order(801), RefundAmount = 20 })));
             Assert.Equal("20.00", (string)Row(ListV3(token, 10, 33), 801)["RefundInfo"][0]["Money"]);

@@ -169,6 +169,8 @@ namespace BELVADEX.Caller.Tests.Site
             OutboxLine("JPush", "jpush0501", "支付通知", "120元");
             Assert.Equal(Success, Code(Post("api/v2/Order/NotifyClientGoneOut", new { Token = token, OrderId = Order(9) })));
             OutboxLine("JPush", "jpush0501", "工人出门通知");
+            // another worker's order
+            Assert.Equal("1093", Code(Post("api/v2/Order/NotifyClientGoneOut", new { Token = Login("13700000003"), OrderId = Order(9) })));
             Assert.Equal("1114", Code(Post("api/v2/Order/NotifyClientPay", new { Token = token })));
             Assert.Equal("1062", Code(Post("api/v2/Order/NotifyClientGoneOut", new { OrderId = Order(9) })));
         }

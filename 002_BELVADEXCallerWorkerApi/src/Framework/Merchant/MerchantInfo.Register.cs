@@ -199,9 +199,9 @@ namespace BELVADEX.Caller.WorkerApi.Framework.Merchant
                             continue;
                         //沿用父节点的服务配置，并按自定义服务更新价格类型
                         List<ServiceConfiguration> configs = Ioc.Kernel.Get<IServiceConfigurationRepository>()
-                            .Find(x => x.ServiceTypeId == parent.Id).ToList();
-                        // The parent's configuration entities are reused with the custom price
-                        // type written onto them.
+                            .Find(x => x.ServiceTypeId == parent.Id).Select(x => new ServiceConfiguration { PriceUnit = x.PriceUnit, FreezingPeriodDays = x.FreezingPeriodDays }).ToList();
+                        // Copies of the parent's configurations get the custom price type; the
+                        // parent's own entities stay as they are.
                         configs.ForEach(x => x.PriceType = (int)item.PriceType);
                         ServiceType myService = new ServiceType()
                         {

@@ -12,6 +12,7 @@ using DomainModel.Aggregate;
 using BELVADEX.Caller.Framework.Utils;
 using BELVADEX.Caller.Framework.Token;
 using BELVADEX.Caller.Framework.Push;
+using BELVADEX.Caller.Framework.BasicEnum;
 namespace BELVADEX.Caller.WorkerApi.Framework.Order
 {
     public partial class Info
@@ -85,7 +86,7 @@ namespace BELVADEX.Caller.WorkerApi.Framework.Order
                         }
                         Guid orderId = new Guid(orderIdStr);
 
-                        var order = Ioc.Kernel.Get<IServiceOrderRepository>().All.Include(a => a.Client).Include(a => a.ServiceType).FirstOrDefault(a => a.Id == orderId);
+                        var order = Ioc.Kernel.Get<IServiceOrderRepository>().All.Include(a => a.Client).Include(a => a.ServiceType).FirstOrDefault(a => a.Id == orderId && (a.ServiceProviderType == UserTypeEnum.员工 && a.ServiceProviderId == token.UserId || a.ServiceProviderType == UserTypeEnum.服务商 && a.AssignedToWorker == token.UserId));
                         if (order == null)
                         {
                             meta.ErrorCode = ErrorCode.NotFind.GetHashCode().ToString();

@@ -111,6 +111,7 @@ namespace BELVADEX.Caller.WorkerApi.Framework.Order
                     meta.ErrorMsg = result.Message;
                     return;
                 }
+                trans.Commit();
                 // The sync job is queued for WeChatApplet, WeChatPublic, BiyingIos and
                 // BaiduSmartProgram sources only. Every other source skips it.
                 if (!(order.Source != ServiceOrderSourceEnum.WeChatApplet
@@ -118,16 +119,13 @@ namespace BELVADEX.Caller.WorkerApi.Framework.Order
                     && order.Source != ServiceOrderSourceEnum.BiyingIos)
                     || order.Source == ServiceOrderSourceEnum.BaiduSmartProgram)
                 {
-                    // The job is queued before Commit. If Commit throws, the job may already be in
-                    // the queue for a start that was never saved.
+                    // The job is queued after Commit, so it only ever sees a saved start.
                     HangfireBackgroundJobManager.Instance.Enqueue<ThirdPaUpdateOrderStartServiceJob, ThirdPaUpdateOrderStartServiceJob.ThirdPaUpdateOrderStartServiceJobArgs>(
                          new ThirdPaUpdateOrderStartServiceJob.ThirdPaUpdateOrderStartServiceJobArgs()
                          {
                              orderId = order.Id.ToString().ToUpper(),
                          });
                 }
-
-                trans.Commit();
             }
 
         }

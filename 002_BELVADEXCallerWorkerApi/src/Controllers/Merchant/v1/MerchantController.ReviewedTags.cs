@@ -73,6 +73,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
         /// </summary>
         /// <param name="obj"></param>
         /// <returns></returns>
+        [HttpGet, HttpPost]
         public async Task<BaseResponse<TagListResponse>> GetPassedTags([FromBody]JObject obj)
         {
             // Action: list the merchant's work orders whose ApplicationFormsStatus is 1; apart

@@ -65,7 +65,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
                     .All
                     .Include(r => r.Order)
                     .Include(r => r.Order.PaymentRecord)
-                    .FirstOrDefaultAsync(ws => ws.Id == settlementId);
+                    .FirstOrDefaultAsync(ws => ws.Id == settlementId && ws.UserId == Users.UserId);
                 if (merchantSettlement == null)
                 {
                     meta.ErrorCode = ((int)ErrorCode.ParameterError).ToString();

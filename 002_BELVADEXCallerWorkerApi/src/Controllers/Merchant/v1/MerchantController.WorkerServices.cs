@@ -36,6 +36,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
         /// </summary>
         /// <param name="obj"></param>
         /// <returns></returns>
+        [HttpGet, HttpPost]
         public async System.Threading.Tasks.Task<BaseResponse<Models.MerchantWorkerInfo>> GetWorkerInfo(JObject obj)
         {
             BaseResponse<Models.MerchantWorkerInfo> result = new BaseResponse<Models.MerchantWorkerInfo>();

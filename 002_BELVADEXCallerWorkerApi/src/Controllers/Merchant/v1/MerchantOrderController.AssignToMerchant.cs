@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using System.Web.Http;
 using WebApiCommon;
 using BELVADEX.Caller.Framework.Token;
+using Queries.Query;
 
 namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
 {
@@ -30,7 +31,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
                 }
                 
                 var merchant = await _merchantQuery.GetMerchantByMasterIdAsync(id);
-                if (merchant == null || merchant.Id == Guid.Empty)
+                if (merchant == null || merchant.Id == Guid.Empty || MasterMerchant.MerchantIdOf(merchant.Id) != tokenResponse.Token.MerchantId)
                 {
                     return new BaseResponse<object>(new Meta()
                     {

@@ -34,7 +34,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
                 
                 #region 判断商家账户余额
 
-                string id1 = order.MerchantId;//商家Id
+                string id1 = token.MerchantId.ToString();//商家Id
                 string id2 = order.ServiceOrderDetails[0].MerchantWorkerServiceItemId;//服务Id
                 string id3 = order.CityId;//所属城市
  

@@ -91,9 +91,8 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
                     return result;
                 }
                 decimal refundamount = 0;
-                // Any value decimal.TryParse accepts gets past this check, including zero and
-                // negative amounts.
-                if (string.IsNullOrEmpty(RefundAmount) || !decimal.TryParse(RefundAmount, out refundamount))
+                // Only a positive amount that decimal.TryParse accepts gets past this check.
+                if (string.IsNullOrEmpty(RefundAmount) || !decimal.TryParse(RefundAmount, out refundamount) || refundamount <= 0)
                 {
                     Meta.ErrorCode = ((int)ErrorCode.ParameterError).ToString();
                     Meta.ErrorMsg = "RefundAmount参数不正确";
@@ -406,6 +405,8 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
                                     // refund job only ever sees an approved, saved application. If
                                     // the commit throws, no job is queued.
                                     transaction.Commit();
+                                    Meta.ErrorCode = ((int)ErrorCode.Success).ToString();
+                                    Meta.ErrorMsg = EnumHelper.GetDescriptionFromEnumValue(ErrorCode.Success);
                                     HangfireBackgroundJobManager.Instance.Enqueue<WebApiCommon.Jobs.PaymentRefundJob, WebApiCommon.Jobs.PaymentRefundJobArgs>(new WebApiCommon.Jobs.PaymentRefundJobArgs()
                                     {
                                         OrderRefundId = orderRefundApplilcationForm.ApplicationFormsId.ToString()
@@ -423,7 +424,7 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
                         {
                             // Any exception inside the transaction rolls it back and marks the
                             // attempt for a retry. Meta keeps UnknownError unless a later pass
-                            // overwrites it.
+                            // overwrites it, as a committed pass does with Success.
                             sqlTimeOutErr = true;
                             transaction.RollBack();
 

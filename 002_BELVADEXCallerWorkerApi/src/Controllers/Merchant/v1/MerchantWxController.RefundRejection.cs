@@ -186,6 +186,8 @@ namespace BELVADEX.Caller.WorkerApi.Controllers.Merchant.v1
                                 // Disposing the transaction without a commit leaves the data
                                 // unchanged.
                                 transaction.Commit();
+                                meta.ErrorCode = ((ErrorCode.Success)).GetHashCode().ToString();
+                                meta.ErrorMsg = ((ErrorCode.Success)).GetDescriptionFromEnumValue();
                             }
                             else
                             {

@@ -272,7 +272,7 @@ namespace BELVADEX.Caller.WorkerApi.Models.Merchants.Orders
                                 }
                                 else
                                 {
-                                    brokeragePercent = Decimal.Round(Convert.ToDecimal(merchant.Rake), 2);
+                                    brokeragePercent = Decimal.Round(Convert.ToDecimal(merchant?.Rake), 2);
                                 }
                             }
                             else
